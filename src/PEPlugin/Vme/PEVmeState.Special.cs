@@ -1,0 +1,7 @@
+using SlimDX;
+using PEPlugin.SDX;
+
+
+
+namespace PEPlugin.Vme {
+}

@@ -1,0 +1,16 @@
+namespace PMDEditor
+{
+    /// <summary>
+    /// ボーンの編集種別
+    /// </summary>
+    public enum BoneEditType
+    {
+        /// <summary>
+        /// Reordering or removing bones changes indices that other elements refer to.
+        /// </summary>
+        Add,
+        Remove,
+        MoveUp,
+        MoveDown,
+    }
+}

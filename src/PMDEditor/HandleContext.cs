@@ -1,0 +1,6 @@
+namespace PMDEditor
+{
+    public partial class HandleContext
+    {
+    }
+}

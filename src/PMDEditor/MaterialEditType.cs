@@ -1,0 +1,16 @@
+namespace PMDEditor
+{
+    /// <summary>
+    /// 材質の編集種別
+    /// </summary>
+    public enum MaterialEditType
+    {
+        /// <summary>
+        /// Kinds of edit on the material list: insert, delete, or move one step.
+        /// </summary>
+        Add,
+        Remove,
+        MoveUp,
+        MoveDown,
+    }
+}
