@@ -1,0 +1,9 @@
+namespace PEPlugin.Form
+{
+    /// <summary>
+    /// The host's forms.
+    /// </summary>
+    public interface IPEFormConnector
+    {
+    }
+}
