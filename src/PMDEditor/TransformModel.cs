@@ -205,8 +205,8 @@ namespace PMDEditor
 			for (int i = OrderA.Length - 1; i >= 0; i--)
 				OrderA[i].ReParameter_FromLocal();
 
-			for (int i = 0; i < OrderB.Length; i++)
-				OrderB[i].ReParameter_FromLocal_Append();
+			for (int i = 0; i < OrderA.Length; i++)
+				OrderA[i].ReParameter_FromLocal_Append();
 			for (int i = 0; i < OrderB.Length; i++)
 				OrderB[i].ReParameter_FromLocal_Append();
 		}

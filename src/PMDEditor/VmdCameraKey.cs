@@ -8,10 +8,6 @@ using PEPlugin;
 using PEPlugin.Pmd;
 using PEPlugin.Pmx;
 using PEPlugin.Vmd;
-using PEPlugin.Com;
-
-using PmdVertex = PEPlugin.Pmd.PmdVertex;
-using Bon = PEPlugin.Vmd.VmdBoneKey;
 
 namespace PMDEditor
 {
