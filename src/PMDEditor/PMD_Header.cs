@@ -4,7 +4,7 @@ using System.Text;
 namespace PMDEditor
 {
     /// <summary>PMDヘッダー情報。</summary>
-    public class PMD_Header : IBytesConvert, IPmxStreamIO
+    public class PMD_Header : IBytesConvert, IPmxStreamIO, System.ICloneable
     {
         /// <summary>PMD識別子。</summary>
         public const string Key = "Pmd";
