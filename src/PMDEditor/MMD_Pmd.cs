@@ -324,7 +324,7 @@ namespace PMDEditor
             for (int i = 0; i < nBase; i++)
                 dic.Add(bs.VertexList[i].Index, i);
 
-            int n = this.SkinList.Count;
+            int n = exList.Count;
             skinList.Capacity = n;
             for (int i = 0; i < n; i++)
             {

@@ -246,7 +246,7 @@ namespace PMDEditor
                 if (s != null && s != "")
                 {
                   PMD_Material.SphereModeType ismp = PMD_Material.GetSphereMode(s);
-                  if (ismp == PMD_Material.SphereModeType.Invalid0)
+                  if (ismp == PMD_Material.SphereModeType.None)
                     ivnoProblemList.Add(i);
                   iface++;
                 }

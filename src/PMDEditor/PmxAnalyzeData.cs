@@ -511,7 +511,7 @@ namespace PMDEditor
                 {
                     if (!System.IO.File.Exists(dir + mt.Sphere))
                         noSphereMaterials.Add(i);
-                    if (mt.SphereMode == PmxMaterial.SphereModeType.Empty)
+                    if (mt.SphereMode == PmxMaterial.SphereModeType.None)
                         noSphereModeMaterials.Add(i);
                 }
                 // Built-in system toon names are skipped, because they are not looked up as files

@@ -110,9 +110,17 @@ namespace PMDEditor
 		/// <summary>
 		/// Writes the body for the physics engine: shape byte, size, position and rotation
 		/// (3 floats each), mass, position damping, rotation damping, restitution, friction
-		/// (floats), mode byte, group byte and the 16 non-collision bits (2 bytes).
+		/// (floats), mode byte, then group byte and the 16 non-collision bits (2 bytes).
 		/// </summary>
 		public void WritePhysicsStream(Stream s)
+		{
+			this.WriteShape(s);
+			s.WriteByte((byte)this.Group);
+			PmxStreamHelper.WriteElement_Int32(s, this.GetPassGroupBits(), 2, false);
+		}
+
+		// Shape to mode, as the PMX record holds them.
+		void WriteShape(Stream s)
 		{
 			s.WriteByte((byte)this.BoxType);
 			V3_BytesConvert.ToStream(s, this.BoxSize);
@@ -124,8 +132,6 @@ namespace PMDEditor
 			PmxStreamHelper.WriteSingle(s, this.Restitution);
 			PmxStreamHelper.WriteSingle(s, this.Friction);
 			s.WriteByte((byte)this.Mode);
-			s.WriteByte((byte)this.Group);
-			PmxStreamHelper.WriteElement_Int32(s, this.GetPassGroupBits(), 2, false);
 		}
 
 		#region IPmxStreamIO
@@ -158,16 +164,7 @@ namespace PMDEditor
 			PmxStreamHelper.WriteElement_Int32(s, this.Bone, f.BoneSize, true);
 			s.WriteByte((byte)this.Group);
 			PmxStreamHelper.WriteElement_Int32(s, this.GetPassGroupBits(), 2, false);
-			s.WriteByte((byte)this.BoxType);
-			V3_BytesConvert.ToStream(s, this.BoxSize);
-			V3_BytesConvert.ToStream(s, this.Position);
-			V3_BytesConvert.ToStream(s, this.Rotation);
-			PmxStreamHelper.WriteSingle(s, this.Mass);
-			PmxStreamHelper.WriteSingle(s, this.PositionDamping);
-			PmxStreamHelper.WriteSingle(s, this.RotationDamping);
-			PmxStreamHelper.WriteSingle(s, this.Restitution);
-			PmxStreamHelper.WriteSingle(s, this.Friction);
-			s.WriteByte((byte)this.Mode);
+			this.WriteShape(s);
 		}
 
 		#endregion

@@ -134,7 +134,7 @@ namespace PMDEditor
 			if( String.IsNullOrEmpty( rt.Sphere ) )
 				rt.SphereMode = PmxMaterial.SphereModeType.None;
 			else
-				rt.SphereMode = (md.SphereMode == PMD_Material.SphereModeType.Add) ? PmxMaterial.SphereModeType.Add : PmxMaterial.SphereModeType.Multiple;
+				rt.SphereMode = (md.SphereMode == PMD_Material.SphereModeType.Add) ? PmxMaterial.SphereModeType.Add : PmxMaterial.SphereModeType.Mul;
 
 			if( 0 <= md.ToonNo && md.ToonNo < toon.Length )
 				rt.Toon = toon[md.ToonNo].Name;
@@ -704,7 +704,7 @@ namespace PMDEditor
 			if( String.IsNullOrEmpty( md.SphereFileName ) )
 				md.SphereMode = PMD_Material.SphereModeType.None;
 			else
-				md.SphereMode = (mx.SphereMode == PmxMaterial.SphereModeType.Add) ? PMD_Material.SphereModeType.Add : PMD_Material.SphereModeType.Multiple;
+				md.SphereMode = (mx.SphereMode == PmxMaterial.SphereModeType.Add) ? PMD_Material.SphereModeType.Add : PMD_Material.SphereModeType.Mul;
 
 			md.ToonNo = toonNo;
 
