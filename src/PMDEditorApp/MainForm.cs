@@ -1,5 +1,6 @@
 using System;
 using System.Drawing;
+using System.IO;
 using System.Windows.Forms;
 using SDXLib;
 
@@ -13,8 +14,13 @@ namespace PMDEditor
 		public ExtMenuStrip MainMenu;
 		public ToolStripMenuItem FileMenu;
 		public SingleBufferedPictureBox View;
+		/// <summary>The current model.</summary>
+		public Pmx Pmx = new Pmx();
 
-		public MainForm()
+		/// <summary>
+		/// bootPmdFile: a model to open at the start, or "".
+		/// </summary>
+		public MainForm(string bootPmdFile)
 		{
 			this.Text = "PMDEditor";
 			this.ClientSize = new Size(800, 600);
@@ -29,6 +35,27 @@ namespace PMDEditor
 			this.MainMenu.Items.Add(this.FileMenu);
 			this.Controls.Add(this.MainMenu);
 			this.MainMenuStrip = this.MainMenu;
+
+			if (bootPmdFile != "")
+				this.OpenModel(bootPmdFile);
+		}
+
+		/// <summary>
+		/// Loads a .pmx file into the current model. A .pmd waits for PmxConvert, which does not
+		/// compile yet (README, "Out of the build"). A file that fails to load leaves the model as
+		/// it was.
+		/// </summary>
+		public void OpenModel(string path)
+		{
+			try
+			{
+				if (Path.GetExtension(path).ToLower() == ".pmx")
+					this.Pmx.FromFile(path);
+			}
+			catch (Exception ex)
+			{
+				MessageBox.Show(path + Environment.NewLine + ex.Message, this.Text, MessageBoxButtons.OK, MessageBoxIcon.Error);
+			}
 		}
 	}
 }

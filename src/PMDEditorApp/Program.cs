@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Windows.Forms;
 
 namespace PMDEditor
@@ -13,9 +14,20 @@ namespace PMDEditor
 			// The library's own handshake: no library object is made before this.
 			PMDEditorLibClass.Unlock(LibKey);
 
+			// CheckBootParameter.GetBootParameter finds the model named on the command line, but it
+			// does not compile yet (it needs the Direct3D stand-in); until then the same rule is
+			// applied here: the last argument ending in .pmd or .pmx.
+			string bootPmdFile = "";
+			foreach (string a in Environment.GetCommandLineArgs())
+			{
+				string ext = Path.GetExtension(a.Trim()).ToLower();
+				if (ext == ".pmd" || ext == ".pmx")
+					bootPmdFile = a.Trim();
+			}
+
 			Application.EnableVisualStyles();
 			Application.SetCompatibleTextRenderingDefault(false);
-			Application.Run(new MainForm());
+			Application.Run(new MainForm(bootPmdFile));
 		}
 	}
 }

@@ -303,6 +303,19 @@ namespace PMDEditor.Tests
 		}
 
 		[Fact]
+		public void StartOpensThePmxNamedOnItsCommandLineAsTheCurrentModel()
+		{
+			string path = Path.Combine(Path.GetTempPath(), "pmdeditor_boot.pmx");
+			MakePmx(4).ToFile(path);
+			using (var form = new MainForm(path))
+			{
+				Assert.Equal("テスト", form.Pmx.ModelInfo.ModelName);
+				Assert.Equal(4, form.Pmx.VertexList.Count);
+			}
+			File.Delete(path);
+		}
+
+		[Fact]
 		public void WideIndicesWithUtf8LoadLikeNarrowIndicesWithUtf16()
 		{
 			// 300 vertices need 2-byte vertex indices; every other list fits 1 byte.
