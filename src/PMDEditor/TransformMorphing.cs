@@ -8,7 +8,6 @@ using PEPlugin;
 using PEPlugin.Pmx;
 using PEPlugin.Vmd;
 using PEPlugin.Pmd;
-using PEPlugin.Pmx.Ext;
 
 namespace PMDEditor
 {
