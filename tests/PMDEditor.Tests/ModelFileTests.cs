@@ -12,7 +12,7 @@ namespace PMDEditor.Tests
 	/// PMX and PMD files (jobs J2, J3): save, load, convert.
 	/// </summary>
 	[Collection("Lib")]
-	public class ModelFileTests
+	public partial class ModelFileTests
 	{
 		static Vector3 V(float x, float y, float z) { return new Vector3(x, y, z); }
 
