@@ -5,6 +5,7 @@ namespace PMDEditor
     /// </summary>
     public enum BoneEditType
     {
+        None,
         /// <summary>
         /// Reordering or removing bones changes indices that other elements refer to.
         /// </summary>

@@ -7,7 +7,6 @@ using SlimDX;
 using SlimDX.Direct3D9;
 using PEPlugin;
 using PEPlugin.SDX;
-using PEPlugin.DXShared;
 using PEPlugin.Pmx;
 
 namespace PMDEditor

@@ -5,6 +5,7 @@ namespace PMDEditor
     /// </summary>
     public enum MaterialEditType
     {
+        None,
         /// <summary>
         /// Kinds of edit on the material list: insert, delete, or move one step.
         /// </summary>

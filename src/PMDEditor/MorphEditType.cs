@@ -5,6 +5,7 @@ namespace PMDEditor
     /// </summary>
     public enum MorphEditType
     {
+        None,
         /// <summary>
         /// Kinds of edit on the morph list: insert, delete, or move one step.
         /// </summary>

@@ -6,8 +6,6 @@ using PEPlugin;
 using PEPlugin.Pmd;
 using PEPlugin.Pmx;
 using PEPlugin.View;
-using PEPlugin.Sdx;
-using PEPlugin.SubWin;
 
 namespace PMDEditor
 {

@@ -5,7 +5,6 @@ using SlimDX;
 using SlimDX.Direct3D9;
 using PEPlugin;
 using PEPlugin.Pmx;
-using PEPlugin.Com;
 using PEPlugin.Form;
 using PEPlugin.SDX;
 
@@ -18,13 +17,15 @@ namespace PMDEditor
         /// <summary>
         /// Cut比率設定
         /// </summary>
+        /// <param name="e">the edge whose CrossRate is set</param>
+        /// <param name="projPos">projected vertex positions</param>
+        /// <param name="v2ixTable">vertex to its index in projPos</param>
         /// <param name="cutLineSt">切断線開始座標(View2D)</param>
         /// <param name="cutLineEd">切断線終了座標(View2D)</param>
-        public void SetCutRateFromCutLine(Vector2 cutLineSt, Vector2 cutLineEd)
+        public static void SetCutRateFromCutLine(PmxEdgeInfo e, VertexIndexPosition[] projPos, Dictionary<PmxVertex, int> v2ixTable, Vector2 cutLineSt, Vector2 cutLineEd)
         {
-            // Every edge is overwritten on each call, so rates from an earlier cut line never
-            // remain.
-            foreach (PmxEdgeInfo e in pmx.EdgeList)
+            // The edge's rate is overwritten on each call, so a rate from an earlier cut line
+            // never remains.
             {
                 Vector2 crossPoint = new Vector2();
                 Vector2 crossPointSub = new Vector2();
@@ -51,22 +52,6 @@ namespace PMDEditor
 
         }
 
-        /// <summary>
-        /// 安定ソート用の比較（値が同じならキー順）
-        /// </summary>
-        /// <param name="comp">値の比較</param>
-        public static Comparison<KeyValuePair<int, T>> StableComparison<T>(Comparison<T> comp)
-        {
-            // Ties on the value fall back to the key, so keys holding original positions turn an
-            // unstable sort such as List.Sort into a stable one. Equal keys still tie.
-            return (x, y) =>
-            {
-                int ret = comp(x.Value, y.Value);
-                if (ret == 0) ret = x.Key.CompareTo(y.Key);
-                return ret;
-            };
-        }
-
 
 
         /// <summary>
@@ -74,7 +59,7 @@ namespace PMDEditor
         /// </summary>
         /// <param name="boneIx">処理対象のボーンインデックスリスト</param>
         /// <param name="parent">親に表ボーン/裏ボーン 親を表ボーン＆裏ボーンは子に</param>
-        public void Create_TB_Bone(int[] boneIx, bool parent)
+        public static void Create_TB_Bone(Pmx pmx, int[] boneIx, bool parent)
         {
             // Source bones are resolved up front, so later inserts cannot shift the indices in
             // boneIx.
@@ -142,7 +127,7 @@ namespace PMDEditor
         /// </summary>        
         /// <param name="boneIx">ixTableに登録するボーンインデックスリスト</param>
         /// <param name="cpTable">左右変換のペアリストキー順上から(key:Left/value:Right)</param>
-        public void Create_LRSymBoneList(int[] boneIx, Dictionary<int, int> ixTable, Dictionary<int, int> cpTable)
+        public static void Create_LRSymBoneList(Pmx pmx, int[] boneIx, Dictionary<int, int> ixTable, Dictionary<int, int> cpTable)
         {
             // Dictionary.Add throws on a duplicate index, including one already present in
             // ixTable.
@@ -205,7 +190,7 @@ namespace PMDEditor
         /// 付与ボーンの変更に合わせて操作用ボーンを作成
         /// </summary>
         /// <param name="boneIx">操作対象のボーンインデックスリスト</param>
-        public void Opr_Bone_ToAppend(int[] boneIx)
+        public static void Opr_Bone_ToAppend(Pmx pmx, int[] boneIx)
         {
             List<PmxBone> createBoneList = new List<PmxBone>();
             List<PmxBone> checkBoneList = new List<PmxBone>();
@@ -252,7 +237,7 @@ namespace PMDEditor
         /// <param name="bone">対象ボーン</param>
         /// <param name="ix">対象ボーンのインデックス</param>
         /// <returns></returns>
-        public bool Localization(PmxBone bone, int ix)
+        public static bool Localization(Pmx pmx, PmxBone bone, int ix)
         {
             Vector3 dirVec = Vector3.Zero;
             bool ret = false;
@@ -301,67 +286,6 @@ namespace PMDEditor
             }
             // True only when local axes were written and the LocalFrame flag set.
             return ret;
-        }
-
-
-
-        /// <summary>
-        /// 選択材質の結合
-        /// </summary>
-        /// <param name="joinList">選択材質リスト</param>
-        public void JoinMaterial(List<int> joinList)
-        {
-            int count = joinList.Count;
-            // Only joinList[0] is kept. Removal runs from the end, so joinList must be ascending
-            // for the remaining indices to stay valid.
-            for (int i = count - 1; i >= 1; i--) pmx.MaterialList.RemoveAt(joinList[i]);
-            return;
-        }
-
-        /// <summary>
-        /// 同一材質の結合
-        /// </summary>
-        /// <param name="col">色誤差</param>
-        public int JoinMaterialAll(float col)
-        {
-            int count = 0;
-            for (int i = 0; i < this.pmx.MaterialList.Count; i++)
-            {
-                // Each match is compared with material i, not with other matches. Colors compare
-                // within col, while all other fields must be equal.
-                List<int> SameMatList = new List<int>(pmx.MaterialList.Count);
-
-                PmxMaterial srcMat = pmx.MaterialList[i];
-                for (int j = i + 1; j < pmx.MaterialList.Count; j++)
-                {
-                    PmxMaterial mat = pmx.MaterialList[j];
-                    if (sameCol4(srcMat.Diffuse, mat.Diffuse, col)
-                        && sameCol3(srcMat.Specular, mat.Specular, col) && sameCol3(srcMat.Ambient, mat.Ambient, col)
-                        && srcMat.Power == mat.Power
-                        && srcMat.EdgeSize == mat.EdgeSize && sameCol4(srcMat.EdgeColor, mat.EdgeColor, col)
-                        && srcMat.Flags == mat.Flags
-                        && srcMat.Toon == mat.Toon && srcMat.Tex == mat.Tex && srcMat.Sphere == mat.Sphere
-                        && srcMat.Memo == mat.Memo)
-                    {
-                        SameMatList.Add(j);
-                        count++;
-                    }
-                }
-
-                for (int j = 0; j < SameMatList.Count; j++)
-                {
-                    PmxMaterial tMat = pmx.MaterialList[SameMatList[j]];
-                    srcMat.FaceList.AddRange(tMat.FaceList);
-                }
-                // SameMatList is ascending, so removing from the highest index down keeps the
-                // lower ones valid. Matches all lie after i, so i is not shifted.
-                for (int j = SameMatList.Count - 1; j >= 0; j--)
-                    pmx.MaterialList.RemoveAt(SameMatList[j]);
-
-            }
-            // Number of materials merged away: with five materials where 1 and 3 match 0, three
-            // remain and 2 is returned.
-            return count;
         }
     }
 }

@@ -7,7 +7,7 @@ using SlimDX;
 using SlimDX.Direct3D9;
 using PEPlugin.SDX;
 using PEPlugin.Pmx;
-using PMDEditor.SDXLib;
+using SDXLib;
 
 namespace PMDEditor
 {
@@ -56,14 +56,14 @@ namespace PMDEditor
 
 		public static Matrix DeviceProjectedMatrix
 		{
-			get { return jm; }
-			set { jm = value; }
+			get { return TransformMatrix; }
+			set { TransformMatrix = value; }
 		}
 
 		public static Viewport DeviceViewport
 		{
-			get { return jn; }
-			set { jn = value; }
+			get { return ScreenViewport; }
+			set { ScreenViewport = value; }
 		}
 
 		public static void BeginProjected(Device d)
@@ -905,7 +905,7 @@ namespace PMDEditor
 
 			//インデックス押し出しをしないモードで開始
 			//復元用に参照も更新して開始しておく
-			pmx.EditWithRefIndex(pmxe => CutFacesCore(pmxe, projPos, cutLineSt, cutLineEd, maskFaces, onlyFaced), PmxObjectIndexManager.ObjectType.Vertex);
+			pmx.EditWithRefIndex(pmxe => new EdgeCutSplit { pmx = pmxe, projPos = projPos, cutLineSt = cutLineSt, cutLineEd = cutLineEd, maskFaces = maskFaces, onlyFaced = onlyFaced }.Execute(pmxe), PmxObjectIndexManager.ObjectType.Vertex);
 
 			pmx.NormalizeFace((Dictionary<PmxVertex, int>)null);
 			pmx.ClearMaterialFace();

@@ -95,12 +95,12 @@ namespace PMDEditor
 			                     			b2.To_Offset.X = -b2.To_Offset.X;
 			                     		}
 			                     		
-			                     		b2.Name += p.Ex.CopyNamePostfix;
+			                     		b2.Name += "+";
 									// An English name that is present gets the same suffix as the
 									// main name. A missing one is built from the already-suffixed
 									// main name.
-									if (b2.Name2 != null) b2.Name2 = b2.Name2 + p.Ex.CopyNamePostfix;
-			                     		else b2.Name2 = b2.Name + p.Ex.CopyEnglishNamePostfix;
+									if (b2.NameE != null) b2.NameE = b2.NameE + "+";
+			                     		else b2.NameE = b2.Name + "+";
 			                     		
 			                     		p.BoneList.Add(b2);
 			                     	}
@@ -157,8 +157,8 @@ namespace PMDEditor
 			                     		PmxBone m = new PmxBone();
 			                     		
 			                     		m.Name = "中間_"+b.Name+"-"+p.BoneList[kv.Value].Name;
-			                     		m.Name2 = "middle_"+b.Name+"-"+p.BoneList[kv.Value].Name;
-			                     		m.Edge = b.Edge;
+			                     		m.NameE = "middle_"+b.Name+"-"+p.BoneList[kv.Value].Name;
+			                     		m.Level = b.Level;
 			                     		m.Parent = kv.Value;
 			                     		m.RefTo_Bone = b;
 									// The middle bone sits halfway between the parent and the
@@ -167,9 +167,9 @@ namespace PMDEditor
 									m.Position = (p.BoneList[m.Parent].Position + b.Position) / 2f;
 			                     		
 									m.SetFlag(PmxBone.BoneFlags.ToBone, true);
-									m.SetFlag(PmxBone.BoneFlags.Rotatable, true);
-									m.SetFlag(PmxBone.BoneFlags.Movable, true);
-									m.SetFlag(PmxBone.BoneFlags.Operationable, true);
+									m.SetFlag(PmxBone.BoneFlags.Rotation, true);
+									m.SetFlag(PmxBone.BoneFlags.Translation, true);
+									m.SetFlag(PmxBone.BoneFlags.Enable, true);
 			                     		
 			                     		p.BoneList.Add(m);
 			                     	}
@@ -189,6 +189,13 @@ namespace PMDEditor
 			                     	{
 			                     		ht.Add(boneIx[i], i);
 			                     	}
+			                     	// The nearest bone from r up its parents that is not one of the given
+			                     	// bones (null past the root).
+			                     	Func<PmxBone, Dictionary<int, int>, PmxBone> IterateCopyParent = (r, t) =>
+			                     	{
+			                     		while (r != null && t.ContainsKey(p.ObjectIndexManager.BoneIxTable[r])) r = r.RefParent;
+			                     		return r;
+			                     	};
 			                     	
 			                     	for (int i = 0; i < p.BoneList.Count; i++)
 			                     	{
@@ -197,17 +204,17 @@ namespace PMDEditor
 			                     		PmxBone rb = b.RefParent;
 			                     		if (rb != null)
 			                     		{
-			                     			int ridx = rb.Index;
+			                     			int ridx = p.ObjectIndexManager.BoneIxTable[rb];
 			                     			// Keeps a parent whose name marks it as an operation
 			                     			// bone. The next assignment uses RefParent again, so
 			                     			// the outcome depends on IterateCopyParent.
-			                     			if (!ht.ContainsKey(ridx) && pmx.BoneList[ridx].Name.StartsWith(PmxBone.OPBONE_HEADER))
+			                     			if (!ht.ContainsKey(ridx) && pmx.BoneList[ridx].Name.EndsWith("_op"))
 			                     			{
 			                     				b.Parent = ridx;
 			                     			}
 			                     		}
 			                     		
-			                     		b.Parent = IterateCopyParent(b.RefParent, ht).Index;
+			                     		b.RefParent = IterateCopyParent(b.RefParent, ht);
 			                     		b.RefAppendParent = IterateCopyParent(b.RefAppendParent, ht);
 			                     		b.RefTo_Bone = IterateCopyParent(b.RefTo_Bone, ht);
 			                     		
@@ -232,69 +239,12 @@ namespace PMDEditor
 		{
 			if (boneIx.Length <= 0) return 0;
 			
-			const float limit = 1f;
-			Func<PmxBone, int, bool> func = (b, ix) =>
-			{
-				// Average position of the vertices weighted to this bone, taken relative to the
-				// bone, is one of the two directions that define the plane.
-				Vector3 lnv = pmx.GetLinkedVertexPosition(ix).CalcAverage();
-				Vector3 lav = lnv - b.Position;
-				Vector3 pav = Vector3.Zero;
-				
-				bool ok = false;
-				
-				if (b.GetFlag(PmxBone.BoneFlags.ToBone) && IsInRange(pmx.BoneList, b.To_Bone) && b.To_Bone != ix)
-				{
-					Vector3 relative = pmx.BoneList[b.To_Bone].Position - b.Position;
-					pav = relative;
-					ok = true;
-				}
-				else
-				{
-					Vector3 to = b.To_Offset;
-					if (to.LengthSquared() > 0)
-					{
-						pav = to;
-						ok = true;
-					}
-				}
-				
-				// The cross product of the two normalised directions is zero when they are
-				// parallel, and then no local frame can be built.
-				if (ok && !Vector3.Cross(Vector3.Normalize(lav), Vector3.Normalize(pav)).Equals(Vector3.Zero))
-				{
-					// Both directions must be at least one unit long, because very short vectors
-					// give an unstable frame.
-					if (lav.Length() < limit || pav.Length() < limit) return false;
-					
-					Vector3 normalZ = pav;
-					
-					// X is perpendicular to both the bone direction (Z) and the vertex direction.
-					// Y completes the set, so the three axes are mutually perpendicular but not
-					// normalised.
-					Vector3 normalX = Vector3.Cross(pav, lav);
-					if (normalX.Equals(Vector3.Zero)) return false;
-					
-					Vector3 normalY = Vector3.Cross(normalZ, normalX);
-					
-					b.LocalVector_X = normalX;
-					b.LocalVector_Y = normalY;
-					b.LocalVector_Z = normalZ;
-					
-					b.SetFlag(PmxBone.BoneFlags.LocalFrame, true);
-					
-					return true;
-				}
-				
-				return false;
-			};
-			
 			int count = 0;
 			
 			for (int i = 0; i < boneIx.Length; i++)
 			{
 				int ix = boneIx[i];
-				if (IsInRange(pmx.BoneList, ix) && func(pmx.BoneList[ix], ix))
+				if (IsInRange(pmx.BoneList, ix) && Localization(pmx, pmx.BoneList[ix], ix))
 				{
 					count++;
 				}
@@ -524,19 +474,17 @@ namespace PMDEditor
 			                     		if (
 			                     			
 			                     			sameCol3(mat0.Ambient, mat1.Ambient, col)
-			                     			&& sameCol3(mat0.Diffuse, mat1.Diffuse, col) && sameCol3(mat0.Specular, mat1.Specular, col)
-			                     			&& mat0.Power == mat1.Power && sameCol4(mat0.Tex, mat1.Tex, col) && sameCol4(mat0.Toon, mat1.Toon, col)
-			                     			&& sameCol4(mat0.Sphere, mat1.Sphere, col) && mat0.SphereMode == mat1.SphereMode
-			                     			&& sameCol4(mat0.Edge, mat1.Edge, col) && mat0.EdgeSize == mat1.EdgeSize
-			                     			&& mat0.TexturePath == mat1.TexturePath && mat0.SpherePath == mat1.SpherePath && mat0.ToonPath == mat1.ToonPath
+			                     			&& sameCol4(mat0.Diffuse, mat1.Diffuse, col) && sameCol3(mat0.Specular, mat1.Specular, col)
+			                     			&& mat0.Power == mat1.Power
+			                     			&& mat0.SphereMode == mat1.SphereMode
+			                     			&& sameCol4(mat0.EdgeColor, mat1.EdgeColor, col) && mat0.EdgeSize == mat1.EdgeSize
+			                     			&& mat0.Tex == mat1.Tex && mat0.Sphere == mat1.Sphere && mat0.Toon == mat1.Toon
 			                     			
 			                     		)
 			                     		{
 			                     			joinCount++;
 			                     			mat0.FaceList.AddRange(mat1.FaceList);
 			                     			p.MaterialList.RemoveAt(i);
-			                     			// Faces are put back in order after each merge.
-			                     			p.SortFacesInOrder();
 			                     		}
 			                     	}
 			                     	

@@ -125,7 +125,7 @@ namespace PMDEditor
                 PmxEdgeInfo[] workEdges = PmxEdgeInfo.GetEdges(pmx, unitFaces);
 
                 //カットに該当するエッジの判定
-                Action<PmxEdgeInfo> up_edge = context.ajt;
+                Action<PmxEdgeInfo> up_edge = e => PmdProc.SetCutRateFromCutLine(e, projPos, context.v2ixTable, cutLineSt, cutLineEd);
 
                 //線分をまたぐエッジ以外を除外する(IsCrossの結果がマイナスならダメ)
                 List<PmxEdgeInfo> __wx = new List<PmxEdgeInfo>(workEdges.Length);

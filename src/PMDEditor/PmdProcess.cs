@@ -9,7 +9,6 @@ using PEPlugin.Pmd;
 using PEPlugin.Pmx;
 using PEPlugin.SDX;
 using PEPlugin.Vmd;
-using PEPlugin.Win32;
 using SlimDX;
 
 //pmdEditor本編ではFormが絡むのでアセンブリを分けます

@@ -7,7 +7,6 @@ using System.Collections;
 using PEPlugin;
 using PEPlugin.Pmd;
 using PEPlugin.Pmx;
-using PEPlugin.Sdx;
 
 namespace PMDEditor
 {
@@ -217,7 +216,7 @@ namespace PMDEditor
         /// <param name="type"></param>
         /// <param name="index"></param>
         /// <returns></returns>
-        public PmdUndoBuffer ConvertUndoBuffer(PmdUndoType type, int index)
+        public PmdUndoBuffer ConvertUndoBuffer(PmdUndoType type, int index = -1)
         {
             PmdUndoBuffer buf = new PmdUndoBuffer();
             buf.Type = type;

@@ -828,7 +828,7 @@ namespace PMDEditor
 
             dupliNames.Clear();
             // <名前, index>
-            Dictionary<string, int> nameTable4 = PmdProc.ListToTable<PmxJoint>(mp.JointList, ix => mp.JointList[ix].Name);
+            Dictionary<string, int> nameTable4 = PmdProc.ListToTable(mp.JointList, ix => mp.JointList[ix].Name);
             for (int i = 0; i < mp.JointList.Count; i++)
             {
                 PmxJoint jt = mp.JointList[i];

@@ -500,7 +500,7 @@ namespace PMDEditor
             for (int i = 0; i < ix.Length; i++) if (PmdProc.IsInRange(pmx.BoneList, ix[i]))
                 {
                     var bone = pmx.BoneList[ix[i]];
-                    PmxConvert.SetPmxBoneFromKind(bone, kind);
+                    PmxConvert.SetPmxBoneFromKind(bone, kind, bone.AppendParent, kind == PMD_Bone.KindType.RotateRatio ? (int)(bone.AppendRatio * 100f) : bone.AppendParent);
                     // This applies only when the new kind resolves to Twist and the bone points at
                     // a valid To_Bone.
                     if (PmxConvert.GetNearPmdBoneKind(bone) == PMD_Bone.KindType.Twist &&
