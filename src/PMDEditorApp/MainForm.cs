@@ -16,6 +16,7 @@ namespace PMDEditor
 		public SingleBufferedPictureBox View;
 		/// <summary>The current model.</summary>
 		public Pmx Pmx = new Pmx();
+		public D3DManager D3D;
 
 		/// <summary>
 		/// bootPmdFile: a model to open at the start, or "".
@@ -56,6 +57,21 @@ namespace PMDEditor
 			{
 				MessageBox.Show(path + Environment.NewLine + ex.Message, this.Text, MessageBoxButtons.OK, MessageBoxIcon.Error);
 			}
+		}
+
+		/// <summary>
+		/// The device is made on the view once the window has its handle.
+		/// </summary>
+		protected override void OnLoad(EventArgs e)
+		{
+			base.OnLoad(e);
+			this.D3D = new D3DManager(this.View);
+		}
+
+		protected override void OnFormClosed(FormClosedEventArgs e)
+		{
+			this.D3D.Dispose();
+			base.OnFormClosed(e);
 		}
 	}
 }

@@ -23,6 +23,14 @@ namespace SlimDX
 			m_length = length;
 		}
 
+		/// <summary>
+		/// Locks size bytes of data from offset; size 0 locks to the end.
+		/// </summary>
+		internal static DataStream Lock(byte[] data, int offset, int size)
+		{
+			return new DataStream(data, offset, size == 0 ? data.Length - offset : size);
+		}
+
 		public override bool CanRead
 		{
 			get { return true; }

@@ -252,6 +252,16 @@ namespace SlimDX
 			return r;
 		}
 
+		public static Matrix operator *(float s, Matrix m)
+		{
+			Matrix r;
+			r.M11 = m.M11 * s; r.M12 = m.M12 * s; r.M13 = m.M13 * s; r.M14 = m.M14 * s;
+			r.M21 = m.M21 * s; r.M22 = m.M22 * s; r.M23 = m.M23 * s; r.M24 = m.M24 * s;
+			r.M31 = m.M31 * s; r.M32 = m.M32 * s; r.M33 = m.M33 * s; r.M34 = m.M34 * s;
+			r.M41 = m.M41 * s; r.M42 = m.M42 * s; r.M43 = m.M43 * s; r.M44 = m.M44 * s;
+			return r;
+		}
+
 		public static Matrix operator +(Matrix a, Matrix b)
 		{
 			Matrix r;

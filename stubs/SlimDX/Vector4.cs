@@ -36,9 +36,19 @@ namespace SlimDX
 			return new Vector4(a.X + b.X, a.Y + b.Y, a.Z + b.Z, a.W + b.W);
 		}
 
+		public static Vector4 operator -(Vector4 a, Vector4 b)
+		{
+			return new Vector4(a.X - b.X, a.Y - b.Y, a.Z - b.Z, a.W - b.W);
+		}
+
 		public static Vector4 operator *(float s, Vector4 v)
 		{
 			return new Vector4(v.X * s, v.Y * s, v.Z * s, v.W * s);
+		}
+
+		public static Vector4 operator *(Vector4 v, float s)
+		{
+			return s * v;
 		}
 	}
 }
