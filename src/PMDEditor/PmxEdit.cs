@@ -1083,7 +1083,7 @@ namespace PMDEditor
 
             if (m != null)
             {
-                PmdUndoBuffer buf = m.ConvertUndoBuffer(PmdUndoType.RemapMorph);
+                PmdUndoBuffer buf = m.ConvertUndoBuffer(PmdUndoType.RemapBody);
                 PmdUndoBuffer buf2 = m.ConvertUndoBuffer(PmdUndoType.Body, ix1);
                 PmdUndoBuffer buf3 = m.ConvertUndoBuffer(PmdUndoType.Body, ix2);
                 m.SetUndo(m.CreateGroupBuffer(buf, buf2, buf3));

@@ -42,16 +42,18 @@ namespace PMDEditor
 		}
 
 		/// <summary>
-		/// Loads a .pmx file into the current model. A .pmd waits for PmxConvert, which does not
-		/// compile yet (README, "Out of the build"). A file that fails to load leaves the model as
-		/// it was.
+		/// Loads a .pmx file, or a .pmd file converted to PMX, as the current model. A file that
+		/// fails to load leaves the model as it was.
 		/// </summary>
 		public void OpenModel(string path)
 		{
 			try
 			{
-				if (Path.GetExtension(path).ToLower() == ".pmx")
+				string ext = Path.GetExtension(path).ToLower();
+				if (ext == PmdProc.Ext_Pmx)
 					this.Pmx.FromFile(path);
+				else if (ext == PmdProc.Ext_Pmd)
+					this.Pmx = PmxConvert.PmdToPmx(new MMD_Pmd(path));
 			}
 			catch (Exception ex)
 			{

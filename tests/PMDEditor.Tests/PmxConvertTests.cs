@@ -1,10 +1,9 @@
+using System.IO;
 using System.Linq;
 using Xunit;
 
 namespace PMDEditor.Tests
 {
-	// Waits for PmxConvert, which does not compile yet (README, "Out of the build"): this file is
-	// left out of the test project until then.
 	public partial class ModelFileTests
 	{
 		[Fact]
@@ -23,6 +22,21 @@ namespace PMDEditor.Tests
 			Assert.Equal(pmd.FaceList, back.FaceList);
 			Assert.Equal(pmd.MaterialList.Select(m => m.ToonNo), back.MaterialList.Select(m => m.ToonNo));
 			Assert.Equal(pmd.ToonNames.Select(t => t.Name), back.ToonNames.Select(t => t.Name));
+		}
+
+		[Fact]
+		public void StartOpensThePmdNamedOnItsCommandLineConvertedToPmx()
+		{
+			string path = Path.Combine(Path.GetTempPath(), "pmdeditor_boot.pmd");
+			var pmd = MakePmd();
+			pmd.ToFile(path);
+			using (var form = new MainForm(path))
+			{
+				Assert.Equal(pmd.Header.ModelName, form.Pmx.ModelInfo.ModelName);
+				Assert.Equal(pmd.VertexList.Count, form.Pmx.VertexList.Count);
+				Assert.Equal(pmd.BoneList.Select(b => b.Name), form.Pmx.BoneList.Take(pmd.BoneList.Count).Select(b => b.Name));
+			}
+			File.Delete(path);
 		}
 	}
 }
