@@ -237,7 +237,8 @@ namespace PMDEditor
 				Matrix[] ms = m_preLoadManager.GetPoseMatrix(frameIndex);
 				for (int i = 0; i < boneNum; i++)
 				{
-					m_transModel[i].TransformMatrix = ms[i];
+					m_transModel[i].BoneMatrix = ms[i];
+					m_transModel[i].ReParameter_FromBoneMatrix();
 				}
 			}
 			else

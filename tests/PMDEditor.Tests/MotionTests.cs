@@ -105,5 +105,123 @@ namespace PMDEditor.Tests
 			Assert.Equal(2, ss.Mode);
 			Assert.Equal(0.05f, ss.Distance);
 		}
+
+		static PmxBone Bone(string name, float y, int parent)
+		{
+			return new PmxBone { Name = name, Position = new Vector3(0, y, 0), Parent = parent };
+		}
+
+		[Fact]
+		public void BoneKeyedAtFrame30IsPosedAlongItsCurveAtFrame15()
+		{
+			var pmx = new Pmx();
+			pmx.BoneList.Add(Bone("腕", 0, -1));
+			pmx.BoneList.Add(Bone("ひじ", 1, 0));
+			var key = new VmdMotion { Name = "腕", FrameIndex = 30, Rotate = Quaternion.RotationAxis(new Vector3(0, 0, 1), (float)Math.PI / 2) };
+			// With x1 + x2 = 127 the curve's x is 1/2 at its middle, where y = 3/8 (y1 + y2) / 127 + 1/8:
+			// here 1/8, so halfway in time the arm has turned 90 / 8 degrees.
+			key.IPL.Rotate = Ipl(40, 0, 87, 0);
+			var vmd = new Vmd();
+			vmd.MotionList.Add(key);
+			double a = Math.PI / 2 / 8;
+
+			var motion = new VmdModelMotion(pmx);
+			// Keys read as played, then from the table SetVmd fills with PreLoad on.
+			foreach (bool preLoad in new[] { false, true })
+			{
+				motion.PreLoad = preLoad;
+				motion.SetVmd(vmd);
+				Assert.Equal(60, motion.LastFrame);
+				// Keys written at 30 frames a second play at 60: VMD frame 15 is frame 30.
+				motion.TransformBone(30);
+				Vector3 elbow = motion.TransformModel[1].GetTransformedBonePosition();
+				Assert.Equal(-Math.Sin(a), elbow.X, 4);
+				Assert.Equal(Math.Cos(a), elbow.Y, 4);
+				motion.TransformBone(60);
+				elbow = motion.TransformModel[1].GetTransformedBonePosition();
+				Assert.Equal(-1, elbow.X, 4);
+				Assert.Equal(0, elbow.Y, 4);
+			}
+		}
+
+		[Fact]
+		public void IKChainReachesItsTarget()
+		{
+			var pmx = new Pmx();
+			pmx.BoneList.Add(Bone("足", 2, -1));
+			pmx.BoneList.Add(Bone("ひざ", 1, 0));
+			pmx.BoneList.Add(Bone("足首", 0, 1));
+			var ik = Bone("足IK", 0, -1);
+			ik.SetFlag(PmxBone.BoneFlags.IK, true);
+			ik.IK.Target = 2;
+			ik.IK.LoopCount = 40;
+			ik.IK.Angle = 1;
+			ik.IK.LinkList.Add(new PmxIK.IKLink { Bone = 1 });
+			ik.IK.LinkList.Add(new PmxIK.IKLink { Bone = 0 });
+			pmx.BoneList.Add(ik);
+			var model = new TransformModel(pmx);
+
+			var goal = new Vector3(0.8f, 0.6f, 0.3f);
+			model[3].Translation = goal;
+			model.TransformBone();
+			Assert.True((model[2].GetTransformedBonePosition() - goal).Length() < 0.01f);
+			// The chain's bones keep their lengths.
+			Assert.Equal(1, (model[1].GetTransformedBonePosition() - model[0].GetTransformedBonePosition()).Length(), 4);
+
+			// A knee limited to turn about X alone: the root turns the leg toward the goal, the knee only bends.
+			ik.IK.LinkList[0].IsLimit = true;
+			ik.IK.LinkList[0].Low = new Vector3(-3, 0, 0);
+			ik.IK.LinkList[0].High = new Vector3(3, 0, 0);
+			model = new TransformModel(pmx);
+			goal = new Vector3(0.3f, 0.8f, 0.6f);
+			model[3].Translation = goal;
+			model.TransformBone();
+			Assert.True((model[2].GetTransformedBonePosition() - goal).Length() < 0.01f);
+			Quaternion knee = model[1].IKRotation;
+			Assert.Equal(0, knee.Y, 4);
+			Assert.Equal(0, knee.Z, 4);
+		}
+
+		[Fact]
+		public void VertexMorphKeyedAt1MovesTheVertexHalfwayMidway()
+		{
+			var pmx = new Pmx();
+			pmx.BoneList.Add(Bone("センター", 0, -1));
+			pmx.VertexList.Add(new PmxVertex { Position = new Vector3(1, 0, 0) });
+			var morph = new PmxMorph { Name = "あ", Kind = PmxMorph.OffsetKind.Vertex };
+			morph.OffsetList.Add(new PmxVertexMorph(0, new Vector3(0, 2, 0)));
+			pmx.MorphList.Add(morph);
+			var vmd = new Vmd();
+			vmd.SkinList.Add(new VmdSkin { Name = "あ", FrameIndex = 30, Value = 1 });
+
+			var motion = new VmdModelMotion(pmx);
+			motion.SetVmd(vmd);
+			motion.TransformMorph(30);
+			var moved = motion.GetSkinTransformedVertex(pmx.VertexList);
+			Assert.Equal(new Vector3(1, 1, 0), moved[0].Position);
+			Assert.Equal(new Vector3(1, 0, 0), pmx.VertexList[0].Position);
+		}
+
+		[Fact]
+		public void ReParameterFromLocalTakesTheAppendedTurnOutOfEachBone()
+		{
+			var pmx = new Pmx();
+			pmx.BoneList.Add(Bone("a", 0, -1));
+			var b = Bone("b", 1, -1);
+			b.SetFlag(PmxBone.BoneFlags.AppendRotation, true);
+			b.AppendParent = 0;
+			b.AppendRatio = 1;
+			pmx.BoneList.Add(b);
+			var model = new TransformModel(pmx);
+			Quaternion own = Quaternion.RotationAxis(new Vector3(1, 0, 0), 0.3f);
+			model[0].Rotation = Quaternion.RotationAxis(new Vector3(0, 0, 1), 0.5f);
+			model[1].Rotation = own;
+			model.TransformBone();
+
+			// b is evaluated before physics (OrderA); its own turn is what is left without a's.
+			model.ReParameter_FromLocal();
+			Quaternion r = model[1].Rotation;
+			Assert.Equal(1, Math.Abs(r.X * own.X + r.Y * own.Y + r.Z * own.Z + r.W * own.W), 4);
+		}
 	}
 }
