@@ -46,14 +46,13 @@ namespace PMDEditor
 
             cnt = m.OffsetList.Count;
             int idx;
-            PmxVertexMorph vo;
+            PmxBaseMorph vo;
             for (idx = 0; idx < cnt; idx++)
             {
-                // Both vertex and UV morphs pass the check above, but every offset is read as
-                // PmxVertexMorph, so a UV morph's offsets become null here.
-                vo = m.OffsetList[idx] as PmxVertexMorph;
-                if (dicVertex.ContainsKey(vo.Index)) m2.OffsetList.Add(new PmxVertexMorph(vo));
-                else m1.OffsetList.Add(new PmxVertexMorph(vo));
+                // Vertex and UV offsets alike are copied, split by their vertex index.
+                vo = m.OffsetList[idx];
+                if (dicVertex.ContainsKey(vo.Index)) m2.OffsetList.Add(vo.Clone());
+                else m1.OffsetList.Add(vo.Clone());
             }
             // When none of the given vertices occur in the morph, nothing is inserted and the list
             // is left unchanged.

@@ -475,8 +475,6 @@ namespace PMDEditor
             List<int> noToonMaterials = new List<int>();
             List<int> noSphereModeMaterials = new List<int>();
 
-            // This sum is stored here, but nothing in this method compares it with the face count
-            // or sets InvalidMaterialSumFace.
             this.MaterialSumFaceCount = 0;
 
 
@@ -529,6 +527,7 @@ namespace PMDEditor
             this.NonExistSphereTexMaterials = noSphereMaterials.ToArray();
             this.NonExistToonTexMaterials = noToonMaterials.ToArray();
             this.NoneSphereModeMaterials = noSphereModeMaterials.ToArray();
+            this.InvalidMaterialSumFace = this.MaterialSumFaceCount != mp.FaceList.Count;
 
 
             List<int> illegalOrderBones = new List<int>();

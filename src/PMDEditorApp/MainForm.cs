@@ -53,7 +53,10 @@ namespace PMDEditor
 				if (ext == PmdProc.Ext_Pmx)
 					this.Pmx.FromFile(path);
 				else if (ext == PmdProc.Ext_Pmd)
+				{
 					this.Pmx = PmxConvert.PmdToPmx(new MMD_Pmd(path));
+					this.Pmx.FilePath = path;
+				}
 			}
 			catch (Exception ex)
 			{

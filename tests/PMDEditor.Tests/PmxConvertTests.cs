@@ -33,6 +33,7 @@ namespace PMDEditor.Tests
 			using (var form = new MainForm(path))
 			{
 				Assert.Equal(pmd.Header.ModelName, form.Pmx.ModelInfo.ModelName);
+				Assert.Equal(path, form.Pmx.FilePath);
 				Assert.Equal(pmd.VertexList.Count, form.Pmx.VertexList.Count);
 				Assert.Equal(pmd.BoneList.Select(b => b.Name), form.Pmx.BoneList.Take(pmd.BoneList.Count).Select(b => b.Name));
 			}

@@ -1,9 +1,11 @@
+using System.Linq;
+using SlimDX;
 using Xunit;
 
 namespace PMDEditor.Tests
 {
 	/// <summary>
-	/// Edits through PmxEdit with undo (jobs J7, J13).
+	/// Edits of the model through PmdProc and PmxEdit, with undo (jobs J7, J11, J13).
 	/// </summary>
 	[Collection("Lib")]
 	public class PmxEditTests
@@ -25,6 +27,23 @@ namespace PMDEditor.Tests
 			Assert.Equal("A", pmx.BodyList[0].Name);
 			Assert.Equal(0, pmx.JointList[0].BodyA);
 			Assert.Equal(1, pmx.JointList[0].BodyB);
+		}
+
+		[Fact]
+		public void SplittingAUVMorphByVerticesMovesTheirOffsetsToANewMorph()
+		{
+			var pmx = new Pmx();
+			var morph = new PmxMorph { Name = "uv", Kind = PmxMorph.OffsetKind.UV };
+			for (int i = 0; i < 3; i++)
+				morph.OffsetList.Add(new PmxUVMorph { Index = i, Offset = new Vector4(i, 0, 0, 0) });
+			pmx.MorphList.Add(morph);
+
+			Assert.True(PmdProc.SplitMorphFromVertex(pmx, 0, new[] { 1 }));
+			Assert.Equal(2, pmx.MorphList.Count);
+			Assert.Equal(new[] { 0, 2 }, pmx.MorphList[0].OffsetList.Select(o => o.Index));
+			var moved = Assert.IsType<PmxUVMorph>(pmx.MorphList[1].OffsetList.Single());
+			Assert.Equal(1, moved.Index);
+			Assert.Equal(1f, moved.Offset.X);
 		}
 	}
 }
