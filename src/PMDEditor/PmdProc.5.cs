@@ -134,23 +134,9 @@ namespace PMDEditor
 			
 			pmx.EditWithRefIndex((Pmx p) =>
 			                     {
-			                     	for (int i = 0; i < p.BoneList.Count; i++)
-			                     	{
-			                     		PmxBone b = p.BoneList[i];
-			                     		
-			                     		int j;
-			                     		if (cpTable.TryGetValue(i, out j))
-			                     		{
-			                     			// Re-parents the child to the index the next new
-			                     			// middle bone will get, so the middle bone ends up
-			                     			// between the child and its parent. This relies on the
-			                     			// new bones being appended in the same order as
-			                     			// cpTable.
-			                     			p.BoneList[j].Parent = p.BoneList.Count;
-			                     		}
-			                     	}
-			                     	
-			                     	foreach (var kv in ixTable)
+			                     	// Each child gets a new middle bone as its parent, between the child
+			                     	// and its old parent (the bones are linked by their Ref fields).
+			                     	foreach (var kv in cpTable)
 			                     	{
 			                     		PmxBone b = p.BoneList[kv.Key];
 			                     		
@@ -160,7 +146,9 @@ namespace PMDEditor
 			                     		m.NameE = "middle_"+b.Name+"-"+p.BoneList[kv.Value].Name;
 			                     		m.Level = b.Level;
 			                     		m.Parent = kv.Value;
+			                     		m.RefParent = p.BoneList[kv.Value];
 			                     		m.RefTo_Bone = b;
+			                     		b.RefParent = m;
 									// The middle bone sits halfway between the parent and the
 									// child; for parent (0,10,0) and child (0,14,0) it is placed
 									// at (0,12,0).

@@ -5,7 +5,7 @@ using Xunit;
 namespace PMDEditor.Tests
 {
 	/// <summary>
-	/// Edits of the model through PmdProc and PmxEdit, with undo (jobs J7, J11, J13).
+	/// Edits of the model through PmdProc and PmxEdit, with undo (jobs J7, J10, J11, J13).
 	/// </summary>
 	[Collection("Lib")]
 	public class PmxEditTests
@@ -44,6 +44,23 @@ namespace PMDEditor.Tests
 			var moved = Assert.IsType<PmxUVMorph>(pmx.MorphList[1].OffsetList.Single());
 			Assert.Equal(1, moved.Index);
 			Assert.Equal(1f, moved.Offset.X);
+		}
+
+		[Fact]
+		public void AMiddleBoneGoesBetweenASelectedBoneAndItsSelectedParent()
+		{
+			var pmx = new Pmx();
+			pmx.BoneList.Add(new PmxBone { Name = "a", Position = new Vector3(0, 10, 0) });
+			pmx.BoneList.Add(new PmxBone { Name = "b", Position = new Vector3(0, 14, 0), Parent = 0 });
+
+			PmdProc.CreateMiddleBone(pmx, new[] { 0, 1 });
+			Assert.Equal(3, pmx.BoneList.Count);
+			var middle = pmx.BoneList[2];
+			Assert.Equal("中間_b-a", middle.Name);
+			Assert.Equal(0, middle.Parent);
+			Assert.Equal(1, middle.To_Bone);
+			Assert.Equal(12f, middle.Position.Y);
+			Assert.Equal(2, pmx.BoneList[1].Parent);
 		}
 	}
 }
