@@ -1,6 +1,6 @@
 // Stand-in for SlimDX (Direct3D 9): the frame hierarchy of a skinned .x file (frames, mesh
-// containers, skin info), filled through an IAllocateHierarchy. Loading it is not done yet:
-// Frame.LoadHierarchyFromX throws NotSupportedException.
+// containers, skin info), filled through an IAllocateHierarchy; the file is read in XFile.cs.
+// Animations are not read: the animation controller comes back null.
 using System;
 
 namespace SlimDX.Direct3D9
@@ -32,7 +32,8 @@ namespace SlimDX.Direct3D9
 
 		public static Frame LoadHierarchyFromX(Device device, string fileName, MeshFlags options, IAllocateHierarchy allocator, ILoadUserData userDataLoader, out AnimationController animationController)
 		{
-			throw new NotSupportedException("The SlimDX stand-in does not read or write .x files yet.");
+			animationController = null;
+			return Mesh.LoadHierarchy(device, fileName, options, allocator);
 		}
 	}
 

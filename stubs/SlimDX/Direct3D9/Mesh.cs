@@ -1,18 +1,15 @@
-// Stand-in for SlimDX (Direct3D 9): meshes and the frame hierarchy of .x files. A mesh keeps its
-// vertices, indices, face attributes and materials in memory; attribute sorting, cloning to another
-// vertex format and the D3DX shapes (box, sphere, cylinder, torus) work as in D3DX. Text meshes come
-// back empty (no glyph outlines). Reading and writing .x files is not done yet: those members throw
-// NotSupportedException.
+// Stand-in for SlimDX (Direct3D 9): meshes. A mesh keeps its vertices, indices, face attributes and
+// materials in memory; attribute sorting, cloning to another vertex format, normals from the faces and
+// the D3DX shapes (box, sphere, cylinder, torus) work as in D3DX. Text meshes come back empty (no glyph
+// outlines). Reading and writing .x files is in XFile.cs.
 using System;
 using System.Collections.Generic;
 using System.Linq;
 
 namespace SlimDX.Direct3D9
 {
-	public class Mesh : ComObject
+	public partial class Mesh : ComObject
 	{
-		const string XFileMessage = "The SlimDX stand-in does not read or write .x files yet.";
-
 		byte[] m_attributes;
 		ExtendedMaterial[] m_materials;
 		AttributeRange[] m_attributeTable = new AttributeRange[0];
@@ -54,6 +51,39 @@ namespace SlimDX.Direct3D9
 		static int Stride(VertexFormat fvf)
 		{
 			return FormatParts.Where(p => (fvf & p.Key) != 0).Sum(p => p.Value);
+		}
+
+		/// <summary>
+		/// Where a part of the vertex format starts in a vertex.
+		/// </summary>
+		int PartOffset(VertexFormat part)
+		{
+			return Stride(VertexFormat & FormatParts.TakeWhile(p => p.Key != part).Aggregate(VertexFormat.None, (f, p) => f | p.Key));
+		}
+
+		/// <summary>
+		/// One part (position, normal, texture coordinates) of every vertex.
+		/// </summary>
+		T[] ReadPart<T>(VertexFormat part) where T : struct
+		{
+			DataStream s = VertexBuffer.Lock(0, 0, LockFlags.ReadOnly);
+			T[] values = new T[VertexCount];
+			for (int v = 0; v < VertexCount; v++)
+			{
+				s.Position = v * Stride(VertexFormat) + PartOffset(part);
+				values[v] = s.ReadRange<T>(1)[0];
+			}
+			return values;
+		}
+
+		void WritePart<T>(VertexFormat part, T[] values) where T : struct
+		{
+			DataStream s = VertexBuffer.Lock(0, 0, LockFlags.None);
+			for (int v = 0; v < VertexCount; v++)
+			{
+				s.Position = v * Stride(VertexFormat) + PartOffset(part);
+				s.Write(values[v]);
+			}
 		}
 
 		public ExtendedMaterial[] GetMaterials()
@@ -159,23 +189,28 @@ namespace SlimDX.Direct3D9
 			return m;
 		}
 
+		/// <summary>
+		/// Each vertex's normal is the sum of the normals of the faces that use it, each as long as its
+		/// face is large, made one long. A face turns clockwise seen from its front.
+		/// </summary>
 		public void ComputeNormals()
 		{
-			throw new NotSupportedException(XFileMessage);
+			Vector3[] pos = ReadPart<Vector3>(VertexFormat.Position);
+			Vector3[] nor = new Vector3[VertexCount];
+			int[] ix = ReadIndices();
+			for (int f = 0; f < ix.Length; f += 3)
+			{
+				Vector3 n = Vector3.Cross(pos[ix[f + 1]] - pos[ix[f]], pos[ix[f + 2]] - pos[ix[f]]);
+				for (int k = 0; k < 3; k++)
+				{
+					nor[ix[f + k]] += n;
+				}
+			}
+			WritePart(VertexFormat.Normal, nor.Select(Vector3.Normalize).ToArray());
 		}
 
 		public void DrawSubset(int subset)
 		{
-		}
-
-		public static Mesh FromFile(Device device, string fileName, MeshFlags options)
-		{
-			throw new NotSupportedException(XFileMessage);
-		}
-
-		public static void ToXFile(Mesh mesh, string fileName, XFileFormat format)
-		{
-			throw new NotSupportedException(XFileMessage);
 		}
 
 		/// <summary>
