@@ -5,6 +5,9 @@ namespace PEPlugin
     /// </summary>
     public interface IPEVector2
     {
+        float X { get; set; }
+
+        float Y { get; set; }
     }
 
     /// <summary>
@@ -18,6 +21,12 @@ namespace PEPlugin
         float Y { get; set; }
 
         float Z { get; set; }
+
+        float R { get; set; }
+
+        float G { get; set; }
+
+        float B { get; set; }
     }
 
     /// <summary>
@@ -25,6 +34,13 @@ namespace PEPlugin
     /// </summary>
     public interface IPEVector4
     {
+        float R { get; set; }
+
+        float G { get; set; }
+
+        float B { get; set; }
+
+        float A { get; set; }
     }
 
     /// <summary>

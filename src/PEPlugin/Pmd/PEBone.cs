@@ -131,14 +131,14 @@ namespace PEPlugin.Pmd
                 // The kind is passed along with the current To_Bone and IK parent so the
                 // conversion can keep them; the cached IK parent is then derived again from the
                 // new fields.
-                PmxConvert.SetPmxBoneFromKind(this, value, To_Bone, (this as IPEBone).IKParent);
+                PmxConvert.SetPmxBoneFromKind(this, (PMD_Bone.KindType)value, To_Bone, (this as IPEBone).IKParent);
                 InitIKParent();
             }
             get
             {
                 // PMX bones have no exact PMD kind, so this returns the closest match computed
                 // from the flags.
-                return PmxConvert.GetNearPmdBoneKind(this);
+                return (BoneKind)PmxConvert.GetNearPmdBoneKind(this);
             }
         }
         public int m_ikParent;

@@ -105,7 +105,7 @@ namespace PEPlugin.Pmd
         /// <inheritdoc />
         string IPEFrameBone.Name { get { return ((IPXNode)this).Name; } set { ((IPXNode)this).Name = value; } }
         /// <inheritdoc />
-        string IPEFrameBone.NameE { get { return ((IPXNode)this).Name; } set { ((IPXNode)this).Name = value; } }
+        string IPEFrameBone.NameE { get { return ((IPXNode)this).NameE; } set { ((IPXNode)this).NameE = value; } }
         /// <inheritdoc />
         IList<int> IPEFrameBone.Bones { get { return this.m_elList; } }
         #endregion

@@ -273,7 +273,7 @@ namespace PEPlugin.Pmd
             }
 
             // ボーン
-            PMDEditor.Pmx.UpdateBoneIKKind(px.BoneList);
+            PMDEditor.Pmx.UpdateBoneIKKind(px.PXBone.ConvertAll(b => (PMDEditor.PmxBone)b));
             m_bone = new List<IPEBone>(px.PXBone.Count);
             m_IK = new List<IPEIK>();
             for (int i = 0; i < px.PXBone.Count; i++)
@@ -392,7 +392,7 @@ namespace PEPlugin.Pmd
                     pmx.VertexList.Capacity = Vertex.Count;
                     for (int i = 0; i < Vertex.Count; i++)
                     {
-                        (Vertex[i] as PEPlugin.Pmx.PXVertex).ConvertToBase();
+                        (Vertex[i] as PEPlugin.Pmx.PXVertex).ConvertToBase(null);
                         pmx.VertexList.Add(Vertex[i] as PEVertex);
                     }
                 }
@@ -405,7 +405,7 @@ namespace PEPlugin.Pmd
                         // never grows or shrinks the PMX list.
                         if (PMDEditor.PmdProc.IsInRange(pmx.VertexList, vx) && PMDEditor.PmdProc.IsInRange(Vertex, vx))
                         {
-                            (Vertex[vx] as PEPlugin.Pmx.PXVertex).ConvertToBase();
+                            (Vertex[vx] as PEPlugin.Pmx.PXVertex).ConvertToBase(null);
                             pmx.VertexList[vx] = Vertex[vx] as PEVertex;
                         }
                     }
@@ -496,7 +496,7 @@ namespace PEPlugin.Pmd
                     pmx.BoneList.Capacity = Bone.Count;
                     for (int i = 0; i < Bone.Count; i++)
                     {
-                        (Bone[i] as PEPlugin.Pmx.PXBone).ConvertToBase();
+                        (Bone[i] as PEPlugin.Pmx.PXBone).ConvertToBase(null);
                         // Only in full mode does a bone moved by IK get its append parent set to
                         // the IK bone found during FromPXPmx. A partial update leaves AppendParent
                         // untouched.
@@ -511,7 +511,7 @@ namespace PEPlugin.Pmd
                         int bix = ix[i];
                         if (PMDEditor.PmdProc.IsInRange(pmx.BoneList, bix) && PMDEditor.PmdProc.IsInRange(Bone, bix))
                         {
-                            (Bone[bix] as PEPlugin.Pmx.PXBone).ConvertToBase();
+                            (Bone[bix] as PEPlugin.Pmx.PXBone).ConvertToBase(null);
                             pmx.BoneList[bix] = Bone[bix] as PEBone;
                         }
                     }
@@ -547,7 +547,7 @@ namespace PEPlugin.Pmd
                     pmx.MorphList.Capacity = Expression.Count;
                     for (int i = 0; i < Expression.Count; i++)
                     {
-                        (Expression[i] as PEPlugin.Pmx.PXMorph).ConvertToBase();
+                        (Expression[i] as PEPlugin.Pmx.PXMorph).ConvertToBase(null, null, null, null);
                         pmx.MorphList.Add(Expression[i] as PEExpression);
                     }
                 }
@@ -558,7 +558,7 @@ namespace PEPlugin.Pmd
                         int mix = ix[i];
                         if (PMDEditor.PmdProc.IsInRange(pmx.MorphList, mix) && PMDEditor.PmdProc.IsInRange(Expression, mix))
                         {
-                            (Expression[mix] as PEPlugin.Pmx.PXMorph).ConvertToBase();
+                            (Expression[mix] as PEPlugin.Pmx.PXMorph).ConvertToBase(null, null, null, null);
                             pmx.MorphList[mix] = Expression[mix] as PEExpression;
                         }
                     }
@@ -617,7 +617,7 @@ namespace PEPlugin.Pmd
                     if (pmx.ExpNode != null) { pmx.NodeList.Add(pmx.ExpNode); }
                     for (int i = 0; i < FrameBone.Count; i++)
                     {
-                        (FrameBone[i] as PXNode).ConvertToBase();
+                        (FrameBone[i] as PXNode).ConvertToBase(null, null);
                         pmx.NodeList.Add((FrameBone[i] as PEFrameNode).ToPmxNode(true));
                     }
                 }
@@ -632,7 +632,7 @@ namespace PEPlugin.Pmd
                                 && PMDEditor.PmdProc.IsInRange(FrameBone, nix)
                                 && pmx.NodeList[nix].SystemNode == false)
                         {
-                            (FrameBone[nix] as PXNode).ConvertToBase();
+                            (FrameBone[nix] as PXNode).ConvertToBase(null, null);
                             // The existing node is updated in place from a converted copy, so the
                             // PMX keeps its own node object.
                             pmx.NodeList[nix].FromPmxNode((FrameBone[nix] as PEFrameNode).ToPmxNode(true), false);
@@ -650,7 +650,7 @@ namespace PEPlugin.Pmd
                     pmx.BodyList.Capacity = Body.Count;
                     for (int i = 0; i < Body.Count; i++)
                     {
-                        (Body[i] as PXBody).ConvertToBase();
+                        (Body[i] as PXBody).ConvertToBase(null);
                         // In full mode the PMX shares the PEBody instances with this model.
                         pmx.BodyList.Add((Body[i] as PEBody));
                     }
@@ -662,7 +662,7 @@ namespace PEPlugin.Pmd
                         int bix = ix[i];
                         if (PMDEditor.PmdProc.IsInRange(pmx.BodyList, bix) && PMDEditor.PmdProc.IsInRange(Body, bix))
                         {
-                            (Body[bix] as PXBody).ConvertToBase();
+                            (Body[bix] as PXBody).ConvertToBase(null);
                             pmx.BodyList[bix] = (Body[bix] as PEBody);
                         }
                     }
@@ -678,7 +678,7 @@ namespace PEPlugin.Pmd
                     pmx.JointList.Capacity = Joint.Count;
                     for (int i = 0; i < Joint.Count; i++)
                     {
-                        (Joint[i] as PXJoint).ConvertToBase();
+                        (Joint[i] as PXJoint).ConvertToBase(null);
                         pmx.JointList.Add(Joint[i] as PEJoint);
                     }
                 }
@@ -689,7 +689,7 @@ namespace PEPlugin.Pmd
                         int jix = ix[i];
                         if (PMDEditor.PmdProc.IsInRange(pmx.JointList, jix) && PMDEditor.PmdProc.IsInRange(Joint, jix))
                         {
-                            (Joint[jix] as PXJoint).ConvertToBase();
+                            (Joint[jix] as PXJoint).ConvertToBase(null);
                             // In partial mode only existing slots are replaced. A joint index
                             // beyond either list is ignored.
                             pmx.JointList[jix] = Joint[jix] as PEJoint;

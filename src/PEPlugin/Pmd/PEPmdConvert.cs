@@ -118,7 +118,7 @@ namespace PEPlugin.Pmd
         /// Copies the header fields one by one. EnglishName takes the model-level EnglishFlag, not
         /// a value from the header.
         /// </summary>
-        public static void CopyToPEHeadrer(MMD_Pmd pmd, PEHeader h)
+        public static void CopyToPEHeadrer(MMD_Pmd pmd, IPEHeader h)
         {
             h.Version = pmd.Header.Version;
             h.ModelName = pmd.Header.ModelName;
@@ -129,10 +129,10 @@ namespace PEPlugin.Pmd
         }
 
         /// <summary>
-        /// Copies a vertex into the plugin form. UV maps X/Y to TextureUV.X/Y here, while
-        /// UpdatePmd_Vertex reads TextureUV.U/V on the way back.
+        /// Copies a vertex into the plugin form. UV maps X/Y to TextureUV.X/Y, as UpdatePmd_Vertex
+        /// reads them back.
         /// </summary>
-        public static void CopyToPEVertex(PMD_Vertex vertex, PEVertex v)
+        public static void CopyToPEVertex(PMD_Vertex vertex, IPEVertex v)
         {
             v.Position.X = vertex.Position.X;
             v.Position.Y = vertex.Position.Y;
@@ -156,7 +156,7 @@ namespace PEPlugin.Pmd
             v.NonEdgeFlag = vertex.NonEdgeFlag;
         }
 
-        public static void CopyToPEMaterial(PMD_Material material, PEMaterial m)
+        public static void CopyToPEMaterial(PMD_Material material, IPEMaterial m)
         {
             m.Name = material.Name;
 
@@ -183,13 +183,13 @@ namespace PEPlugin.Pmd
             m.SphereFileName = material.SphereFileName;
         }
 
-        public static void CopyToPEBone(PMD_Bone bone, PEBone b)
+        public static void CopyToPEBone(PMD_Bone bone, IPEBone b)
         {
             b.Name = bone.Name;
             b.NameE = bone.NameE;
             b.Parent = bone.Parent;
             b.To = bone.To;
-            b.Kind = bone.Kind;
+            b.Kind = (BoneKind)bone.Kind;
             // The plugin's IKParent and the editor's IKNum hold the same value; only the member
             // names differ.
             b.IKParent = bone.IKNum;
@@ -198,7 +198,7 @@ namespace PEPlugin.Pmd
             b.Position.Z = bone.Position.Z;
         }
 
-        public static void CopyToPEIK(PMD_IK ik, PEIK k)
+        public static void CopyToPEIK(PMD_IK ik, IPEIK k)
         {
             k.IK = ik.IK;
             k.Target = ik.Target;
@@ -212,7 +212,7 @@ namespace PEPlugin.Pmd
                 k.Links.Add(ik.LinkList[i]);
         }
 
-        public static void CopyToPEExpression(PMD_Skin skin, PEExpression e)
+        public static void CopyToPEExpression(PMD_Skin skin, IPEExpression e)
         {
             e.Name = skin.Name;
             e.NameE = skin.NameE;
@@ -224,7 +224,7 @@ namespace PEPlugin.Pmd
             for (int i = 0; i < count; i++)
             {
                 PMD_Skin.SkinVertex skinVertex = skin.VertexList[i];
-                PEExpressionOffset offset = new PEExpressionOffset();
+                IPEExpressionOffset offset = new PEExpressionOffset();
                 offset.Index = skinVertex.Index;
                 offset.Offset.X = skinVertex.Offset.X;
                 offset.Offset.Y = skinVertex.Offset.Y;
@@ -233,7 +233,7 @@ namespace PEPlugin.Pmd
             }
         }
 
-        public static void CopyToPEFrameBone(PMD_FrameWindow.FrameNode node, PEFrameNode f)
+        public static void CopyToPEFrameBone(PMD_FrameWindow.FrameNode node, IPEFrameBone f)
         {
             f.Name = node.Name;
             f.NameE = node.NameE;
@@ -243,10 +243,10 @@ namespace PEPlugin.Pmd
                 f.Bones.Add(node.BoneList[i]);
         }
 
-        public static void CopyToPEBody(PMD_Body body, PEBody b)
+        public static void CopyToPEBody(PMD_Body body, IPEBody b)
         {
             b.Name = body.Name;
-            b.Mode = body.Mode;
+            b.Mode = (BodyMode)body.Mode;
             b.Bone = body.Bone;
             b.Group = body.Group;
             // Pass groups are copied only up to the shorter array; the target's remaining entries
@@ -254,7 +254,7 @@ namespace PEPlugin.Pmd
             int count = Math.Min(b.PassGroup.Length, body.PassGroup.Length);
             for (int i = 0; i < count; i++)
                 b.PassGroup[i] = body.PassGroup[i];
-            b.BoxKind = body.BoxType;
+            b.BoxKind = (BodyBoxKind)body.BoxType;
             b.BoxSize.X = body.BoxSize.X;
             b.BoxSize.Y = body.BoxSize.Y;
             b.BoxSize.Z = body.BoxSize.Z;
@@ -271,7 +271,7 @@ namespace PEPlugin.Pmd
             b.Friction = body.Friction;
         }
 
-        public static void CopyToPEJoint(PMD_Joint joint, PEJoint j)
+        public static void CopyToPEJoint(PMD_Joint joint, IPEJoint j)
         {
             j.Name = joint.Name;
             j.BodyA = joint.BodyA;
@@ -477,7 +477,7 @@ namespace PEPlugin.Pmd
             }
         }
 
-        public static void UpdatePmd_Headrer(PEHeader h, MMD_Pmd pmd)
+        public static void UpdatePmd_Headrer(IPEHeader h, MMD_Pmd pmd)
         {
             pmd.Header.Version = h.Version;
             pmd.Header.ModelName = h.ModelName;
@@ -487,7 +487,7 @@ namespace PEPlugin.Pmd
             pmd.EnglishFlag = h.EnglishName;
         }
 
-        public static void UpdatePmd_Vertex(PEVertex v, PMD_Vertex vertex)
+        public static void UpdatePmd_Vertex(IPEVertex v, PMD_Vertex vertex)
         {
             vertex.Position.X = v.Position.X;
             vertex.Position.Y = v.Position.Y;
@@ -497,10 +497,8 @@ namespace PEPlugin.Pmd
             vertex.Normal.Y = v.Normal.Y;
             vertex.Normal.Z = v.Normal.Z;
 
-            // Reads U/V where CopyToPEVertex wrote X/Y. Both forms must stay the same two
-            // components, or UVs will not survive a round trip.
-            vertex.UV.X = v.TextureUV.U;
-            vertex.UV.Y = v.TextureUV.V;
+            vertex.UV.X = v.TextureUV.X;
+            vertex.UV.Y = v.TextureUV.Y;
 
             vertex.Bone[0] = v.Bone1;
             vertex.Bone[1] = v.Bone2;
@@ -508,7 +506,7 @@ namespace PEPlugin.Pmd
             vertex.NonEdgeFlag = v.NonEdgeFlag;
         }
 
-        public static void UpdatePmd_Material(PEMaterial m, PMD_Material material)
+        public static void UpdatePmd_Material(IPEMaterial m, PMD_Material material)
         {
             material.Name = m.Name;
 
@@ -536,20 +534,20 @@ namespace PEPlugin.Pmd
             material.SphereMode = PMD_Material.GetSphereMode(material.SphereFileName);
         }
 
-        public static void UpdatePmd_Bone(PEBone b, PMD_Bone bone)
+        public static void UpdatePmd_Bone(IPEBone b, PMD_Bone bone)
         {
             bone.Name = b.Name;
             bone.NameE = b.NameE;
             bone.Parent = b.Parent;
             bone.To = b.To;
-            bone.Kind = b.Kind;
+            bone.Kind = (PMD_Bone.KindType)b.Kind;
             bone.IKNum = b.IKParent;
             bone.Position.X = b.Position.X;
             bone.Position.Y = b.Position.Y;
             bone.Position.Z = b.Position.Z;
         }
 
-        public static void UpdatePmd_IK(PEIK k, PMD_IK ik)
+        public static void UpdatePmd_IK(IPEIK k, PMD_IK ik)
         {
             ik.IK = k.IK;
             ik.Target = k.Target;
@@ -563,7 +561,7 @@ namespace PEPlugin.Pmd
                 ik.LinkList.Add(k.Links[i]);
         }
 
-        public static void UpdatePmd_Expression(PEExpression e, PMD_Skin skin)
+        public static void UpdatePmd_Expression(IPEExpression e, PMD_Skin skin)
         {
             skin.Name = e.Name;
             skin.NameE = e.NameE;
@@ -575,7 +573,7 @@ namespace PEPlugin.Pmd
             for (int i = 0; i < count; i++)
             {
                 PMD_Skin.SkinVertex offset = new PMD_Skin.SkinVertex();
-                PEExpressionOffset pe_offset = (PEExpressionOffset)e.Offsets[i];
+                IPEExpressionOffset pe_offset = (PEExpressionOffset)e.Offsets[i];
                 offset.Index = pe_offset.Index;
                 offset.Offset.X = pe_offset.Offset.X;
                 offset.Offset.Y = pe_offset.Offset.Y;
@@ -584,7 +582,7 @@ namespace PEPlugin.Pmd
             }
         }
 
-        public static void UpdatePmd_FrameBone(PEFrameNode f, PMD_FrameWindow.FrameNode node)
+        public static void UpdatePmd_FrameBone(IPEFrameBone f, PMD_FrameWindow.FrameNode node)
         {
             node.Name = f.Name;
             node.NameE = f.NameE;
@@ -596,16 +594,16 @@ namespace PEPlugin.Pmd
                 node.BoneList.Add(f.Bones[i]);
         }
 
-        public static void UpdatePmd_Body(PEBody b, PMD_Body body)
+        public static void UpdatePmd_Body(IPEBody b, PMD_Body body)
         {
             body.Name = b.Name;
-            body.Mode = b.Mode;
+            body.Mode = (PMD_Body.ModeType)b.Mode;
             body.Bone = b.Bone;
             body.Group = b.Group;
             int count = Math.Min(b.PassGroup.Length, body.PassGroup.Length);
             for (int i = 0; i < count; i++)
                 body.PassGroup[i] = b.PassGroup[i];
-            body.BoxType = b.BoxKind;
+            body.BoxType = (PMD_Body.BoxKind)b.BoxKind;
             body.BoxSize.X = b.BoxSize.X;
             body.BoxSize.Y = b.BoxSize.Y;
             body.BoxSize.Z = b.BoxSize.Z;
@@ -622,7 +620,7 @@ namespace PEPlugin.Pmd
             body.Friction = b.Friction;
         }
 
-        public static void UpdatePmd_Joint(PEJoint j, PMD_Joint joint)
+        public static void UpdatePmd_Joint(IPEJoint j, PMD_Joint joint)
         {
             joint.Name = j.Name;
             joint.BodyA = j.BodyA;

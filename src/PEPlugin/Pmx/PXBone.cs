@@ -156,7 +156,7 @@ namespace PEPlugin.Pmx
         bool IPXBone.IsLocalFrame { get { return GetFlag(BoneFlags.LocalFrame); } set { SetFlag(BoneFlags.LocalFrame, value); } }
         bool IPXBone.IsAfterPhysics { get { return GetFlag(BoneFlags.AfterPhysics); } set { SetFlag(BoneFlags.AfterPhysics, value); } }
         bool IPXBone.IsExternal { get { return GetFlag(BoneFlags.ExtParent); } set { SetFlag(BoneFlags.ExtParent, value); } }
-        void IPXBone.SetPMDBoneKind(BoneKind kind) { PMDEditor.PmxConvert.SetPmxBoneFromKind(this, kind); }
+        void IPXBone.SetPMDBoneKind(BoneKind kind) { PMDEditor.PmxConvert.SetPmxBoneFromKind(this, (PMDEditor.PMD_Bone.KindType)kind, AppendParent, kind == BoneKind.Appendant ? AppendParent : (int)(AppendRatio * 100)); }
         int IPXBone.Level { get { return Level; } set { Level = value; } }
         /// <summary>
         /// 付加回転

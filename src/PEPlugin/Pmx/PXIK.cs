@@ -42,7 +42,7 @@ namespace PEPlugin.Pmx
         {
             // The target reference is shared with the source, while the link list is cloned item
             // by item.
-            Target = ik.Target;
+            (this as IPXIK).Target = (ik as IPXIK).Target;
             PXLinkList = PMDEditor.PmdProc.CloneList<IPXIKLink>(ik.PXLinkList);
         }
 

@@ -106,7 +106,7 @@ namespace PEPlugin.Pmx
         float IPXMaterial.EdgeSize{ get { return base.EdgeSize; } set { base.EdgeSize = value; } }
         string IPXMaterial.Tex { get { return base.Tex; } set { base.Tex = value; } }
         string IPXMaterial.Sphere { get { return base.Sphere; } set { base.Sphere = value; } }
-        SphereType IPXMaterial.SphereMode { get { return base.SphereMode; } set { base.SphereMode = value; } }
+        SphereType IPXMaterial.SphereMode { get { return (SphereType)base.SphereMode; } set { base.SphereMode = (SphereModeType)value; } }
         string IPXMaterial.Toon { get { return base.Toon; } set { base.Toon = value; } }
         string IPXMaterial.Memo { get { return base.Memo; } set { base.Memo = value; } }
         /// <summary>

@@ -246,7 +246,7 @@ namespace PEPlugin.Pmx
         string IPXMorph.Name { get { return Name; } set { Name = value; } }
         string IPXMorph.NameE { get { return NameE; } set { NameE = value; } }
         int IPXMorph.Panel { get { return Panel; } set { Panel = value; } }
-        MorphKind IPXMorph.Kind { get { return Kind; } set { Kind = value; } }
+        MorphKind IPXMorph.Kind { get { return (MorphKind)Kind; } set { Kind = (OffsetKind)value; } }
         bool IPXMorph.IsVertex { get { return (this as IPXMorph).Kind == MorphKind.Vertex; } }
         bool IPXMorph.IsBone { get { return (this as IPXMorph).Kind == MorphKind.Bone; } }
         bool IPXMorph.IsMaterial { get { return (this as IPXMorph).Kind == MorphKind.Material; } }

@@ -66,7 +66,9 @@ namespace PEPlugin.Pmx
             : base((Pmx)pmx)
         {
             // テーブル
-            CreateRefIndexTable();
+            pmx.CreateRefIndexTable();
+            m_vxTable = pmx.m_vxTable; m_mtxTable = pmx.m_mtxTable; m_bxTable = pmx.m_bxTable;
+            m_mxTable = pmx.m_mxTable; m_bdxTable = pmx.m_bdxTable;
 
             PXHeader = pmx.PXHeader.Clone();
             PXModelInfo = pmx.PXModelInfo.Clone();
@@ -87,10 +89,10 @@ namespace PEPlugin.Pmx
 
                 // An unweighted slot whose reference is null or foreign is kept as is, because
                 // only keys found in the table are remapped.
-                if (m_bxTable.ContainsKey(vx.Bone1)) vx.Bone1 = PXBone[m_bxTable[vx.Bone1]];
-                if (m_bxTable.ContainsKey(vx.Bone2)) vx.Bone2 = PXBone[m_bxTable[vx.Bone2]];
-                if (m_bxTable.ContainsKey(vx.Bone3)) vx.Bone3 = PXBone[m_bxTable[vx.Bone3]];
-                if (m_bxTable.ContainsKey(vx.Bone4)) vx.Bone4 = PXBone[m_bxTable[vx.Bone4]];
+                if (vx.Bone1 != null && m_bxTable.ContainsKey(vx.Bone1)) vx.Bone1 = PXBone[m_bxTable[vx.Bone1]];
+                if (vx.Bone2 != null && m_bxTable.ContainsKey(vx.Bone2)) vx.Bone2 = PXBone[m_bxTable[vx.Bone2]];
+                if (vx.Bone3 != null && m_bxTable.ContainsKey(vx.Bone3)) vx.Bone3 = PXBone[m_bxTable[vx.Bone3]];
+                if (vx.Bone4 != null && m_bxTable.ContainsKey(vx.Bone4)) vx.Bone4 = PXBone[m_bxTable[vx.Bone4]];
             }
 
             // 材質
@@ -100,9 +102,9 @@ namespace PEPlugin.Pmx
                 for (int j = 0; j < mat.Faces.Count; j++)
                 {
                     IPXFace f = mat.Faces[j];
-                    if (m_vxTable.ContainsKey(f.Vertex1)) f.Vertex1 = PXVertex[m_vxTable[f.Vertex1]];
-                    if (m_vxTable.ContainsKey(f.Vertex2)) f.Vertex2 = PXVertex[m_vxTable[f.Vertex2]];
-                    if (m_vxTable.ContainsKey(f.Vertex3)) f.Vertex3 = PXVertex[m_vxTable[f.Vertex3]];
+                    if (f.Vertex1 != null && m_vxTable.ContainsKey(f.Vertex1)) f.Vertex1 = PXVertex[m_vxTable[f.Vertex1]];
+                    if (f.Vertex2 != null && m_vxTable.ContainsKey(f.Vertex2)) f.Vertex2 = PXVertex[m_vxTable[f.Vertex2]];
+                    if (f.Vertex3 != null && m_vxTable.ContainsKey(f.Vertex3)) f.Vertex3 = PXVertex[m_vxTable[f.Vertex3]];
                 }
             }
 
@@ -110,20 +112,20 @@ namespace PEPlugin.Pmx
             for (int i = 0; i < PXBone.Count; i++)
             {
                 IPXBone bone = PXBone[i];
-                if (m_bxTable.ContainsKey(bone.Parent)) bone.Parent = PXBone[m_bxTable[bone.Parent]];
-                if (m_bxTable.ContainsKey(bone.ToBone)) bone.ToBone = PXBone[m_bxTable[bone.ToBone]];
+                if (bone.Parent != null && m_bxTable.ContainsKey(bone.Parent)) bone.Parent = PXBone[m_bxTable[bone.Parent]];
+                if (bone.ToBone != null && m_bxTable.ContainsKey(bone.ToBone)) bone.ToBone = PXBone[m_bxTable[bone.ToBone]];
 
-                if (m_bxTable.ContainsKey(bone.AppendParent)) bone.AppendParent = PXBone[m_bxTable[bone.AppendParent]];
+                if (bone.AppendParent != null && m_bxTable.ContainsKey(bone.AppendParent)) bone.AppendParent = PXBone[m_bxTable[bone.AppendParent]];
 
 
                 // The IK block is remapped for every bone, not only IK bones, so bone.IK is
                 // expected to be non-null on each bone.
                 IPXIK ik = bone.IK;
-                if (m_bxTable.ContainsKey(ik.Target)) ik.Target = PXBone[m_bxTable[ik.Target]];
+                if (ik.Target != null && m_bxTable.ContainsKey(ik.Target)) ik.Target = PXBone[m_bxTable[ik.Target]];
                 for (int j = 0; j < ik.Links.Count; j++)
                 {
                     IPXIKLink l = ik.Links[j];
-                    if (m_bxTable.ContainsKey(l.Bone)) l.Bone = PXBone[m_bxTable[l.Bone]];
+                    if (l.Bone != null && m_bxTable.ContainsKey(l.Bone)) l.Bone = PXBone[m_bxTable[l.Bone]];
                 }
             }
 
@@ -138,7 +140,7 @@ namespace PEPlugin.Pmx
                         // The cast assumes every offset of a group morph is a group offset. A
                         // mismatched offset yields null, and reading gp.Morph would then throw.
                         IPXGroupMorphOffset gp = mp.Offsets[j] as IPXGroupMorphOffset;
-                        if (m_mxTable.ContainsKey(gp.Morph)) gp.Morph = PXMorph[m_mxTable[gp.Morph]];
+                        if (gp.Morph != null && m_mxTable.ContainsKey(gp.Morph)) gp.Morph = PXMorph[m_mxTable[gp.Morph]];
                     }
                 }
                 else if (mp.IsVertex)
@@ -146,7 +148,7 @@ namespace PEPlugin.Pmx
                     for (int j = 0; j < mp.Offsets.Count; j++)
                     {
                         IPXVertexMorphOffset vo = mp.Offsets[j] as IPXVertexMorphOffset;
-                        if (m_vxTable.ContainsKey(vo.Vertex)) vo.Vertex = PXVertex[m_vxTable[vo.Vertex]];
+                        if (vo.Vertex != null && m_vxTable.ContainsKey(vo.Vertex)) vo.Vertex = PXVertex[m_vxTable[vo.Vertex]];
                     }
                 }
                 else if (mp.IsBone)
@@ -154,7 +156,7 @@ namespace PEPlugin.Pmx
                     for (int j = 0; j < mp.Offsets.Count; j++)
                     {
                         IPXBoneMorphOffset bo = mp.Offsets[j] as IPXBoneMorphOffset;
-                        if (m_bxTable.ContainsKey(bo.Bone)) bo.Bone = PXBone[m_bxTable[bo.Bone]];
+                        if (bo.Bone != null && m_bxTable.ContainsKey(bo.Bone)) bo.Bone = PXBone[m_bxTable[bo.Bone]];
                     }
                 }
                 else if (mp.IsMaterial)
@@ -162,7 +164,7 @@ namespace PEPlugin.Pmx
                     for (int j = 0; j < mp.Offsets.Count; j++)
                     {
                         IPXMaterialMorphOffset mo = mp.Offsets[j] as IPXMaterialMorphOffset;
-                        if (m_mtxTable.ContainsKey(mo.Material)) mo.Material = PXMaterial[m_mtxTable[mo.Material]];
+                        if (mo.Material != null && m_mtxTable.ContainsKey(mo.Material)) mo.Material = PXMaterial[m_mtxTable[mo.Material]];
                     }
                 }
                 else if (mp.IsUV)
@@ -170,7 +172,7 @@ namespace PEPlugin.Pmx
                     for (int j = 0; j < mp.Offsets.Count; j++)
                     {
                         IPXUVMorphOffset uo = mp.Offsets[j] as IPXUVMorphOffset;
-                        if (m_vxTable.ContainsKey(uo.Vertex)) uo.Vertex = PXVertex[m_vxTable[uo.Vertex]];
+                        if (uo.Vertex != null && m_vxTable.ContainsKey(uo.Vertex)) uo.Vertex = PXVertex[m_vxTable[uo.Vertex]];
                     }
                 }
             }
@@ -182,12 +184,12 @@ namespace PEPlugin.Pmx
                         if (node.Items[i].IsBone)
                         {
                             IPXBoneNodeItem ni = node.Items[i].BoneItem;
-                            if (m_bxTable.ContainsKey(ni.Bone)) ni.Bone = PXBone[m_bxTable[ni.Bone]];
+                            if (ni.Bone != null && m_bxTable.ContainsKey(ni.Bone)) ni.Bone = PXBone[m_bxTable[ni.Bone]];
                         }
                         else if (node.Items[i].IsMorph)
                         {
                             IPXMorphNodeItem nt = node.Items[i].MorphItem;
-                            if (m_mxTable.ContainsKey(nt.Morph)) nt.Morph = PXMorph[m_mxTable[nt.Morph]];
+                            if (nt.Morph != null && m_mxTable.ContainsKey(nt.Morph)) nt.Morph = PXMorph[m_mxTable[nt.Morph]];
                         }
                 };
             nodeCheck(PXRootNode);
@@ -198,15 +200,15 @@ namespace PEPlugin.Pmx
             for (int i = 0; i < PXBody.Count; i++)
             {
                 IPXBody bd = PXBody[i];
-                if (m_bxTable.ContainsKey(bd.Bone)) bd.Bone = PXBone[m_bxTable[bd.Bone]];
+                if (bd.Bone != null && m_bxTable.ContainsKey(bd.Bone)) bd.Bone = PXBone[m_bxTable[bd.Bone]];
             }
             
             // ジョイント
             for (int i = 0; i < PXJoint.Count; i++)
             {
                 IPXJoint jt = PXJoint[i];
-                if (m_bdxTable.ContainsKey(jt.BodyA)) jt.BodyA = PXBody[m_bdxTable[jt.BodyA]];
-                if (m_bdxTable.ContainsKey(jt.BodyB)) jt.BodyB = PXBody[m_bdxTable[jt.BodyB]];
+                if (jt.BodyA != null && m_bdxTable.ContainsKey(jt.BodyA)) jt.BodyA = PXBody[m_bdxTable[jt.BodyA]];
+                if (jt.BodyB != null && m_bdxTable.ContainsKey(jt.BodyB)) jt.BodyB = PXBody[m_bdxTable[jt.BodyB]];
             }
         }
 
@@ -358,6 +360,7 @@ namespace PEPlugin.Pmx
                 for (int i = 0; i < PXMaterial.Count; i++)
                 {
                     var mat = PXMaterial[i] as PXMaterial;
+                    mat.FaceCount = mat.PXFaces.Count * 3;
                     foreach (var face in mat.PXFaces)
                     {
                         if (m_vxTable.ContainsKey(face.Vertex1)) FaceList.Add(m_vxTable[face.Vertex1]);

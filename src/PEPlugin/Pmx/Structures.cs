@@ -109,7 +109,7 @@ namespace PEPlugin.Pmx
         /// <inheritdoc />
         string IPXBody.NameE { get { return this.NameE; } set { this.NameE = value; } }
         /// <inheritdoc />
-        BodyMode IPXBody.Mode { get { return this.Mode; } set { this.Mode = value; } }
+        BodyMode IPXBody.Mode { get { return (BodyMode)this.Mode; } set { this.Mode = (ModeType)value; } }
         /// <inheritdoc />
         IPXBone IPXBody.Bone { get { return this.mk; } set { this.mk = value; } }
         /// <inheritdoc />
@@ -117,7 +117,7 @@ namespace PEPlugin.Pmx
         /// <inheritdoc />
         bool[] IPXBody.PassGroup { get { return this.PassGroup; } }
         /// <inheritdoc />
-        BodyType IPXBody.BoxKind { get { return this.BoxType; } set { this.BoxType = value; } }
+        BodyType IPXBody.BoxKind { get { return (BodyType)this.BoxType; } set { this.BoxType = (BoxKind)value; } }
         /// <inheritdoc />
         V3 IPXBody.BoxSize { get { return this.mm; } set { this.mm = value; } }
         /// <inheritdoc />

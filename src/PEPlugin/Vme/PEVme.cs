@@ -130,7 +130,7 @@ namespace PEPlugin.Vme
         }
         public void InitiliazeTransform( Pmx.IPXPmx pmx )
         {
-            ( pmx as Pmx.PXPmx ).ConvertToBase( PEPlugin.Pmx.PmxUpdateObject.All, null, false );
+            ( pmx as Pmx.PXPmx ).ConvertToBase( PEPlugin.Pmx.PmxUpdateObject.All, new int[] { -1 }, false );
             Transform = new PMDEditor.TransformModel( pmx as Pmx.PXPmx );
         }
         public void UpdateTransform()

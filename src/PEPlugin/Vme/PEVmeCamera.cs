@@ -142,7 +142,7 @@ namespace PEPlugin.Vme
             FOV = new PEVmeSingleValueElement(m_parent);
             ((IPEVmeElement)FOV).Name = "FOV";
             // Gives the camera a 45 degree field of view at frame 0 with event ID 0.
-            FOV.V.Set(0, 45.0f, OpType.EqualTo, 0);
+            FOV.V.Set(0, 45.0f, (PEVmeSingleValueOperatorOpType)OpType.EqualTo, 0);
         }
 
         /// <summary>

@@ -36,7 +36,7 @@ namespace PEPlugin.Vme
             {
                 var reference = StateToProc(state);
                 var val = proc(state);
-                reference.Set(val, op);
+                reference.Set(val, (PEVmeDirectionOperatorOpType)op);
             }), id);
         }
 

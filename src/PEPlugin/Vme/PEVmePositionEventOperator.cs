@@ -30,7 +30,7 @@ namespace PEPlugin.Vme
             {
                 var reference = StateToProc(state);
                 var val = proc(state);
-                reference.Set(val, op);
+                reference.Set(val, (PEVmePositionOperatorOpType)op);
             }), id);
         }
 

@@ -55,7 +55,7 @@ namespace PEPlugin.Vme
                 var reference = StateToProc(state);
                 var val = proc(state);
                 // op decides how val combines with the current quaternion.
-                reference.Set(val, op);
+                reference.Set(val, (PEVmeQuaternionValueOperatorOpType)op);
             }), id);
         }
 
@@ -70,7 +70,7 @@ namespace PEPlugin.Vme
             {
                 var reference = StateToProc(state);
                 var val = proc(state);
-                reference.SetV(val, op);
+                reference.SetV(val, (PEVmeQuaternionValueOperatorOpType)op);
             }), id);
         }
 
@@ -85,7 +85,7 @@ namespace PEPlugin.Vme
             {
                 var reference = StateToProc(state);
                 var val = proc(state);
-                reference.SetA(val, op);
+                reference.SetA(val, (PEVmeQuaternionValueOperatorOpType)op);
             }), id);
         }
 

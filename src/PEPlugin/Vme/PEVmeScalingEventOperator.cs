@@ -46,7 +46,7 @@ namespace PEPlugin.Vme
                 // registered once acts on whatever that state points at.
                 var scale = (IPEVmeScale)this.StateToProc( state );
                 var vec = proc( state );
-                scale.SetGS( vec, op );
+                scale.SetGS( vec, (PEVmeScalingOperatorOpType)op );
             }, id );
         }
 

@@ -92,7 +92,7 @@ namespace PEPlugin.Vme
                 var p = proc(state);
                 // op is captured together with proc, so the operation chosen at scheduling time is
                 // the one applied later.
-                t.Set(p, op);
+                t.Set(p, (OpType)op);
             }), id);
         }
 
@@ -121,7 +121,7 @@ namespace PEPlugin.Vme
             {
                 var t = StateToProc(state);
                 var p = proc(state);
-                t.SetV(p, op);
+                t.SetV(p, (OpType)op);
             }), id);
         }
 
@@ -150,7 +150,7 @@ namespace PEPlugin.Vme
             {
                 var t = StateToProc(state);
                 var p = proc(state);
-                t.SetA(p, op);
+                t.SetA(p, (OpType)op);
             }), id);
         }
 

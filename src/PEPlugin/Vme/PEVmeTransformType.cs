@@ -6,6 +6,10 @@ namespace PEPlugin.Vme
         /// Self leaves the data as is; Transform goes through the transform path.
         /// </summary>
         Self,
-        Transform
+        Transform,
+        /// <summary>
+        /// The name the value classes test for "no transform": Self.
+        /// </summary>
+        None = Self,
     }
 }

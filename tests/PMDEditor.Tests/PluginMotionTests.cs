@@ -1,0 +1,91 @@
+using System;
+using System.IO;
+using System.Linq;
+using PEPlugin;
+using PEPlugin.Pmd;
+using PEPlugin.Pmx;
+using PEPlugin.Vmd;
+using PEPlugin.Vme;
+using SlimDX;
+using Xunit;
+
+namespace PMDEditor.Tests
+{
+	/// <summary>
+	/// The plugin API for motions (jobs J22, J23): VMD objects, bone poses, motion events.
+	/// </summary>
+	[Collection("Lib")]
+	public class PluginMotionTests
+	{
+		/// <summary>A PMD model as a plugin gets it: a chain of bones going up from the root.</summary>
+		static IPEPmd MakeModel(params string[] boneNames)
+		{
+			IPEPmd pmd = new PEPmd();
+			for (int i = 0; i < boneNames.Length; i++)
+			{
+				IPEBone bone = new PEBone();
+				bone.Name = boneNames[i];
+				bone.Parent = i - 1;
+				bone.Position.Y = i;
+				pmd.Bone.Add(bone);
+			}
+			return pmd;
+		}
+
+		[Fact]
+		public void PluginVmdLoadsAVmdAndSamplesABonePoseBetweenKeys()
+		{
+			var vmd = new Vmd { ModelName = "test" };
+			vmd.MotionList.Add(new VmdMotion { Name = "腕", FrameIndex = 0, Position = new Vector3(5, 5, 5), Rotate = Quaternion.Identity });
+			Quaternion turn = Quaternion.RotationAxis(Vector3.UnitY, (float)Math.PI / 2);
+			vmd.MotionList.Add(new VmdMotion { Name = "センター", FrameIndex = 10, Position = new Vector3(10, 0, -4), Rotate = turn });
+			vmd.MotionList.Add(new VmdMotion { Name = "センター", FrameIndex = 0, Position = Vector3.Zero, Rotate = Quaternion.Identity });
+			string path = Path.GetTempFileName();
+			File.WriteAllBytes(path, vmd.ToBytes());
+			var builder = new PEBuilder();
+			IPEVmd motion = builder.CreateVmd(MakeModel("センター", "腕"), path);
+			File.Delete(path);
+
+			Assert.Equal(3, motion.Bone.Count);
+			Assert.Equal(0, motion.GetBoneIndex("センター"));
+			var state = (PEVmdBonePoseState)builder.CreateVmdBonePoseState(motion, 0);
+			PEVmdBonePose pose = state.GetPose(5);
+			Assert.Equal(new Vector3(5, 0, -2), pose.T);
+			Quaternion half = Quaternion.RotationAxis(Vector3.UnitY, (float)Math.PI / 4);
+			Assert.Equal(half.Y, pose.R.Y, 4);
+			Assert.Equal(half.W, pose.R.W, 4);
+			Assert.Equal(11, state.ToPoseArray().Length);
+		}
+
+		[Theory]
+		[InlineData(false)]
+		[InlineData(true)]
+		public void VmeEventMovesABoneOverItsFramesAndBakesKeys(bool fromPmx)
+		{
+			IPEPmd pmd = MakeModel("センター", "腕");
+			var vme = (PEVme)new PEBuilder().CreateVme(pmd);
+			if (fromPmx) vme.InitFromPmx(new PXPmx(PmxConvert.PmdToPmx(((PEPmd)pmd).ToPmd())));
+			var arm = (PEVmeBone)vme.Bone[1];
+			// From frame 0 the arm moves 1 along X each frame; at frame 4 it is set back to 0.
+			arm.T.Set(0, Vector3.Zero);
+			((PEVmeVectorValueEventOperator)arm.T).SetV(0, new Vector3(1, 0, 0));
+			arm.T.Set(4, Vector3.Zero);
+			Quaternion turn = Quaternion.RotationAxis(Vector3.UnitZ, 0.5f);
+			arm.R.Set(2, turn);
+
+			vme.InitializeRun(0, 6, true);
+			while (!vme.IsRunFinish) vme.RunStep();
+			IPEVmeResult result = vme.Result;
+			var baked = (PEVmdClass)vme.Result.ToMotionVmd();
+
+			Assert.Equal(7, result.FrameCount);
+			Assert.Equal(new[] { 0f, 1, 2, 3, 0, 1, 2 }, Enumerable.Range(0, 7).Select(f => result.GetBoneResult(f, 1).T.X));
+			var keys = baked.Bone.Where(k => k.BoneIndex == 1).ToArray();
+			Assert.Equal(Enumerable.Range(0, 7), keys.Select(k => k.FrameIndex));
+			Assert.Equal(3f, keys[3].Translation.X);
+			Assert.Equal(turn.Z, keys[2].Rotation.Z, 5);
+			Assert.Equal(0f, keys[1].Rotation.Z);
+			Assert.Equal("腕", baked.GetBoneName(1));
+		}
+	}
+}
