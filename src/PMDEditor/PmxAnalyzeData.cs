@@ -481,10 +481,10 @@ namespace PMDEditor
             List<int> dupliNames = new List<int>();
             // <名前, index>
             Dictionary<string, int> nameTable = PmdProc.ListToTable(mp.MaterialList, ix => mp.MaterialList[ix].Name);
-            // Resource paths from materials are resolved against the model file's folder. A
-            // backslash is appended so a plain concatenation with a relative name forms a full
-            // path; a rooted texture name is not treated specially here.
-            string dir = System.IO.Path.GetDirectoryName(mp.FilePath) + @"\";
+            // Resource paths from materials are resolved against the model file's folder (none
+            // for a model with no file). A backslash is appended so a plain concatenation with a
+            // relative name forms a full path; a rooted texture name is not treated specially here.
+            string dir = (System.String.IsNullOrEmpty(mp.FilePath) ? "" : System.IO.Path.GetDirectoryName(mp.FilePath)) + @"\";
             for (int i = 0; i < mp.MaterialList.Count; i++)
             {
                 PmxMaterial mt = mp.MaterialList[i];

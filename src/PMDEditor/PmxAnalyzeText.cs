@@ -113,7 +113,7 @@ namespace PMDEditor
             sb.AppendLine("登録モーフ参照不正 : " + data.NullRefferNodeMorphs.Length + " | ... " + (data.NullRefferNodeMorphs.Length <= 0 ? "○ OK" : "× Bad! 以下の表示枠に含まれるモーフが正しくありません." + Environment.NewLine + dw(data.NullRefferNodeMorphs)));
             // Only a flag is reported here, so no count or indices are printed.
             sb.AppendLine("表情枠登録 : ... " + (!data.ContainBoneExpNode ? "○ OK" : "× Bad! 表情枠にボーンが登録されています."));
-            sb.AppendLine("システム枠状況 : ... " + (!data.ContainBoneExpNode ? "○ OK" : "× Bad! Root／表情枠設定は不正です."));
+            sb.AppendLine("システム枠状況 : ... " + (!data.IllegalSystemNode ? "○ OK" : "× Bad! Root／表情枠設定は不正です."));
             sb.AppendLine();
 
             sb.AppendLine("■剛体");

@@ -779,9 +779,8 @@ m_toObjectTable.Add( Joint, PmxObject.Joint );
 		{
 			if( split == null || split.Length < n + 1 ) return init;
 			int value = init;
-			// A missing column returns init. A column that is present but not a number returns 0,
-			// because TryParse writes 0 when it fails.
-			int.TryParse( split[n], out value );
+			// A missing column, or one that is not a number, returns init.
+			if( !int.TryParse( split[n], out value ) ) value = init;
 			return value;
 		}
 		public static string GetName( string[] split )
@@ -1002,7 +1001,7 @@ m_toObjectTable.Add( Joint, PmxObject.Joint );
 						int ix = -1;
 						// Column 2 is the face index. Columns 3 to 5 are the vertex indices that
 						// ToFace reads.
-						int.TryParse( item.Elements[2], out ix ); //[2]はIndex
+						if( !int.TryParse( item.Elements[2], out ix ) ) ix = -1; //[2]はIndex
 						if( ix >= 0 )
 						{
 							if( ix < count )
@@ -1829,9 +1828,10 @@ m_toObjectTable.Add( Joint, PmxObject.Joint );
 		public static int GetVertexIndex( string[] split )
 		{
 			int vx = -1;
-			// A line with no index column gives -1, and UpdateVertex skips it.
+			// A line with no index column, or one that is not a number, gives -1, and UpdateVertex
+			// skips it.
 			if( split.Length < 2 ) return vx;
-			int.TryParse( split[1], out vx );
+			if( !int.TryParse( split[1], out vx ) ) vx = -1;
 			return vx;
 		}
 		/// <summary>

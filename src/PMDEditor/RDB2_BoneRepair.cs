@@ -214,8 +214,7 @@ namespace PMDEditor
                 {
                     ofd.Filter = DlgFilter;
                     ofd.InitialDirectory = initialFolder;
-                    // If the dialog is cancelled, nothing is read, yet the method still returns
-                    // true.
+                    // If the dialog is cancelled, nothing is read and the method returns false.
                     if (ofd.ShowDialog() == DialogResult.OK)
                     {
                         //ファイルを読む
@@ -231,11 +230,12 @@ namespace PMDEditor
                             //ボーン名入れ替え
                             ReplaceBoneName(pmd.BoneList, boneNameList);
                         }
+                        // Reached only when no exception was thrown. Any parse or IO error is
+                        // swallowed and the method returns false, with the bones possibly half
+                        // renamed.
+                        returnValue = true;
                     }
                 }
-                // This is reached only when no exception was thrown. Any parse or IO error is
-                // swallowed and the method returns false, with the bones possibly half renamed.
-                returnValue = true;
             }
             catch
             {

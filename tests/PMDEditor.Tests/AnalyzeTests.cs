@@ -1,4 +1,5 @@
 using System.IO;
+using SlimDX;
 using Xunit;
 
 namespace PMDEditor.Tests
@@ -21,6 +22,38 @@ namespace PMDEditor.Tests
 
 			pmx.FaceList.AddRange(new[] { 2, 1, 0 });
 			Assert.Contains("材質の面総数と面数が合致しません", PmxAnalyzeText.InfoText(pmx));
+		}
+
+		[Fact]
+		public void ReportTellsOfAFaceOnAMissingVertexAndABoneThatIsItsOwnParent()
+		{
+			// A model with no file: a triangle in one material, one bone in the root frame.
+			var pmx = new Pmx();
+			pmx.ModelInfo.ModelName = "m";
+			pmx.ModelInfo.Comment = "c";
+			for (int i = 0; i < 3; i++)
+			{
+				var v = new PmxVertex { Position = new Vector3(i, i % 2, 0), Normal = new Vector3(0, 0, -1) };
+				v.Weight[0].Bone = 0;
+				v.Weight[0].Value = 1;
+				pmx.VertexList.Add(v);
+			}
+			pmx.FaceList.AddRange(new[] { 0, 1, 2 });
+			pmx.MaterialList.Add(new PmxMaterial { Name = "m", FaceCount = 3 });
+			pmx.BoneList.Add(new PmxBone { Name = "センター" });
+			pmx.RootNode.ElementList.Add(new PmxNode.NodeElement { ElementType = PmxNode.ElementType.Bone, Index = 0 });
+			Assert.DoesNotContain("×", PmxAnalyzeText.InfoText(pmx));
+
+			pmx.FaceList.AddRange(new[] { 0, 2, 5 });
+			pmx.MaterialList[0].FaceCount = 6;
+			pmx.BoneList[0].Parent = 0;
+			pmx.ExpNode = null;
+			string report = PmxAnalyzeText.InfoText(pmx);
+			Assert.Contains("不正参照頂点数 : 1 | ... × Bad!", report);
+			Assert.Contains("不正面数 : 1 | ... × Bad!", report);
+			Assert.Contains("循環参照 : 1 | ... × Bad!", report);
+			Assert.Contains("親参照不正 : 1 | ... × Bad!", report);
+			Assert.Contains("システム枠状況 : ... × Bad!", report);
 		}
 	}
 }

@@ -1,0 +1,53 @@
+using System.IO;
+using System.Text;
+using SlimDX;
+using Xunit;
+
+namespace PMDEditor.Tests
+{
+	/// <summary>
+	/// Text exchange (job J15): CSV, material text, block text; bone names from a .bon file (J17).
+	/// </summary>
+	public partial class ModelFileTests
+	{
+		[Fact]
+		public void CsvValueThatIsNoNumberReadsAsZeroAndALineWhoseIndexIsNoNumberIsSkipped()
+		{
+			var pmx = MakePmx(4);
+			string[] f = PmxTextConvert.VertexToText(pmx.VertexList[1], 1, pmx.BoneList).Split(',');
+			f[2] = "abc";
+			string badValue = string.Join(",", f);
+			f[1] = "x";
+			f[3] = "9";
+			string badIndex = string.Join(",", f);
+
+			PmxTextConvert.UpdateToPmx(pmx, new[] { badValue, badIndex }, PmxObject.Vertex);
+
+			Assert.Equal(4, pmx.VertexList.Count);
+			Assert.Equal(V(0, 0.5f, -1), pmx.VertexList[1].Position);
+			Assert.Equal(V(0, 0.5f, 0), pmx.VertexList[0].Position);
+		}
+
+		[Fact]
+		public void BonFileRenamesTheBonesItNamesAndLeavesTheOthers()
+		{
+			var pmx = new Pmx();
+			foreach (string name in new[] { "センター", "ReplacedName1", "ReplacedName2", "ReplacedName3" })
+				pmx.BoneList.Add(new PmxBone { Name = name });
+			string path = Path.Combine(Path.GetTempPath(), "pmdeditor_test.bon");
+			File.WriteAllLines(path, new[] { "NAMEPART_START", "0001 頭", "0003 首", "NAMEPART_END", "TREEPART_START", "1,3", "TREEPART_END" },
+				Encoding.GetEncoding("shift_jis"));
+
+			// RepairBone_RDB2 after its file dialog
+			using (var sr = new StreamReader(path, Encoding.GetEncoding("shift_jis")))
+			{
+				var names = RDB2_BoneRepair.ReadBoneData(sr);
+				RDB2_BoneRepair.ReadBoneTree(sr);
+				RDB2_BoneRepair.ReplaceBoneName(pmx.BoneList, names);
+			}
+			File.Delete(path);
+
+			Assert.Equal(new[] { "センター", "頭", "ReplacedName2", "首" }, pmx.BoneList.ConvertAll(b => b.Name));
+		}
+	}
+}
