@@ -18,9 +18,10 @@ namespace PMDEditor
 
 		/// <summary>
 		/// The values a material morph changes. Specular.W is the specular power; Tex, Sphere
-		/// and Toon tint those textures.
+		/// and Toon tint those textures. A value: an array of them (TransformMorphing) holds one
+		/// each, which Clear sets.
 		/// </summary>
-		public class MorphData
+		public struct MorphData
 		{
 			public Vector4 Diffuse;
 			public Vector4 Specular;
@@ -30,8 +31,6 @@ namespace PMDEditor
 			public Vector4 Tex;
 			public Vector4 Sphere;
 			public Vector4 Toon;
-
-			public MorphData() { }
 
 			public MorphData(MorphData d)
 			{
@@ -153,6 +152,7 @@ namespace PMDEditor
 			d.Tex = PmxStreamHelper.ReadVector4(s);
 			d.Sphere = PmxStreamHelper.ReadVector4(s);
 			d.Toon = PmxStreamHelper.ReadVector4(s);
+			this.Data = d;
 		}
 
 		public override void ToStreamEx(Stream s, PmxElementFormat f = null)

@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using System.Windows.Forms;
 
 namespace PMDEditor
@@ -14,20 +13,21 @@ namespace PMDEditor
 			// The library's own handshake: no library object is made before this.
 			PMDEditorLibClass.Unlock(LibKey);
 
-			// CheckBootParameter.GetBootParameter finds the model named on the command line, but it
-			// does not compile yet (it needs the Direct3D stand-in); until then the same rule is
-			// applied here: the last argument ending in .pmd or .pmx.
-			string bootPmdFile = "";
-			foreach (string a in Environment.GetCommandLineArgs())
-			{
-				string ext = Path.GetExtension(a.Trim()).ToLower();
-				if (ext == ".pmd" || ext == ".pmx")
-					bootPmdFile = a.Trim();
-			}
-
 			Application.EnableVisualStyles();
 			Application.SetCompatibleTextRenderingDefault(false);
-			Application.Run(new MainForm(bootPmdFile));
+			Application.Run(CreateMainForm());
+		}
+
+		/// <summary>
+		/// What the start reads: the boot switches and the files named (_data\_boot.txt and the
+		/// command line), the IK angle limits and the toon folder; then the main window.
+		/// </summary>
+		public static MainForm CreateMainForm()
+		{
+			string bootPmdFile = "", bootVmdFile = "";
+			DeviceInitializeParameter boot = CheckBootParameter.GetBootParameter(ref bootPmdFile, ref bootVmdFile);
+			PmxIKAngleLimit.LoadFromFile(CommonDataPath.IKLimitPath);
+			return new MainForm(boot, bootPmdFile, bootVmdFile, CheckBootParameter.GetToonPath());
 		}
 	}
 }

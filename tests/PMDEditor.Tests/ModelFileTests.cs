@@ -20,7 +20,7 @@ namespace PMDEditor.Tests
 		/// A PMX model with every kind of record the format has: the four deforms, shared and file
 		/// toons, each bone tail and option, the five morph kinds, frames, bodies and joints.
 		/// </summary>
-		static Pmx MakePmx(int vertexCount)
+		internal static Pmx MakePmx(int vertexCount)
 		{
 			var pmx = new Pmx();
 			pmx.ModelInfo.ModelName = "テスト";
@@ -196,7 +196,7 @@ namespace PMDEditor.Tests
 		/// A PMD model with English names, a texture and sphere, both toon kinds, the bone kinds
 		/// that PMX can express, an IK, morphs, frames, bodies and a joint.
 		/// </summary>
-		static MMD_Pmd MakePmd()
+		internal static MMD_Pmd MakePmd()
 		{
 			var pmd = new MMD_Pmd();
 			pmd.Header.ModelName = "テスト";
@@ -300,19 +300,6 @@ namespace PMDEditor.Tests
 			Assert.Same(loaded.NodeList[0], loaded.RootNode);
 			Assert.Same(loaded.NodeList[1], loaded.ExpNode);
 			Assert.Equal(PmxBone.IKKindType.Link, loaded.BoneList[2].IKKind);
-		}
-
-		[Fact]
-		public void StartOpensThePmxNamedOnItsCommandLineAsTheCurrentModel()
-		{
-			string path = Path.Combine(Path.GetTempPath(), "pmdeditor_boot.pmx");
-			MakePmx(4).ToFile(path);
-			using (var form = new MainForm(path))
-			{
-				Assert.Equal("テスト", form.Pmx.ModelInfo.ModelName);
-				Assert.Equal(4, form.Pmx.VertexList.Count);
-			}
-			File.Delete(path);
 		}
 
 		[Fact]
