@@ -10,7 +10,7 @@ namespace PMDEditor
 	/// <summary>
 	/// The main window: menu and view.
 	/// </summary>
-	public class MainForm : Form
+	public partial class MainForm : Form
 	{
 		public ExtMenuStrip MainMenu;
 		public ToolStripMenuItem FileMenu;
@@ -84,6 +84,7 @@ namespace PMDEditor
 			this.MainMenu.Items.AddRange(new ToolStripItem[] { this.FileMenu, this.MotionMenu, this.FrameBox });
 			this.Controls.Add(this.MainMenu);
 			this.MainMenuStrip = this.MainMenu;
+			InitializeToolMenu();
 
 			// Played at the motion's rate (VmdMotionFrameBase: 60 frames a second), from the start
 			// again after the last key.

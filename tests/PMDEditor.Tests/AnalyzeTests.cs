@@ -55,5 +55,28 @@ namespace PMDEditor.Tests
 			Assert.Contains("親参照不正 : 1 | ... × Bad!", report);
 			Assert.Contains("システム枠状況 : ... × Bad!", report);
 		}
+
+		[Fact]
+		public void WindowReportsAModelOpenedFromPmdWithThePmdReport()
+		{
+			string pmdPath = Path.Combine(Path.GetTempPath(), "pmdeditor_analyze.pmd");
+			string pmxPath = Path.ChangeExtension(pmdPath, ".pmx");
+			ModelFileTests.MakePmd().ToFile(pmdPath);
+			ModelFileTests.MakePmx(4).ToFile(pmxPath);
+			var pmd = MainFormTests.Start("PMDEditor.exe", pmdPath);
+			var pmx = MainFormTests.Start("PMDEditor.exe", pmxPath);
+			try
+			{
+				Assert.StartsWith("■全般", pmd.AnalyzeModel());
+				Assert.StartsWith("■システム", pmx.AnalyzeModel());
+			}
+			finally
+			{
+				pmd.Close();
+				pmx.Close();
+				File.Delete(pmdPath);
+				File.Delete(pmxPath);
+			}
+		}
 	}
 }

@@ -19,7 +19,7 @@ namespace PMDEditor.Tests
 		/// The window with the files of a command line, shown (the device and the renderer are
 		/// made on load). args[0] is the program, as in Environment.GetCommandLineArgs.
 		/// </summary>
-		static MainForm Start(params string[] args)
+		internal static MainForm Start(params string[] args)
 		{
 			string pmd = "", vmd = "";
 			var boot = CheckBootParameter.GetBootParameter(args, "", ref pmd, ref vmd);

@@ -11,6 +11,37 @@ namespace PMDEditor.Tests
 	public partial class ModelFileTests
 	{
 		[Fact]
+		public void CsvExportedFromTheWindowAndImportedIntoAnEmptyModelGivesTheSameModel()
+		{
+			var pmx = MakePmx(4);
+			// Not in the CSV form: a vertex's edge scale, the external-parent flag; a bone morph's
+			// rotation goes as angles in degrees.
+			foreach (var v in pmx.VertexList) v.EdgeScale = 1;
+			pmx.BoneList[2].SetFlag(PmxBone.BoneFlags.ExtParent, false);
+			((PmxBoneMorph)pmx.MorphList[2].OffsetList[0]).Rotaion = Quaternion.Identity;
+			string pmxPath = Path.Combine(Path.GetTempPath(), "pmdeditor_csv.pmx");
+			string csvPath = Path.Combine(Path.GetTempPath(), "pmdeditor_csv.csv");
+			pmx.ToFile(pmxPath);
+			var form = MainFormTests.Start("PMDEditor.exe", pmxPath);
+			var empty = MainFormTests.Start("PMDEditor.exe");
+			try
+			{
+				form.ExportCsv(csvPath);
+				empty.ImportCsv(csvPath);
+				// SDEF terms derived from R0, R1 are not worked out on import.
+				foreach (var v in form.Pmx.VertexList) v.RW0 = v.RW1 = Vector3.Zero;
+				AssertSameFields(form.Pmx, empty.Pmx, "csv");
+			}
+			finally
+			{
+				form.Close();
+				empty.Close();
+				File.Delete(pmxPath);
+				File.Delete(csvPath);
+			}
+		}
+
+		[Fact]
 		public void CsvValueThatIsNoNumberReadsAsZeroAndALineWhoseIndexIsNoNumberIsSkipped()
 		{
 			var pmx = MakePmx(4);
