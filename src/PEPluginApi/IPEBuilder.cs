@@ -1,3 +1,5 @@
+using PEPlugin.Pmx;
+
 namespace PEPlugin
 {
     /// <summary>
@@ -24,5 +26,6 @@ namespace PEPlugin
     /// </summary>
     public interface IPXPmxBuilder
     {
+        IPXVertex Vertex();
     }
 }

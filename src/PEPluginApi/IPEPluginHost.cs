@@ -1,3 +1,6 @@
+using PEPlugin.Pmd;
+using PEPlugin.Pmx;
+
 namespace PEPlugin
 {
     /// <summary>
@@ -5,6 +8,9 @@ namespace PEPlugin
     /// </summary>
     public interface IPEPluginHost
     {
+        IPEBuilder Builder { get; }
+
+        IPEConnector Connector { get; }
     }
 
     /// <summary>
@@ -12,6 +18,7 @@ namespace PEPlugin
     /// </summary>
     public interface IPERunArgs
     {
+        IPEPluginHost Host { get; }
     }
 
     /// <summary>
@@ -19,6 +26,9 @@ namespace PEPlugin
     /// </summary>
     public interface IPEConnector
     {
+        IPXPmxConnector Pmx { get; }
+
+        IPEPmdConnector Pmd { get; }
     }
 
     /// <summary>

@@ -163,9 +163,9 @@ namespace PMDEditor
 				if( info.SubFolderName == "" ) {
 					menus[i] = rootMenu;
 				}else{
-					// SubFolderName is split on backslashes with empty parts dropped, so
+					// SubFolderName is split on the path separator with empty parts dropped, so
 					// "a\\\\b\\" becomes the nested menus a then b.
-					string[] folders = info.SubFolderName.Split( new char[]{'\\'}, StringSplitOptions.RemoveEmptyEntries );
+					string[] folders = info.SubFolderName.Split( new char[]{ Path.DirectorySeparatorChar }, StringSplitOptions.RemoveEmptyEntries );
 
 					var parentMenu = rootMenu;
 					for( int j = 0; j < folders.Length; j++ ) {

@@ -85,6 +85,7 @@ namespace PMDEditor
 			this.Controls.Add(this.MainMenu);
 			this.MainMenuStrip = this.MainMenu;
 			InitializeToolMenu();
+			InitializePlugins();
 
 			// Played at the motion's rate (VmdMotionFrameBase: 60 frames a second), from the start
 			// again after the last key.

@@ -1,3 +1,4 @@
+using System.IO;
 using PMDEditor;
 using Xunit;
 
@@ -5,12 +6,15 @@ namespace PMDEditor.Tests
 {
 	/// <summary>
 	/// Unlocks the library once, as Program.Main does, before any test makes a library object.
+	/// The window finds plugins in an empty folder: the test runner's folder has no _plugin.
 	/// </summary>
 	public class LibFixture
 	{
 		public LibFixture()
 		{
 			PMDEditorLibClass.Unlock(Program.LibKey);
+			CommonDataPath.PluginFolder = Path.Combine(Path.GetTempPath(), "pmdeditor_no_plugins");
+			Directory.CreateDirectory(CommonDataPath.PluginFolder);
 		}
 	}
 

@@ -103,8 +103,8 @@ namespace PEPlugin.Info
                     // exeからの相対パスに置き換えたサブディレクトリ名
                     string subDirName = Path.GetDirectoryName(dllPath);
                     // The trailing-separator form is removed first, so that the bare folder name
-                    // that follows does not leave a leading backslash.
-                    subDirName = subDirName.Replace(pluginFolder + "\\", "");
+                    // that follows does not leave a leading separator.
+                    subDirName = subDirName.Replace(pluginFolder + Path.DirectorySeparatorChar, "");
                     subDirName = subDirName.Replace(pluginFolder, "");   // どうも押されている場合がある。　とりあえず力ずく
 
                     // GetTypes throws ReflectionTypeLoadException when dependencies are missing;
