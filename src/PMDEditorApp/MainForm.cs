@@ -120,14 +120,14 @@ namespace PMDEditor
 		{
 			using (dlg)
 			{
-				if (dlg.Filter == "") dlg.Filter = PmdProc.DlgFilter_PmxPmd;
+				if (dlg.Filter == "") dlg.Filter = PmdProc.DlgFilter_PmxPmdX;
 				if (dlg.ShowDialog(this) == DialogResult.OK) action(dlg.FileName);
 			}
 		}
 
 		/// <summary>
-		/// Loads a .pmx file, or a .pmd file converted to PMX, as the current model. A file that
-		/// fails to load leaves the model as it was.
+		/// Loads a .pmx file, or a .pmd or .x file converted to PMX, as the current model. A file
+		/// that fails to load leaves the model as it was.
 		/// </summary>
 		public void OpenModel(string path)
 		{
@@ -142,6 +142,16 @@ namespace PMDEditor
 					// Textures are found beside the model file.
 					this.Pmx.FilePath = path;
 				}
+				else if (ext == PmdProc.Ext_X)
+				{
+					// With bones and weights when the file has skin weights, else the mesh alone.
+					using (var x = new SkinXModel(this.D3D.Direct3DDevice))
+					{
+						if (!x.LoadXFile(path)) throw new InvalidDataException("Xファイルを読み込めません。");
+						this.Pmx = DXPmxConvert.FromSkinX(x);
+					}
+					this.Pmx.FilePath = path;
+				}
 				else
 					return;
 				UpdateModel();
@@ -153,7 +163,7 @@ namespace PMDEditor
 		}
 
 		/// <summary>
-		/// Writes the current model as .pmx, or as .pmd converted from it.
+		/// Writes the current model as .pmx, or as .pmd or .x converted from it.
 		/// </summary>
 		public void SaveModel(string path)
 		{
@@ -164,6 +174,8 @@ namespace PMDEditor
 					this.Pmx.ToFile(path);
 				else if (ext == PmdProc.Ext_Pmd)
 					PmxConvert.PmxToPmd(this.Pmx).ToFile(path);
+				else if (ext == PmdProc.Ext_X)
+					DXPmxConvert.SaveToXFile(this.D3D.Direct3DDevice, this.Pmx, path);
 			}
 			catch (Exception ex)
 			{

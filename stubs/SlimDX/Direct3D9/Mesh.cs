@@ -190,8 +190,8 @@ namespace SlimDX.Direct3D9
 		}
 
 		/// <summary>
-		/// Each vertex's normal is the sum of the normals of the faces that use it, each as long as its
-		/// face is large, made one long. A face turns clockwise seen from its front.
+		/// Each vertex's normal is the average of the normals of the faces that use it. A face turns
+		/// clockwise seen from its front.
 		/// </summary>
 		public void ComputeNormals()
 		{
@@ -200,7 +200,7 @@ namespace SlimDX.Direct3D9
 			int[] ix = ReadIndices();
 			for (int f = 0; f < ix.Length; f += 3)
 			{
-				Vector3 n = Vector3.Cross(pos[ix[f + 1]] - pos[ix[f]], pos[ix[f + 2]] - pos[ix[f]]);
+				Vector3 n = Vector3.Normalize(Vector3.Cross(pos[ix[f + 1]] - pos[ix[f]], pos[ix[f + 2]] - pos[ix[f]]));
 				for (int k = 0; k < 3; k++)
 				{
 					nor[ix[f + k]] += n;
