@@ -251,8 +251,9 @@ namespace PMDEditor
             for (int i = 0; i < jointCount; i++)
             {
                 PmxJoint joint = pmd.JointList[i];
-                // BodyA and BodyB are used as direct indices, so a joint pointing outside the body
-                // list throws here.
+                // A joint that does not join two bodies yet (as InsertJoint and AddBaseJoint make
+                // it) keeps 0.
+                if (!PmdProc.IsInRange(pmd.BodyList, joint.BodyA) || !PmdProc.IsInRange(pmd.BodyList, joint.BodyB)) continue;
                 PmxBody bodyA = pmd.BodyList[joint.BodyA];
                 PmxBody bodyB = pmd.BodyList[joint.BodyB];
 
