@@ -86,6 +86,7 @@ namespace PMDEditor
 			this.MainMenuStrip = this.MainMenu;
 			InitializeToolMenu();
 			InitializePlugins();
+			InitializeEditMenu(UpdateModel);
 
 			// Played at the motion's rate (VmdMotionFrameBase: 60 frames a second), from the start
 			// again after the last key.
@@ -154,6 +155,7 @@ namespace PMDEditor
 				}
 				else
 					return;
+				ResetEdit();
 				UpdateModel();
 			}
 			catch (Exception ex)
