@@ -389,6 +389,7 @@ namespace PMDEditor
             PmxMaterial newMaterial = new PmxMaterial(currentMaterial, false);
             currentMaterial.FaceCount = remainingFace.Count;
             newMaterial.FaceCount = splitedFace.Count;
+            MaterialIndexAdjust.AutoAdjustMaterialIndex(pmx, MaterialEditType.Add, materialIndex + 1);
             pmx.MaterialList.Insert(materialIndex + 1, newMaterial);
             return true;
         }

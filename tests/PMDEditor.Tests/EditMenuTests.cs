@@ -141,6 +141,20 @@ namespace PMDEditor.Tests
 		}
 
 		[Fact]
+		public void SplittingAMaterialKeepsTheMaterialMorphsOnTheMaterialsAfterIt()
+		{
+			var p = form.Pmx;
+			var morph = new PmxMorph { Name = "m", Kind = PmxMorph.OffsetKind.Material };
+			morph.OffsetList.Add(new PmxMaterialMorph { Index = 1 });
+			p.MorphList.Add(morph);
+
+			Click("SplitMaterial", Pick(Ix(0)), Pick(Ix(0, 2, 3)));
+			Assert.Equal(new[] { "材質0", "材質0", "材質1" }, p.MaterialList.Select(x => x.Name));
+			Assert.Equal(new[] { 0, 3, 3 }, p.MaterialList.Select(x => x.FaceCount));
+			Assert.Equal(2, ((PmxMaterialMorph)morph.OffsetList[0]).Index);
+		}
+
+		[Fact]
 		public void JoiningNearVerticesMergesThoseCloserThanTheDistance()
 		{
 			Click("JoinNearVertex", Pick(Ix(0, 1, 2, 3), "0.01"));
