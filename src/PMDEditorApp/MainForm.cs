@@ -15,6 +15,7 @@ namespace PMDEditor
 		public ExtMenuStrip MainMenu;
 		public ToolStripMenuItem FileMenu;
 		public ToolStripMenuItem MotionMenu;
+		public ToolStripMenuItem ViewMenu;
 		/// <summary>The frame the model is posed at; a number typed and Enter pose it there.</summary>
 		public ToolStripTextBox FrameBox;
 		public SingleBufferedPictureBox View;
@@ -72,6 +73,21 @@ namespace PMDEditor
 			this.MotionMenu.DropDownItems.Add(new ToolStripSeparator());
 			this.MotionMenu.DropDownItems.Add("ポーズコピー(&C)", null, (s, e) => CopyPose());
 			this.MotionMenu.DropDownItems.Add("ポーズ貼り付け(&V)", null, (s, e) => PastePose());
+			// The weight and UV views draw with the OnlyToon effect only (PmxModelEf.Draw).
+			this.ViewMenu = new ToolStripMenuItem("表示(&V)");
+			Item(this.ViewMenu, "DrawNormal", "通常", () => SetDrawMode(PmxModelEf.DrawModeType.Normal));
+			Item(this.ViewMenu, "DrawWeight", "ウェイト...", () =>
+			{
+				int[] bx = Ask(Items("ウェイト表示: ボーン (3つまで)", PmxIndexKind.Bone)).Selected;
+				this.ModelEf.SetWeightBone(At(bx, 0), At(bx, 1), At(bx, 2));
+				SetDrawMode(PmxModelEf.DrawModeType.Weight);
+			});
+			Item(this.ViewMenu, "DrawUV", "UV", () => SetDrawMode(PmxModelEf.DrawModeType.UV));
+			Item(this.ViewMenu, "DrawUVA", "追加UV...", () =>
+			{
+				this.ModelEf.UVAObject = (int)Ask(new EditInputDialog("追加UV表示").AddValue("追加UV (0から)", 0)).Value(0);
+				SetDrawMode(PmxModelEf.DrawModeType.UVA);
+			});
 			this.FrameBox = new ToolStripTextBox();
 			this.FrameBox.ToolTipText = "フレーム";
 			this.FrameBox.Text = "0";
@@ -81,7 +97,7 @@ namespace PMDEditor
 				int f;
 				if (e.KeyCode == Keys.Enter && int.TryParse(this.FrameBox.Text, out f)) SetFrame(f);
 			};
-			this.MainMenu.Items.AddRange(new ToolStripItem[] { this.FileMenu, this.MotionMenu, this.FrameBox });
+			this.MainMenu.Items.AddRange(new ToolStripItem[] { this.FileMenu, this.MotionMenu, this.ViewMenu, this.FrameBox });
 			this.Controls.Add(this.MainMenu);
 			this.MainMenuStrip = this.MainMenu;
 			InitializeToolMenu();
@@ -254,6 +270,12 @@ namespace PMDEditor
 				tm[i].ReParameter_LocalFromTransform();
 			}
 			this.Physics.FitBodyToBone(tm);
+		}
+
+		void SetDrawMode(PmxModelEf.DrawModeType mode)
+		{
+			this.ModelEf.DrawMode = mode;
+			this.D3D.Render();
 		}
 
 		/// <summary>

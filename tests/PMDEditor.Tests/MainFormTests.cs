@@ -187,5 +187,26 @@ namespace PMDEditor.Tests
 				File.Delete(vmdPath);
 			}
 		}
+
+		[Fact]
+		public void WeightViewHandsTheBonesPickedToTheRenderer()
+		{
+			var form = Start("PMDEditor.exe", "-s1");
+			try
+			{
+				form.Pmx.FromPmx(ModelFileTests.MakePmx(4));
+				form.UpdateModel();
+				form.AskInput = d => { d.Pick(1); return true; };
+				form.ViewMenu.DropDownItems["DrawWeight"].PerformClick();
+				Assert.Equal(PmxModelEf.DrawModeType.Weight, form.ModelEf.DrawMode);
+				var ef = form.ModelEf.m_efManager;
+				Assert.Equal(1f, ef.Effect.GetValue<float>(ef.WeightBone1));
+				Assert.Equal(-1f, ef.Effect.GetValue<float>(ef.WeightBone2));
+			}
+			finally
+			{
+				form.Close();
+			}
+		}
 	}
 }
