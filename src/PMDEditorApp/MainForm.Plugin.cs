@@ -87,14 +87,12 @@ namespace PMDEditor
 		}
 
 		/// <summary>
-		/// A plugin's model becomes the current model (copied into it), undone as one step; the
-		/// view is made anew for it.
+		/// A plugin's model becomes the current model (copied into it) as one edit: undone as one
+		/// step, the view made anew for it.
 		/// </summary>
 		void TakeModel(Pmx pmx)
 		{
-			this.UndoManager.SetUndo(PmdUndoType.All, -1);
-			PmxEdit.UpdateAll(this.Pmx, pmx);
-			UpdateModel();
+			EditModel(() => PmxEdit.UpdateAll(this.Pmx, pmx));
 		}
 
 		public IPEPMDViewConnector PMDView { get { return this; } }
