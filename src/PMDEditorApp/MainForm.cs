@@ -100,9 +100,9 @@ namespace PMDEditor
 			this.MainMenu.Items.AddRange(new ToolStripItem[] { this.FileMenu, this.MotionMenu, this.ViewMenu, this.FrameBox });
 			this.Controls.Add(this.MainMenu);
 			this.MainMenuStrip = this.MainMenu;
-			InitializeToolMenu();
 			InitializePlugins();
 			InitializeEditMenu(UpdateModel);
+			InitializeToolMenu();
 
 			// Played at the motion's rate (VmdMotionFrameBase: 60 frames a second), from the start
 			// again after the last key.

@@ -12,7 +12,7 @@ namespace PMDEditor.Tests
 	/// (jobs J7 to J14).
 	/// </summary>
 	[Collection("Lib")]
-	public class EditMenuTests : IDisposable
+	public partial class EditMenuTests : IDisposable
 	{
 		/// <summary>
 		/// Four vertices (the first two 0.005 apart), two materials of one face each, the bones

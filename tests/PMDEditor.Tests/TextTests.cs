@@ -1,4 +1,5 @@
 using System.IO;
+using System.Linq;
 using System.Text;
 using SlimDX;
 using Xunit;
@@ -79,6 +80,50 @@ namespace PMDEditor.Tests
 			File.Delete(path);
 
 			Assert.Equal(new[] { "センター", "頭", "ReplacedName2", "首" }, pmx.BoneList.ConvertAll(b => b.Name));
+		}
+	}
+
+	public partial class EditMenuTests
+	{
+		[Fact]
+		public void MaterialTextCopiedFromOneModelAndPastedIntoAnotherSetsItsColoursAndTextures()
+		{
+			var m = form.Pmx.MaterialList[1];
+			m.Diffuse = new Color4(0.75f, 0.5f, 0.25f, 1f);
+			m.Specular = new Color3(0.125f, 0.25f, 0.5f);
+			m.Power = 5;
+			m.Ambient = new Color3(0.5f, 0.25f, 0.125f);
+			m.Tex = "tex.png";
+			m.Sphere = "s.spa";
+			m.SphereMode = PmxMaterial.SphereModeType.Add;
+			m.Toon = "toon02.bmp";
+			Click("CopyMaterialText", Pick(Ix(1)));
+			form.Pmx.FromPmx(Model());
+			form.UpdateModel();
+
+			Click("PasteMaterialText", Pick(Ix(0)));
+
+			var p = form.Pmx.MaterialList[0];
+			Assert.Equal("材質1", p.Name);
+			Assert.Equal(new object[] { m.Diffuse, m.Specular, m.Power, m.Ambient }, new object[] { p.Diffuse, p.Specular, p.Power, p.Ambient });
+			Assert.Equal(new[] { "tex.png", "s.spa", "toon02.bmp" }, new[] { p.Tex, p.Sphere, p.Toon });
+			Assert.Equal(PmxMaterial.SphereModeType.Add, p.SphereMode);
+			Click("Undo");
+			Assert.Equal("材質0", form.Pmx.MaterialList[0].Name);
+		}
+
+		[Fact]
+		public void BoneTextPastedIntoAModelAddsTheBonesWithTheirParentsByName()
+		{
+			Click("CopyBoneText", Pick(Ix(1, 2)));
+			form.Pmx.BoneList.RemoveRange(1, 2);
+			form.UpdateModel();
+
+			Click("PasteBoneText");
+
+			Assert.Equal(new[] { "a", "b", "c" }, form.Pmx.BoneList.Select(b => b.Name));
+			Assert.Equal(new[] { -1, 0, 1 }, form.Pmx.BoneList.Select(b => b.Parent));
+			Assert.Equal(new Vector3(0, 14, 2), form.Pmx.BoneList[2].Position);
 		}
 	}
 }
