@@ -68,9 +68,10 @@ namespace SlimDX.Direct3D9
 		{
 			DataStream s = VertexBuffer.Lock(0, 0, LockFlags.ReadOnly);
 			T[] values = new T[VertexCount];
+			int stride = Stride(VertexFormat), offset = PartOffset(part);
 			for (int v = 0; v < VertexCount; v++)
 			{
-				s.Position = v * Stride(VertexFormat) + PartOffset(part);
+				s.Position = v * stride + offset;
 				values[v] = s.ReadRange<T>(1)[0];
 			}
 			return values;
@@ -79,9 +80,10 @@ namespace SlimDX.Direct3D9
 		void WritePart<T>(VertexFormat part, T[] values) where T : struct
 		{
 			DataStream s = VertexBuffer.Lock(0, 0, LockFlags.None);
+			int stride = Stride(VertexFormat), offset = PartOffset(part);
 			for (int v = 0; v < VertexCount; v++)
 			{
-				s.Position = v * Stride(VertexFormat) + PartOffset(part);
+				s.Position = v * stride + offset;
 				s.Write(values[v]);
 			}
 		}
@@ -168,19 +170,13 @@ namespace SlimDX.Direct3D9
 		{
 			Mesh m = new Mesh(device, FaceCount, VertexCount, options, fvf);
 			int srcStride = Stride(VertexFormat), dstStride = Stride(fvf);
-			int srcOffset = 0, dstOffset = 0;
-			foreach (KeyValuePair<VertexFormat, int> part in FormatParts)
+			foreach (KeyValuePair<VertexFormat, int> part in FormatParts.Where(p => (VertexFormat & fvf & p.Key) != 0))
 			{
-				bool inSrc = (VertexFormat & part.Key) != 0, inDst = (fvf & part.Key) != 0;
-				if (inSrc && inDst)
+				int srcOffset = PartOffset(part.Key), dstOffset = m.PartOffset(part.Key);
+				for (int v = 0; v < VertexCount; v++)
 				{
-					for (int v = 0; v < VertexCount; v++)
-					{
-						Buffer.BlockCopy(VertexBuffer.m_data, v * srcStride + srcOffset, m.VertexBuffer.m_data, v * dstStride + dstOffset, part.Value);
-					}
+					Buffer.BlockCopy(VertexBuffer.m_data, v * srcStride + srcOffset, m.VertexBuffer.m_data, v * dstStride + dstOffset, part.Value);
 				}
-				srcOffset += inSrc ? part.Value : 0;
-				dstOffset += inDst ? part.Value : 0;
 			}
 			m.WriteIndices(ReadIndices());
 			Buffer.BlockCopy(m_attributes, 0, m.m_attributes, 0, m_attributes.Length);
