@@ -110,16 +110,16 @@ namespace SlimDX.Direct3D9
 		public VertexFormat FVF;
 	}
 
-	public class VertexBuffer : ComObject
+	/// <summary>
+	/// The memory of a vertex or index buffer, which Lock hands out.
+	/// </summary>
+	public class Resource : ComObject
 	{
 		internal byte[] m_data;
 
-		public VertexBufferDescription Description { get; private set; }
-
-		public VertexBuffer(Device device, int sizeInBytes, Usage usage, VertexFormat format, Pool pool)
+		internal Resource(int sizeInBytes)
 		{
 			m_data = new byte[sizeInBytes];
-			Description = new VertexBufferDescription { FVF = format };
 		}
 
 		public DataStream Lock(int offset, int size, LockFlags flags)
@@ -132,21 +132,21 @@ namespace SlimDX.Direct3D9
 		}
 	}
 
-	public class IndexBuffer : ComObject
+	public class VertexBuffer : Resource
 	{
-		internal byte[] m_data;
+		public VertexBufferDescription Description { get; private set; }
 
+		public VertexBuffer(Device device, int sizeInBytes, Usage usage, VertexFormat format, Pool pool)
+			: base(sizeInBytes)
+		{
+			Description = new VertexBufferDescription { FVF = format };
+		}
+	}
+
+	public class IndexBuffer : Resource
+	{
 		public IndexBuffer(Device device, int sizeInBytes, Usage usage, Pool pool, bool sixteenBit)
-		{
-			m_data = new byte[sizeInBytes];
-		}
-
-		public DataStream Lock(int offset, int size, LockFlags flags)
-		{
-			return DataStream.Lock(m_data, offset, size);
-		}
-
-		public void Unlock()
+			: base(sizeInBytes)
 		{
 		}
 	}
