@@ -752,7 +752,7 @@ namespace PMDEditor
         /// one larger than the bytes left, since each element takes at least one byte. This keeps a
         /// bad count from reserving huge list capacity.
         /// </summary>
-        private static int ReadElementCountEx(Stream s)
+        internal static int ReadElementCountEx(Stream s)
         {
             int count = PmxStreamHelper.ReadElement_Int32(s, 4, true);
             if (count < 0 || (s.CanSeek && count > s.Length - s.Position))

@@ -100,7 +100,7 @@ namespace PMDEditor
             this.Name = PmxStreamHelper.ReadString_v1(s);
             this.NameE = PmxStreamHelper.ReadString_v1(s);
             this.Category = PmxStreamHelper.ReadByte(s);
-            int n = PmxStreamHelper.ReadCount(s);
+            int n = MMD_Pmd.ReadElementCountEx(s);
             this.VertexList.Clear();
             for (int j = 0; j < n; j++)
             {

@@ -301,7 +301,7 @@ namespace PMDEditor
 
 		static void ReadList<T>(Stream s, List<T> list, Func<T> read)
 		{
-			int n = PmxStreamHelper.ReadCount(s);
+			int n = MMD_Pmd.ReadElementCountEx(s);
 			list.Clear();
 			list.Capacity = n;
 			for (int i = 0; i < n; i++)

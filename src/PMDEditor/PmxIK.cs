@@ -90,7 +90,7 @@ namespace PMDEditor
 			this.Target = PmxStreamHelper.ReadElement_Int32(s, f.BoneSize, true);
 			this.LoopCount = PmxStreamHelper.ReadElement_Int32(s, 4, true);
 			this.Angle = PmxStreamHelper.ReadSingle(s);
-			int n = PmxStreamHelper.ReadCount(s);
+			int n = MMD_Pmd.ReadElementCountEx(s);
 			this.LinkList.Clear();
 			for (int i = 0; i < n; i++)
 			{

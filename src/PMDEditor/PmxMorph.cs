@@ -102,7 +102,7 @@ namespace PMDEditor
 			if (kind > (int)OffsetKind.Material)
 				throw new InvalidDataException("未対応のモーフ種類です");
 			this.Kind = (OffsetKind)kind;
-			int n = PmxStreamHelper.ReadCount(s);
+			int n = MMD_Pmd.ReadElementCountEx(s);
 			this.OffsetList.Clear();
 			for (int i = 0; i < n; i++)
 			{

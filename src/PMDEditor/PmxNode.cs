@@ -113,7 +113,7 @@ namespace PMDEditor
 			this.Name = PmxStreamHelper.ReadString(s, f);
 			this.NameE = PmxStreamHelper.ReadString(s, f);
 			this.SystemNode = PmxStreamHelper.ReadByte(s) != 0;
-			int n = PmxStreamHelper.ReadCount(s);
+			int n = MMD_Pmd.ReadElementCountEx(s);
 			this.ElementList.Clear();
 			for (int i = 0; i < n; i++)
 			{

@@ -89,18 +89,6 @@ namespace PMDEditor
 			s.Write(BitConverter.GetBytes(value), 0, bufSize);
 		}
 
-		/// <summary>
-		/// Reads a 4-byte element count and turns down a negative one or, on a seekable stream, one
-		/// larger than the bytes left, so damaged data cannot reserve huge lists.
-		/// </summary>
-		public static int ReadCount(Stream s)
-		{
-			int count = ReadElement_Int32(s, 4, true);
-			if (count < 0 || (s.CanSeek && count > s.Length - s.Position))
-				throw new InvalidDataException("要素数が不正です");
-			return count;
-		}
-
 		public static Encoding GetEncoding(PmxElementFormat f)
 		{
 			return f.StringEnc == PmxElementFormat.StringEncType.UTF8 ? Encoding.UTF8 : Encoding.Unicode;
@@ -134,7 +122,7 @@ namespace PMDEditor
 
 		private static string ReadString(Stream s, Encoding enc)
 		{
-			int n = ReadCount(s);
+			int n = MMD_Pmd.ReadElementCountEx(s);
 			return enc.GetString(ReadBytes(s, n));
 		}
 
