@@ -266,7 +266,7 @@ namespace PMDEditor
 		{
 			foreach (var b in boneList)
 				b.IKKind = PmxBone.IKKindType.None;
-			Action<int, PmxBone.IKKindType> set = (i, k) => { if (0 <= i && i < boneList.Count) boneList[i].IKKind = k; };
+			Action<int, PmxBone.IKKindType> set = (i, k) => { if (PmdProc.IsInRange(boneList, i)) boneList[i].IKKind = k; };
 			foreach (var b in boneList.Where(x => x.GetFlag(PmxBone.BoneFlags.IK)))
 			{
 				set(b.IK.Target, PmxBone.IKKindType.Target);
@@ -379,9 +379,7 @@ namespace PMDEditor
 				if (!PMDSystemToon.IsSystemToon(m.Toon)) tex.Add(m.Toon);
 			}
 			tex = tex.Where(x => !string.IsNullOrEmpty(x)).Distinct().ToList();
-			var texTable = new Dictionary<string, int>();
-			for (int i = 0; i < tex.Count; i++)
-				texTable.Add(tex[i], i);
+			var texTable = PmdProc.ListToTable(tex);
 			if (f == null)
 			{
 				f = new PmxElementFormat(this.Header.ElementFormat);

@@ -137,7 +137,7 @@ namespace PMDEditor
 			Func<string> readTex = () =>
 			{
 				int i = PmxStreamHelper.ReadElement_Int32(s, f.TexSize, true);
-				return (0 <= i && i < tex.Count) ? tex[i] : "";
+				return PmdProc.IsInRange(tex, i) ? tex[i] : "";
 			};
 			this.Name = PmxStreamHelper.ReadString(s, f);
 			this.NameE = PmxStreamHelper.ReadString(s, f);

@@ -173,11 +173,7 @@ namespace PMDEditor
 		public void NormalizeWeightOrder_BDEF2()
 		{
 			if (this.Weight[1].Value > this.Weight[0].Value)
-			{
-				var w = this.Weight[0];
-				this.Weight[0] = this.Weight[1];
-				this.Weight[1] = w;
-			}
+				PmdProc.Swap(ref this.Weight[0], ref this.Weight[1]);
 		}
 
 		/// <summary>
