@@ -32,18 +32,6 @@ namespace PMDEditor
 			public Vector4 Sphere;
 			public Vector4 Toon;
 
-			public MorphData(MorphData d)
-			{
-				this.Diffuse = d.Diffuse;
-				this.Specular = d.Specular;
-				this.Ambient = d.Ambient;
-				this.EdgeSize = d.EdgeSize;
-				this.EdgeColor = d.EdgeColor;
-				this.Tex = d.Tex;
-				this.Sphere = d.Sphere;
-				this.Toon = d.Toon;
-			}
-
 			/// <summary>
 			/// Sets the neutral value of op: every value 1 for Mul, 0 for Add.
 			/// </summary>
@@ -119,10 +107,7 @@ namespace PMDEditor
 		public MorphData Data;
 		public PmxMaterial RefMaterial;
 
-		public PmxMaterialMorph()
-		{
-			this.Data = new MorphData();
-		}
+		public PmxMaterialMorph() { }
 
 		public PmxMaterialMorph(PmxMaterialMorph m)
 		{
@@ -133,7 +118,7 @@ namespace PMDEditor
 		{
 			this.FromPmxBaseMorph(m);
 			this.Op = m.Op;
-			this.Data = new MorphData(m.Data);
+			this.Data = m.Data;
 			this.RefMaterial = m.RefMaterial;
 		}
 
