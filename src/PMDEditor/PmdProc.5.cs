@@ -223,16 +223,83 @@ namespace PMDEditor
 			                    );
 		}
 
+		/// <summary>
+		/// The mean of the positions; zero for none.
+		/// </summary>
+		public static Vector3 CalcAverage(this IList<Vector3> list)
+		{
+			Vector3 sum = Vector3.Zero;
+			foreach (Vector3 v in list) sum += v;
+			return list.Count > 0 ? sum / list.Count : sum;
+		}
+
 		public static int SetBoneLocalAxis(Pmx pmx, int[] boneIx)
 		{
 			if (boneIx.Length <= 0) return 0;
+			
+			const float limit = 1f;
+			Func<PmxBone, int, bool> func = (b, ix) =>
+			{
+				// Average position of the vertices weighted to this bone, taken relative to the
+				// bone, is one of the two directions that define the plane.
+				Vector3 lnv = pmx.GetLinkedVertexPosition(ix).CalcAverage();
+				Vector3 lav = lnv - b.Position;
+				Vector3 pav = Vector3.Zero;
+				
+				bool ok = false;
+				
+				if (b.GetFlag(PmxBone.BoneFlags.ToBone) && IsInRange(pmx.BoneList, b.To_Bone) && b.To_Bone != ix)
+				{
+					Vector3 relative = pmx.BoneList[b.To_Bone].Position - b.Position;
+					pav = relative;
+					ok = true;
+				}
+				else
+				{
+					Vector3 to = b.To_Offset;
+					if (to.LengthSquared() > 0)
+					{
+						pav = to;
+						ok = true;
+					}
+				}
+				
+				// The cross product of the two normalised directions is zero when they are
+				// parallel, and then no local frame can be built.
+				if (ok && !Vector3.Cross(Vector3.Normalize(lav), Vector3.Normalize(pav)).Equals(Vector3.Zero))
+				{
+					// Both directions must be at least one unit long, because very short vectors
+					// give an unstable frame.
+					if (lav.Length() < limit || pav.Length() < limit) return false;
+					
+					Vector3 normalZ = pav;
+					
+					// X is perpendicular to both the bone direction (Z) and the vertex direction.
+					// Y completes the set, so the three axes are mutually perpendicular but not
+					// normalised.
+					Vector3 normalX = Vector3.Cross(pav, lav);
+					if (normalX.Equals(Vector3.Zero)) return false;
+					
+					Vector3 normalY = Vector3.Cross(normalZ, normalX);
+					
+					b.LocalX = normalX;
+					b.LocalY = normalY;
+					b.LocalZ = normalZ;
+					
+					b.SetFlag(PmxBone.BoneFlags.LocalFrame, true);
+					
+					return true;
+				}
+				
+				return false;
+			};
 			
 			int count = 0;
 			
 			for (int i = 0; i < boneIx.Length; i++)
 			{
 				int ix = boneIx[i];
-				if (IsInRange(pmx.BoneList, ix) && Localization(pmx, pmx.BoneList[ix], ix))
+				if (IsInRange(pmx.BoneList, ix) && func(pmx.BoneList[ix], ix))
 				{
 					count++;
 				}

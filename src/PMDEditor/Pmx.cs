@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using SlimDX;
 
 namespace PMDEditor
 {
@@ -250,6 +251,14 @@ namespace PMDEditor
 		}
 
 		#endregion
+
+		/// <summary>
+		/// The positions of the vertices that carry weight on the bone.
+		/// </summary>
+		public List<Vector3> GetLinkedVertexPosition(int bone)
+		{
+			return this.VertexList.Where(v => v.Weight.Any(w => w.Bone == bone && w.Value > 0f)).Select(v => v.Position).ToList();
+		}
 
 		#region IK
 

@@ -226,6 +226,17 @@ namespace PMDEditor
 				int[] bx = Ask(Items("ローカル軸の設定", PmxIndexKind.Bone)).Selected;
 				EditModel(() => PmdProc.SetBoneLocalAxis(this.Pmx, bx) > 0);
 			});
+			Item(bone, "Localization", "ローカル軸の設定 (接続先の向き)...", () =>
+			{
+				int[] bx = Ask(Items("ローカル軸の設定 (接続先の向き)", PmxIndexKind.Bone)).Selected;
+				EditModel(() =>
+				{
+					bool done = false;
+					foreach (int ix in bx)
+						if (PmdProc.IsInRange(this.Pmx.BoneList, ix) && PmdProc.Localization(this.Pmx, this.Pmx.BoneList[ix], ix)) done = true;
+					return done;
+				});
+			});
 			Item(bone, "ResetBoneLocalAxis", "ローカル軸の解除...", () =>
 			{
 				int[] bx = Ask(Items("ローカル軸の解除", PmxIndexKind.Bone)).Selected;

@@ -238,6 +238,20 @@ namespace PMDEditor.Tests
 		}
 
 		[Fact]
+		public void LocalAxesOfABoneLieInThePlaneOfItsTailAndItsVertices()
+		{
+			form.Pmx.BoneList[0].To_Offset = new Vector3(0, 0, 2);
+			Click("SetBoneLocalAxis", Pick(Ix(0)));
+			PmxBone a = form.Pmx.BoneList[0];
+			Assert.True(a.GetFlag(PmxBone.BoneFlags.LocalFrame));
+			// Z along the tail; X square to the tail and to the mean of the vertices weighted to
+			// the bone, (0.25125, 0.25, 0) - (0, 10, 0).
+			Vector3 x = Vector3.Normalize(Vector3.Cross(new Vector3(0, 0, 2), new Vector3(0.25125f, -9.75f, 0)));
+			Assert.True((Vector3.Normalize(a.LocalX) - x).Length() < 1e-5f);
+			Assert.True((Vector3.Normalize(a.LocalZ) - new Vector3(0, 0, 1)).Length() < 1e-5f);
+		}
+
+		[Fact]
 		public void ScalingByTwoDoublesVertexAndBonePositionsAndIsUndoneAsAWhole()
 		{
 			var p = form.Pmx;
