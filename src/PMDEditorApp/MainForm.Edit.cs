@@ -395,14 +395,8 @@ namespace PMDEditor
 				EditModel(() => PmdProc.ChangeModelSize(this.Pmx, d.Value(0), d.Value(0, 1), d.Value(0, 2)));
 			});
 			Item(model, "CreateMirrorModel", "左右反転", () => EditModel(() => this.Pmx.FromPmx(PmdProc.CreateMirrorModel(this.Pmx))));
-			Item(model, "JoinPmxModel", "モデルの結合...", () =>
+			Item(model, "JoinPmxModel", "モデルの結合...", () => AskFile(new OpenFileDialog { Filter = PmdProc.DlgFilter_PmxPmd }, path =>
 			{
-				string path;
-				using (var dlg = new OpenFileDialog { Filter = PmdProc.DlgFilter_PmxPmd })
-				{
-					if (!this.AskFileName(dlg)) return;
-					path = dlg.FileName;
-				}
 				Pmx join;
 				if (PmdProc.IsPmdPath(path)) join = PmxConvert.PmdToPmx(new MMD_Pmd(path));
 				else
@@ -411,7 +405,7 @@ namespace PMDEditor
 					join.FromFile(path);
 				}
 				EditModel(() => this.Pmx.FromPmx(PmdProc.JoinPmxModel(this.Pmx, join)));
-			});
+			}));
 			Item(model, "AddMirror", "選択部分の鏡像を追加...", () =>
 			{
 				// The faces whose vertices are all picked go with them; bodies are put on the

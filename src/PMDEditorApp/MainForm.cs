@@ -130,15 +130,15 @@ namespace PMDEditor
 		}
 
 		/// <summary>
-		/// Runs a file dialog, filtered for models unless it has its own filter, and hands the
-		/// file chosen to action.
+		/// Runs a file dialog through AskFileName, filtered for models unless it has its own
+		/// filter, and hands the file chosen to action.
 		/// </summary>
 		void AskFile(FileDialog dlg, Action<string> action)
 		{
 			using (dlg)
 			{
 				if (dlg.Filter == "") dlg.Filter = PmdProc.DlgFilter_PmxPmdX;
-				if (dlg.ShowDialog(this) == DialogResult.OK) action(dlg.FileName);
+				if (this.AskFileName(dlg)) action(dlg.FileName);
 			}
 		}
 
@@ -210,9 +210,7 @@ namespace PMDEditor
 			{
 				Vmd vmd = new Vmd();
 				vmd.FromFile(path);
-				this.Vmd = vmd;
-				this.Motion.SetVmd(vmd);
-				SetFrame(this.Frame);
+				SetMotion(vmd);
 			}
 			catch (Exception ex)
 			{
