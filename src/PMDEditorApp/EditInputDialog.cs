@@ -15,7 +15,6 @@ namespace PMDEditor
 	{
 		/// <summary>The items to pick from, or null when none are asked for.</summary>
 		public ListBox List;
-		public PmxIndexKind Kind;
 		/// <summary>The boxes of each value asked for, one row a value.</summary>
 		public List<TextBox[]> Values = new List<TextBox[]>();
 
@@ -51,7 +50,6 @@ namespace PMDEditor
 		/// </summary>
 		public EditInputDialog SetItems(PmxIndexKind kind, string[] labels, bool multi)
 		{
-			this.Kind = kind;
 			this.List = new ListBox { Dock = DockStyle.Fill, IntegralHeight = false, HorizontalScrollbar = true };
 			this.List.SelectionMode = multi ? SelectionMode.MultiExtended : SelectionMode.One;
 			this.List.Items.AddRange(labels);

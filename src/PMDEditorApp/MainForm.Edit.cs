@@ -24,21 +24,17 @@ namespace PMDEditor
 		/// <summary>Shows a file dialog, true for OK; a test answers in its place.</summary>
 		public Func<FileDialog, bool> AskFileName;
 
-		/// <summary>Re-initialises the view after an edit, an undo or a redo.</summary>
-		Action m_editUpdate;
-
 		/// <summary>
 		/// Makes the Edit menu, after the File menu, on the current model and the window's
-		/// UndoManager; update re-initialises the view.
+		/// UndoManager; after an edit, an undo or a redo, UpdateModel re-initialises the view.
 		/// </summary>
-		void InitializeEditMenu(Action update)
+		void InitializeEditMenu()
 		{
-			m_editUpdate = update;
 			this.Edit = new PmxEdit(this.Pmx);
 			this.AskInput = d => d.ShowDialog(this) == DialogResult.OK;
 			this.AskFileName = d => d.ShowDialog(this) == DialogResult.OK;
 			var m = this.UndoManager;
-			var up = update;
+			Action up = UpdateModel;
 
 			this.EditMenu = new ToolStripMenuItem("編集(&E)");
 			this.UndoItem = Item(this.EditMenu, "Undo", "元に戻す(&U)", () => m.Undo());
@@ -48,8 +44,8 @@ namespace PMDEditor
 			this.UndoItem.Enabled = this.RedoItem.Enabled = false;
 			m.UndoChanged += (s, e) => this.UndoItem.Enabled = m.UndoCount > 0;
 			m.RedoChanged += (s, e) => this.RedoItem.Enabled = m.RedoCount > 0;
-			m.UndoProc += (s, e) => m_editUpdate();
-			m.RedoProc += (s, e) => m_editUpdate();
+			m.UndoProc += (s, e) => UpdateModel();
+			m.RedoProc += (s, e) => UpdateModel();
 			this.EditMenu.DropDownItems.Add(new ToolStripSeparator());
 
 			var mat = Sub("材質(&M)");
@@ -532,7 +528,7 @@ namespace PMDEditor
 			PmdUndoBuffer buf = this.UndoManager.ConvertUndoBuffer(PmdUndoType.All);
 			if (!edit()) return;
 			this.UndoManager.SetUndo(buf);
-			m_editUpdate();
+			UpdateModel();
 		}
 
 		void EditModel(Action edit)

@@ -101,7 +101,7 @@ namespace PMDEditor
 			this.Controls.Add(this.MainMenu);
 			this.MainMenuStrip = this.MainMenu;
 			InitializePlugins();
-			InitializeEditMenu(UpdateModel);
+			InitializeEditMenu();
 			InitializeToolMenu();
 
 			// Played at the motion's rate (VmdMotionFrameBase: 60 frames a second), from the start
