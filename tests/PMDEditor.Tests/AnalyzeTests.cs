@@ -11,21 +11,7 @@ namespace PMDEditor.Tests
 	public class AnalyzeTests
 	{
 		[Fact]
-		public void ReportTellsWhenTheMaterialsFaceCountsDoNotAddUpToTheFaces()
-		{
-			var pmx = new Pmx();
-			pmx.FilePath = Path.Combine(Path.GetTempPath(), "analyze.pmx");
-			for (int i = 0; i < 3; i++) pmx.VertexList.Add(new PmxVertex());
-			pmx.FaceList.AddRange(new[] { 0, 1, 2 });
-			pmx.MaterialList.Add(new PmxMaterial { Name = "m", FaceCount = 3 });
-			Assert.Contains("材質の面総数 : 1 | ... ○ OK", PmxAnalyzeText.InfoText(pmx));
-
-			pmx.FaceList.AddRange(new[] { 2, 1, 0 });
-			Assert.Contains("材質の面総数と面数が合致しません", PmxAnalyzeText.InfoText(pmx));
-		}
-
-		[Fact]
-		public void ReportTellsOfAFaceOnAMissingVertexAndABoneThatIsItsOwnParent()
+		public void ReportTellsOfFaceCountsThatDoNotAddUpAFaceOnAMissingVertexAndABoneThatIsItsOwnParent()
 		{
 			// A model with no file: a triangle in one material, one bone in the root frame.
 			var pmx = new Pmx();
@@ -42,13 +28,16 @@ namespace PMDEditor.Tests
 			pmx.MaterialList.Add(new PmxMaterial { Name = "m", FaceCount = 3 });
 			pmx.BoneList.Add(new PmxBone { Name = "センター" });
 			pmx.RootNode.ElementList.Add(new PmxNode.NodeElement { ElementType = PmxNode.ElementType.Bone, Index = 0 });
-			Assert.DoesNotContain("×", PmxAnalyzeText.InfoText(pmx));
+			string report = PmxAnalyzeText.InfoText(pmx);
+			Assert.DoesNotContain("×", report);
+			Assert.Contains("材質の面総数 : 1 | ... ○ OK", report);
 
 			pmx.FaceList.AddRange(new[] { 0, 2, 5 });
+			Assert.Contains("材質の面総数と面数が合致しません", PmxAnalyzeText.InfoText(pmx));
 			pmx.MaterialList[0].FaceCount = 6;
 			pmx.BoneList[0].Parent = 0;
 			pmx.ExpNode = null;
-			string report = PmxAnalyzeText.InfoText(pmx);
+			report = PmxAnalyzeText.InfoText(pmx);
 			Assert.Contains("不正参照頂点数 : 1 | ... × Bad!", report);
 			Assert.Contains("不正面数 : 1 | ... × Bad!", report);
 			Assert.Contains("循環参照 : 1 | ... × Bad!", report);

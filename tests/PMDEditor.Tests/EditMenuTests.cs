@@ -56,9 +56,7 @@ namespace PMDEditor.Tests
 		/// </summary>
 		public EditMenuTests()
 		{
-			string pmd = "", vmd = "";
-			form = new MainForm(CheckBootParameter.GetBootParameter(new[] { "PMDEditor.exe" }, "", ref pmd, ref vmd), "", "", "");
-			form.Show();
+			form = MainFormTests.Start("PMDEditor.exe");
 			form.Pmx.FromPmx(Model());
 			form.UpdateModel();
 		}
@@ -283,7 +281,7 @@ namespace PMDEditor.Tests
 			join.ToFile(path);
 			try
 			{
-					form.AskFileName = d =>
+				form.AskFileName = d =>
 				{
 					d.FileName = path;
 					return true;

@@ -89,12 +89,14 @@ namespace PMDEditor.Tests
 		}
 
 		[Fact]
-		public void PluginInASubFolderGetsAnItemInItsSubmenuWhoseClickChangesTheModelUndoably()
+		public void StartUpPluginRunsOnceAndOneInASubFolderGetsASubmenuItemWhoseClickChangesTheModelUndoably()
 		{
 			string folder = MakePluginFolder();
 			var form = Start(folder);
 			try
 			{
+				Assert.Equal("モデル+", form.Pmx.ModelInfo.ModelName);
+
 				// The external plugin item, a separator, the sub-folder's menu: NotAPlugin.dll
 				// adds nothing, and the start-up plugin has no item.
 				Assert.Equal(3, form.PluginMenu.DropDownItems.Count);
@@ -109,22 +111,6 @@ namespace PMDEditor.Tests
 				form.UndoManager.Undo();
 				Assert.Equal(new[] { "ボーン0", "ボーン1" }, form.Pmx.BoneList.Select(b => b.Name));
 				Assert.Equal(2, form.Pmx.VertexList.Count);
-			}
-			finally
-			{
-				form.Close();
-				Directory.Delete(folder, true);
-			}
-		}
-
-		[Fact]
-		public void StartUpPluginRunsOnceWhenTheWindowIsShown()
-		{
-			string folder = MakePluginFolder();
-			var form = Start(folder);
-			try
-			{
-				Assert.Equal("モデル+", form.Pmx.ModelInfo.ModelName);
 			}
 			finally
 			{

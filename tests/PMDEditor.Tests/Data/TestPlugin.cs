@@ -2,7 +2,7 @@ using PEPlugin;
 using PEPlugin.Pmd;
 using PEPlugin.Pmx;
 
-// Test data: a plugin DLL that the tests compile against PEPlugin.dll (PluginTests.PluginDll).
+// Test data: a plugin DLL that the tests compile against PEPlugin.dll (PluginHostTests.PluginDll).
 namespace TestPlugin
 {
 	public class Option : IPEPluginOption
