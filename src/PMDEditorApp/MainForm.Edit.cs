@@ -37,10 +37,8 @@ namespace PMDEditor
 			Action up = UpdateModel;
 
 			this.EditMenu = new ToolStripMenuItem("編集(&E)");
-			this.UndoItem = Item(this.EditMenu, "Undo", "元に戻す(&U)", () => m.Undo());
-			this.UndoItem.ShortcutKeys = Keys.Control | Keys.Z;
-			this.RedoItem = Item(this.EditMenu, "Redo", "やり直し(&R)", () => m.Redo());
-			this.RedoItem.ShortcutKeys = Keys.Control | Keys.Y;
+			this.UndoItem = Item(this.EditMenu, "Undo", "元に戻す(&U)", () => m.Undo(), Keys.Control | Keys.Z);
+			this.RedoItem = Item(this.EditMenu, "Redo", "やり直し(&R)", () => m.Redo(), Keys.Control | Keys.Y);
 			this.UndoItem.Enabled = this.RedoItem.Enabled = false;
 			m.UndoChanged += (s, e) => this.UndoItem.Enabled = m.UndoCount > 0;
 			m.RedoChanged += (s, e) => this.RedoItem.Enabled = m.RedoCount > 0;
@@ -150,7 +148,7 @@ namespace PMDEditor
 			Item(bone, "InsertBone", "挿入...", () =>
 			{
 				var d = Ask(new EditInputDialog("ボーンの挿入").AddValue("位置", this.Pmx.BoneList.Count));
-				PmxEdit.InsertBone(this.Pmx, new PmxBone { Name = PmdProc.GetNewBoneName(this.Pmx.BoneList) }, (int)d.Value(0), m, up);
+				PmxEdit.InsertBone(this.Pmx, new PmxBone { Name = PmdProc.GetNewBoneName(this.Pmx.BoneList) }, Position(d, this.Pmx.BoneList.Count), m, up);
 			});
 			Item(bone, "RemoveBones", "削除...", () =>
 			{
@@ -272,7 +270,7 @@ namespace PMDEditor
 				var d = Ask(new EditInputDialog("モーフの挿入").AddValue("位置", this.Pmx.MorphList.Count)
 					.AddValue("種別 (0:グループ 1:頂点 2:ボーン 3:UV 4-7:追加UV1-4 8:材質)", 1));
 				var mo = new PmxMorph { Name = PmdProc.GetNewMorphName(this.Pmx.MorphList), Kind = (PmxMorph.OffsetKind)(int)d.Value(1) };
-				PmxEdit.InsertMorph(this.Pmx, mo, (int)d.Value(0), m, up);
+				PmxEdit.InsertMorph(this.Pmx, mo, Position(d, this.Pmx.MorphList.Count), m, up);
 			});
 			Item(morph, "RemoveMorphs", "削除...", () =>
 				PmxEdit.RemoveMorphs(this.Pmx, Ask(Items("モーフの削除", PmxIndexKind.Morph)).Selected, m, up));
@@ -324,7 +322,7 @@ namespace PMDEditor
 
 			var node = Sub("表示枠(&N)");
 			Item(node, "InsertNode", "挿入...", () =>
-				PmxEdit.InsertNode(this.Pmx, new PmxNode(), (int)Ask(new EditInputDialog("表示枠の挿入").AddValue("位置", this.Pmx.NodeList.Count)).Value(0), m, up));
+				PmxEdit.InsertNode(this.Pmx, new PmxNode(), Position(Ask(new EditInputDialog("表示枠の挿入").AddValue("位置", this.Pmx.NodeList.Count)), this.Pmx.NodeList.Count), m, up));
 			Item(node, "RemoveNodes", "削除...", () =>
 				PmxEdit.RemoveNodes(this.Pmx, Ask(Items("表示枠の削除", PmxIndexKind.Node)).Selected, false, m, up));
 			Item(node, "SwapNode", "入れ替え...", () =>
@@ -354,7 +352,7 @@ namespace PMDEditor
 			var body = Sub("剛体/Joint(&P)");
 			Item(body, "InsertBody", "剛体の挿入...", () =>
 				PmxEdit.InsertBody(this.Pmx, new PmxBody { Name = PmdProc.GetNewBodyName(this.Pmx.BodyList) },
-					(int)Ask(new EditInputDialog("剛体の挿入").AddValue("位置", this.Pmx.BodyList.Count)).Value(0), m, up));
+					Position(Ask(new EditInputDialog("剛体の挿入").AddValue("位置", this.Pmx.BodyList.Count)), this.Pmx.BodyList.Count), m, up));
 			Item(body, "RemoveBodys", "剛体の削除...", () =>
 				PmxEdit.RemoveBodys(this.Pmx, Ask(Items("剛体の削除", PmxIndexKind.Body)).Selected, m, up));
 			Item(body, "SwapBody", "剛体の入れ替え...", () =>
@@ -370,7 +368,7 @@ namespace PMDEditor
 			});
 			Item(body, "InsertJoint", "Jointの挿入...", () =>
 				PmxEdit.InsertJoint(this.Pmx, new PmxJoint { Name = PmdProc.GetNewJointName(this.Pmx.JointList) },
-					(int)Ask(new EditInputDialog("Jointの挿入").AddValue("位置", this.Pmx.JointList.Count)).Value(0), m, up));
+					Position(Ask(new EditInputDialog("Jointの挿入").AddValue("位置", this.Pmx.JointList.Count)), this.Pmx.JointList.Count), m, up));
 			Item(body, "RemoveJoints", "Jointの削除...", () =>
 				PmxEdit.RemoveJoints(this.Pmx, Ask(Items("Jointの削除", PmxIndexKind.Joint)).Selected, m, up));
 			Item(body, "SwapJoint", "Jointの入れ替え...", () =>
@@ -443,9 +441,10 @@ namespace PMDEditor
 		}
 
 		/// <summary>
-		/// An item named after the operation it runs; a dialog cancelled ends the click.
+		/// An item named after the operation it runs; a dialog cancelled ends the click. Its
+		/// shortcut keys are set before it joins the menu, as Mono takes them only then.
 		/// </summary>
-		static ToolStripMenuItem Item(ToolStripMenuItem menu, string name, string text, Action click)
+		static ToolStripMenuItem Item(ToolStripMenuItem menu, string name, string text, Action click, Keys keys = Keys.None)
 		{
 			var item = new ToolStripMenuItem(text, null, (s, e) =>
 			{
@@ -458,6 +457,7 @@ namespace PMDEditor
 				}
 			});
 			item.Name = name;
+			item.ShortcutKeys = keys;
 			menu.DropDownItems.Add(item);
 			return item;
 		}
@@ -517,6 +517,17 @@ namespace PMDEditor
 					throw new OperationCanceledException();
 				return d;
 			}
+		}
+
+		/// <summary>
+		/// The insert position typed in d's first box. One outside 0 to count ends the click
+		/// (OperationCanceledException), as a cancelled dialog does.
+		/// </summary>
+		static int Position(EditInputDialog d, int count)
+		{
+			int ix = (int)d.Value(0);
+			if (ix < 0 || ix > count) throw new OperationCanceledException();
+			return ix;
 		}
 
 		/// <summary>

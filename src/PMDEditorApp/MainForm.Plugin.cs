@@ -68,6 +68,9 @@ namespace PMDEditor
 		{
 			var px = (PXPmx)pmx;
 			px.ConvertToBase(update, ix);
+			// ConvertToBase leaves the header and model info below; the plugin's are taken too.
+			px.Header = px.PXHeader;
+			px.ModelInfo = px.PXModelInfo;
 			TakeModel(px);
 		}
 
@@ -123,9 +126,15 @@ namespace PMDEditor
 			if (result != null) SetVmeEvent(result, begin, end);
 		}
 
+		/// <summary>
+		/// The keys of frames begin to end of a result become the motion.
+		/// </summary>
 		public void SetVmeEvent(IPEVmeResult result, int begin, int end)
 		{
-			SetMotion(((PEVmdClass)((PEVmeResultClass)result).ToMotionVmd()).ToVmd());
+			Vmd vmd = ((PEVmdClass)((PEVmeResultClass)result).ToMotionVmd()).ToVmd();
+			vmd.MotionList.RemoveAll(k => k.FrameIndex < begin || k.FrameIndex > end);
+			vmd.SkinList.RemoveAll(k => k.FrameIndex < begin || k.FrameIndex > end);
+			SetMotion(vmd);
 		}
 
 		/// <summary>

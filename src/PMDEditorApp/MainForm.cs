@@ -346,7 +346,8 @@ namespace PMDEditor
 			this.ModelEf.InitializeShadow(PMDEditorLib.Properties.Resources.texCopy);
 			this.ModelEf.SystemToonFolder = m_toonFolder;
 
-			this.CameraCtrl = new CameraControler(this.D3D, true, this.View);
+			// The wheel is the window's: CameraControler.MouseWheel takes its sender as the Form.
+			this.CameraCtrl = new CameraControler(this.D3D, true, this);
 			// A model stands about 20 units tall from the origin.
 			this.CameraCtrl.SetInitializeCamera(new Vector3(0, 10, -45), new Vector3(0, 10, 0), new Vector3(0, 1, 0));
 			this.CameraCtrl.Reset();

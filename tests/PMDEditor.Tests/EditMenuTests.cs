@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Windows.Forms;
 using SlimDX;
 using Xunit;
@@ -127,6 +128,29 @@ namespace PMDEditor.Tests
 			Assert.Single(form.Pmx.MaterialList);
 			Assert.Equal(6, form.Pmx.MaterialList[0].FaceCount);
 			Assert.False(form.RedoItem.Enabled);
+		}
+
+		[Fact]
+		public void CtrlZAndCtrlYUndoAndRedoFromTheFrameBox()
+		{
+			Click("JoinMaterials", Pick(Ix(0, 1)));
+			var key = typeof(Control).GetMethod("ProcessCmdKey", BindingFlags.NonPublic | BindingFlags.Instance);
+			var msg = Message.Create(form.FrameBox.TextBox.Handle, 0x100, IntPtr.Zero, IntPtr.Zero);
+			Assert.True((bool)key.Invoke(form.FrameBox.TextBox, new object[] { msg, Keys.Control | Keys.Z }));
+			Assert.Equal(2, form.Pmx.MaterialList.Count);
+			Assert.True((bool)key.Invoke(form.FrameBox.TextBox, new object[] { msg, Keys.Control | Keys.Y }));
+			Assert.Single(form.Pmx.MaterialList);
+		}
+
+		[Fact]
+		public void AnInsertPositionPastTheEndChangesNothing()
+		{
+			var p = form.Pmx;
+			foreach (string name in new[] { "InsertBone", "InsertMorph", "InsertNode", "InsertBody", "InsertJoint" })
+				Click(name, Pick(null, "99"));
+			Click("InsertBone", Pick(null, "-1"));
+			Assert.Equal(new[] { 3, 2, 3, 0, 0 }, new[] { p.BoneList.Count, p.MorphList.Count, p.NodeList.Count, p.BodyList.Count, p.JointList.Count });
+			Assert.Equal(0, form.UndoManager.UndoCount);
 		}
 
 		[Fact]

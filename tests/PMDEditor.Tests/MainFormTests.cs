@@ -1,6 +1,8 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
 using SlimDX;
 using SlimDX.Direct3D9;
 using Xunit;
@@ -185,6 +187,24 @@ namespace PMDEditor.Tests
 				File.Delete(pmxPath);
 				File.Delete(otherPath);
 				File.Delete(vmdPath);
+			}
+		}
+
+		[Fact]
+		public void WheelOverTheViewBringsTheCameraNearerOneUnitANotch()
+		{
+			var form = Start("PMDEditor.exe");
+			try
+			{
+				// The window gets the wheel, its location in the window's coordinates.
+				var at = new MouseEventArgs(MouseButtons.None, 0, form.View.Left + 100, form.View.Top + 100, 120);
+				for (int i = 0; i < 2; i++)
+					typeof(Control).GetMethod("OnMouseWheel", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form, new object[] { at });
+				Assert.Equal(43f, Vector3.Distance(form.D3D.Camera.CameraPosition, form.D3D.Camera.CameraTarget), 4);
+			}
+			finally
+			{
+				form.Close();
 			}
 		}
 

@@ -5,6 +5,7 @@ using System.Linq;
 using System.Windows.Forms;
 using Microsoft.CSharp;
 using PEPlugin;
+using PEPlugin.Pmx;
 using PEPlugin.Vme;
 using SlimDX;
 using Xunit;
@@ -133,6 +134,47 @@ namespace PMDEditor.Tests
 				ext.cmbPlugins.SelectedItem = "ボーン改名";
 				ext.btnRun.PerformClick();
 				Assert.Equal("改名", form.Pmx.BoneList[0].Name);
+			}
+			finally
+			{
+				form.Close();
+			}
+		}
+
+		[Fact]
+		public void APluginsModelNameCommentAndHeaderComeBackAsOneUndoStep()
+		{
+			var form = Start(CommonDataPath.PluginFolder);
+			try
+			{
+				IPXPmx px = form.GetCurrentPmx();
+				px.ModelInfo.ModelName = "新";
+				px.ModelInfo.Comment = "注";
+				px.Header.StringEncode = 1;
+				form.UpdatePmx(px, PmxUpdateObject.All, new[] { -1 });
+				Assert.Equal("新注", form.Pmx.ModelInfo.ModelName + form.Pmx.ModelInfo.Comment);
+				Assert.Equal(PmxElementFormat.StringEncType.UTF8, form.Pmx.Header.ElementFormat.StringEnc);
+
+				form.UndoManager.Undo();
+				Assert.Equal("モデル", form.Pmx.ModelInfo.ModelName);
+			}
+			finally
+			{
+				form.Close();
+			}
+		}
+
+		[Fact]
+		public void AVmeResultPreviewedForSomeFramesGivesTheKeysOfThoseFramesAlone()
+		{
+			var form = Start(CommonDataPath.PluginFolder);
+			try
+			{
+				var vme = (PEVme)new PEBuilder().CreateVme(form.GetCurrentPmd());
+				vme.InitializeRun(0, 10, true);
+				while (!vme.IsRunFinish) vme.RunStep();
+				form.SetVmeEvent(vme.Result, 2, 6);
+				Assert.Equal(new[] { 2, 3, 4, 5, 6 }, form.Vmd.MotionList.Where(k => k.Name == "ボーン1").Select(k => (int)k.FrameIndex));
 			}
 			finally
 			{
