@@ -373,7 +373,8 @@ namespace PMDEditor
                         }
                     }
                     // morphAdjust gives the new position of each morph that is kept and -1 for one
-                    // that is removed. Node elements are remapped through it below.
+                    // that is removed. Node elements and group morph offsets are remapped through
+                    // it below.
                     if (!removable && morph.OffsetList.Count == 0)
                     {
                         morphAdjust[i] = -1;
@@ -397,6 +398,19 @@ namespace PMDEditor
                     }
                 }
 
+
+                // グループモーフのmorphのindexを調整する (削除モーフの項目は削除)
+                foreach (PmxMorph morph in pmx.MorphList)
+                {
+                    if (!morph.IsGroup) continue;
+                    for (int j = morph.OffsetList.Count - 1; j >= 0; j--)
+                    {
+                        if (morphAdjust[morph.OffsetList[j].BaseIndex] < 0)
+                            morph.OffsetList.RemoveAt(j);
+                        else
+                            morph.OffsetList[j].BaseIndex = morphAdjust[morph.OffsetList[j].BaseIndex];
+                    }
+                }
 
                 // モーフを消去したグループ枠のmorphのindexを調整する
                 for (int i = pmx.NodeList.Count - 1; i >= 0; i--)

@@ -224,13 +224,16 @@ namespace PMDEditor
 
 		/// <summary>
 		/// After the lists changed, sets every stored index from the Ref fields (set before by
-		/// UpdateRef); with face, FaceList is rebuilt from the materials' FaceList too.
+		/// UpdateRef), and drops the vertex and UV morph offsets whose vertex is gone; with face,
+		/// FaceList is rebuilt from the materials' FaceList too.
 		/// </summary>
 		public void NormalizeFromRef(bool face)
 		{
 			var om = new PmxObjectIndexManager();
 			om.CreateTable_IxToRef(this);
 			om.UpdateIndex(this);
+			foreach (var morph in this.MorphList)
+				if (morph.IsVertex || morph.IsUV) morph.OffsetList.RemoveAll(o => o.Index < 0);
 			if (face) this.NormalizeFace(om.VertexIxTable);
 		}
 

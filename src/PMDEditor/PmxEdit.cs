@@ -301,18 +301,20 @@ namespace PMDEditor
                         var bmorph = morph.OffsetList[j] as PmxBoneMorph;
                         if (rtbl.ContainsKey(bmorph.Index))
                         {
-                            morph.OffsetList.RemoveAt(j);
                             // morph_t records each changed morph once, so only those morphs get an
-                            // undo entry, however many of their offsets were dropped.
+                            // undo entry, taken before the first of their offsets is dropped.
                             if (!morph_t.ContainsKey(i))
+                            {
                                 morph_t.Add(i, 0);
+                                if (m != null) buflist.Add(m.ConvertUndoBuffer(PmdUndoType.Morph, i));
+                            }
+                            morph.OffsetList.RemoveAt(j);
                         }
                     }
                 }
             }
             if (m != null)
             {
-                foreach (var p in morph_t.Keys) buflist.Add(m.ConvertUndoBuffer(PmdUndoType.Morph, p));
                 buflist.Add(m.ConvertUndoBuffer(PmdUndoType.BoneList));
                 m.SetUndo(m.CreateGroupBuffer(buflist.ToArray()));
             }

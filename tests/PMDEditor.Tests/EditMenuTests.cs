@@ -20,7 +20,7 @@ namespace PMDEditor.Tests
 		/// a, b, c (each the parent of the next), the morphs あ and い in the 表情 frame, and an
 		/// empty frame 枠.
 		/// </summary>
-		static Pmx Model()
+		internal static Pmx Model()
 		{
 			var pmx = new Pmx();
 			var pos = new[] { new Vector3(0, 0, 0), new Vector3(0.005f, 0, 0), new Vector3(1, 0, 0), new Vector3(0, 1, 0) };
@@ -205,6 +205,32 @@ namespace PMDEditor.Tests
 			Assert.Equal(0, p.VertexList[1].Weight[0].Bone);
 			Assert.Equal(1, p.VertexList[2].Weight[0].Bone);
 			Assert.Equal(1, p.NodeList[2].ElementList.Single().Index);
+		}
+
+		[Fact]
+		public void UndoOfABoneRemovalGivesTheBoneMorphItsOffsetBack()
+		{
+			var arm = new PmxMorph { Name = "腕上げ", Kind = PmxMorph.OffsetKind.Bone };
+			arm.OffsetList.Add(new PmxBoneMorph { Index = 1 });
+			form.Pmx.MorphList.Add(arm);
+
+			Click("RemoveBones", Pick(Ix(1), "1"));
+			Assert.Empty(form.Pmx.MorphList[2].OffsetList);
+			Click("Undo");
+			Assert.Equal(1, form.Pmx.MorphList[2].OffsetList.Single().Index);
+		}
+
+		[Fact]
+		public void RemovingAVertexDropsTheVertexAndUVMorphOffsetsOnIt()
+		{
+			var uv = new PmxMorph { Name = "UV動", Kind = PmxMorph.OffsetKind.UV };
+			uv.OffsetList.Add(new PmxUVMorph { Index = 3 });
+			uv.OffsetList.Add(new PmxUVMorph { Index = 2 });
+			form.Pmx.MorphList.Add(uv);
+
+			Click("RemoveVertex", Pick(Ix(3)));
+			Assert.Empty(form.Pmx.MorphList[0].OffsetList);
+			Assert.Equal(2, uv.OffsetList.Single().Index);
 		}
 
 		[Fact]

@@ -47,6 +47,24 @@ namespace PMDEditor.Tests
 		}
 
 		[Fact]
+		public void RemovingAMaterialWithItsMorphsRemapsTheGroupMorphsOffsets()
+		{
+			// x moves vertex 0, which only material 0 uses, so x goes with it.
+			var p = EditMenuTests.Model();
+			var x = new PmxMorph { Name = "x", Kind = PmxMorph.OffsetKind.Vertex };
+			x.OffsetList.Add(new PmxVertexMorph { Index = 0 });
+			var group = new PmxMorph { Name = "まとめ", Kind = PmxMorph.OffsetKind.Group };
+			group.OffsetList.Add(new PmxGroupMorph { Index = 1 });
+			group.OffsetList.Add(new PmxGroupMorph { Index = 3 });
+			p.MorphList.InsertRange(0, new[] { group, x });
+
+			// As 材質 > 削除 does it, without the message of the morphs removed.
+			PmxEdit.RemoveMaterials(p, new[] { 0 }, false);
+			Assert.Equal(new[] { "まとめ", "あ", "い" }, p.MorphList.Select(m => m.Name));
+			Assert.Equal(new[] { 2 }, group.OffsetList.Select(o => o.Index));
+		}
+
+		[Fact]
 		public void AMiddleBoneGoesBetweenASelectedBoneAndItsSelectedParent()
 		{
 			var pmx = new Pmx();
