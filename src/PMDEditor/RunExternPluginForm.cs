@@ -103,6 +103,7 @@ namespace PMDEditor
 
 					if (ofd.ShowDialog() == DialogResult.OK)
 					{
+						txtDllPath.Text = ofd.FileName;
 						OpenPluginDll(ofd.FileName);
 					}
 				}
@@ -188,6 +189,8 @@ namespace PMDEditor
 
 				return;
 			}
+
+			this.pnlPlugin.Enabled = true;
 
 			// PEｲﾝｽﾀﾝｽ作成
 			Modules = new PEPlugin.IPEPlugin[Infos.Length];

@@ -141,6 +141,72 @@ namespace PMDEditor.Tests
 			}
 		}
 
+		/// <summary>
+		/// The next modal form shown (a message box, a file dialog) is handed to answer once it
+		/// is up.
+		/// </summary>
+		static void OnNextDialog(Action<Form> answer)
+		{
+			var timer = new Timer { Interval = 100 };
+			timer.Tick += (s, e) =>
+			{
+				Form dialog = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Modal);
+				if (dialog == null) return;
+				timer.Dispose();
+				answer(dialog);
+			};
+			timer.Start();
+		}
+
+		[Fact]
+		public void AfterADllWithNoPluginTheExternalPluginFormCanRunTheNextDllsPlugin()
+		{
+			string empty = Compile("public class Empty { }", Path.Combine(Path.GetTempPath(), "pmdeditor_empty.dll"));
+			var form = Start(CommonDataPath.PluginFolder);
+			try
+			{
+				form.PluginMenu.DropDownItems[0].PerformClick();
+				RunExternPluginForm ext = form.ExternPluginForm;
+				foreach (string dll in new[] { empty, PluginDll() })
+				{
+					// 実行可能なプラグインがありません. is closed.
+					if (dll == empty) OnNextDialog(f => f.Close());
+					ext.txtDllPath.Text = dll;
+					ext.txtDllPath_KeyDown(ext.txtDllPath, new KeyEventArgs(Keys.Return));
+				}
+				Assert.True(ext.pnlPlugin.Enabled);
+			}
+			finally
+			{
+				form.Close();
+				File.Delete(empty);
+			}
+		}
+
+		[Fact]
+		public void ADllPickedWithTheOpenButtonIsTheExternalPluginFormsPath()
+		{
+			var form = Start(CommonDataPath.PluginFolder);
+			try
+			{
+				form.PluginMenu.DropDownItems[0].PerformClick();
+				RunExternPluginForm ext = form.ExternPluginForm;
+				ext.txtDllPath.Text = typeof(IPEPlugin).Assembly.Location;
+				OnNextDialog(f =>
+				{
+					f.Controls.OfType<ComboBox>().First(c => c.DropDownStyle == ComboBoxStyle.DropDown).Text = PluginDll();
+					((Button)f.AcceptButton).PerformClick();
+				});
+				ext.btnOpen.PerformClick();
+				Assert.Equal(new[] { "ボーン改名" }, ext.cmbPlugins.Items.Cast<string>().Take(1));
+				Assert.Equal(PluginDll(), ext.txtDllPath.Text);
+			}
+			finally
+			{
+				form.Close();
+			}
+		}
+
 		[Fact]
 		public void APluginsModelNameCommentAndHeaderComeBackAsOneUndoStep()
 		{

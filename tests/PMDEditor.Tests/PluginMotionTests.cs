@@ -57,6 +57,25 @@ namespace PMDEditor.Tests
 			Assert.Equal(11, state.ToPoseArray().Length);
 		}
 
+		[Fact]
+		public void AVmdLoadedIntoAMotionWithoutAModelIsSavedWithItsKeyNames()
+		{
+			var vmd = new Vmd();
+			vmd.MotionList.Add(new VmdMotion { Name = "センター", Rotate = Quaternion.Identity });
+			vmd.MotionList.Add(new VmdMotion { Name = "上半身", Rotate = Quaternion.Identity });
+			vmd.SkinList.Add(new VmdSkin { Name = "あ", Value = 1 });
+			string path = Path.GetTempFileName();
+			File.WriteAllBytes(path, vmd.ToBytes());
+			var motion = new PEVmdClass();
+			motion.FromFile(path);
+			motion.ToFile(path);
+			vmd.FromFile(path);
+			File.Delete(path);
+
+			Assert.Equal(new[] { "センター", "上半身" }, vmd.MotionList.Select(k => k.Name));
+			Assert.Equal("あ", vmd.SkinList.Single().Name);
+		}
+
 		[Theory]
 		[InlineData(false)]
 		[InlineData(true)]

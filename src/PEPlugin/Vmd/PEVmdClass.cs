@@ -116,9 +116,9 @@ namespace PEPlugin.Vmd
                 else
                 {
                     boneNameMax++;
-                    // Only the name-to-index map is extended here. The index-to-name map is left
-                    // unchanged.
+                    // Both maps get the new name, so that ToVmd names its keys.
                     m_nameToBone.Add(name, boneNameMax);
+                    m_ixToBone.Add(boneNameMax, name);
                     nameIndex = boneNameMax;
                 }
                 PEVmdBoneKey peKey = new PEVmdBoneKey(key);
@@ -139,6 +139,7 @@ namespace PEPlugin.Vmd
                 {
                     morphNameMax++;
                     m_nameToMorph.Add(name, morphNameMax);
+                    m_ixToMorph.Add(morphNameMax, name);
                     nameIndex = morphNameMax;
                 }
 
