@@ -172,13 +172,13 @@ namespace CommonManager
 		{
 			if (buf.Next == null) return (T)(buf.GetRedoBuffer());
 
-			// Stops at a repeated node so a circular chain cannot loop forever; the last node,
-			// whose Next is null, is never added.
+			// Stops at a repeated node so a circular chain cannot loop forever; every node,
+			// including the last one, is added.
 			Dictionary<T, int> counter = new Dictionary<T, int>();
 
 			T next = buf;
 			int i = 0;
-			while (next.Next != null)
+			while (next != null)
 			{
 				if (counter.ContainsKey(next))
 				{
@@ -190,7 +190,7 @@ namespace CommonManager
 				i++;
 			}
 
-			// A chain of two holds only one key here, so only the head's redo buffer is built.
+			// A single key means the chain loops on its head, so only the head's redo buffer is built.
 			if (counter.Keys.Count <= 1) return (T)(buf.GetRedoBuffer()); ;
 
 			// Relies on Keys returning items in insertion order, which Dictionary gives only while
