@@ -273,18 +273,19 @@ namespace PEPlugin.Pmx
             (this as IPXMaterialMorphOffset).Toon = new V4();
         }
         /// <summary>
-        /// Unlike the other offset types, these values are assigned without Clone().
+        /// The material is shared with the source. The vector values are cloned.
         /// </summary>
         public PXMaterialMorphOffset(PXMaterialMorphOffset m) : base(m)
         {
-            (this as IPXMaterialMorphOffset).Diffuse = (m as IPXMaterialMorphOffset).Diffuse;
-            (this as IPXMaterialMorphOffset).Specular = (m as IPXMaterialMorphOffset).Specular;
+            (this as IPXMaterialMorphOffset).Material = (m as IPXMaterialMorphOffset).Material; // 参照コピー
+            (this as IPXMaterialMorphOffset).Diffuse = (m as IPXMaterialMorphOffset).Diffuse.Clone();
+            (this as IPXMaterialMorphOffset).Specular = (m as IPXMaterialMorphOffset).Specular.Clone();
             (this as IPXMaterialMorphOffset).Power = (m as IPXMaterialMorphOffset).Power;
-            (this as IPXMaterialMorphOffset).Ambient = (m as IPXMaterialMorphOffset).Ambient;
-            (this as IPXMaterialMorphOffset).EdgeColor = (m as IPXMaterialMorphOffset).EdgeColor;
-            (this as IPXMaterialMorphOffset).Tex = (m as IPXMaterialMorphOffset).Tex;
-            (this as IPXMaterialMorphOffset).Toon = (m as IPXMaterialMorphOffset).Toon;
-            (this as IPXMaterialMorphOffset).Sphere = (m as IPXMaterialMorphOffset).Sphere;
+            (this as IPXMaterialMorphOffset).Ambient = (m as IPXMaterialMorphOffset).Ambient.Clone();
+            (this as IPXMaterialMorphOffset).EdgeColor = (m as IPXMaterialMorphOffset).EdgeColor.Clone();
+            (this as IPXMaterialMorphOffset).Tex = (m as IPXMaterialMorphOffset).Tex.Clone();
+            (this as IPXMaterialMorphOffset).Toon = (m as IPXMaterialMorphOffset).Toon.Clone();
+            (this as IPXMaterialMorphOffset).Sphere = (m as IPXMaterialMorphOffset).Sphere.Clone();
         }
         public void UpdateFromBase(IPXPmx px)
         {
