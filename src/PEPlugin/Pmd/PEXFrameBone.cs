@@ -16,9 +16,9 @@ namespace PEPlugin.Pmd
         /// </summary>
         public PEXFrameBone(PEFrameNode fb) : base(fb) { m_boneList = new List<IPEXBone>(); }
         /// <summary>
-        /// The source frame's bone list is not copied, so the copy and Clone() start with no bones.
+        /// The source frame's bone list is copied, so the copy and Clone() list the same bones.
         /// </summary>
-        public PEXFrameBone(PEXFrameBone fb) : base(fb) { m_boneList = new List<IPEXBone>(); }
+        public PEXFrameBone(PEXFrameBone fb) : base(fb) { m_boneList = new List<IPEXBone>(fb.m_boneList); }
 
         string IPEXFrameBone.Name { get { return ((IPEFrameBone)this).Name; } set { ((IPEFrameBone)this).Name = value; } }
         string IPEXFrameBone.NameE { get { return ((IPEFrameBone)this).NameE; } set { ((IPEFrameBone)this).NameE = value; } }
