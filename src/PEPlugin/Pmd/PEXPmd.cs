@@ -395,7 +395,7 @@ namespace PEPlugin.Pmd
                 int ocnt = ex.Offsets.Count;
                 for ( int o = ocnt - 1; o >= 0; o-- )
                 {
-                    if ( !dicVert.ContainsKey( ex.Offsets[o].Vertex ) ) ex.Offsets.RemoveAt( o );
+                    if ( ex.Offsets[o].Vertex == null || !dicVert.ContainsKey( ex.Offsets[o].Vertex ) ) ex.Offsets.RemoveAt( o );
                 }
             }
 
@@ -572,11 +572,11 @@ namespace PEPlugin.Pmd
                     // An unknown vertex becomes index 0 and is not skipped, so face triples stay
                     // aligned with FaceVertexCount.
                     int vix0 = 0;
-                    if ( vpxl.ContainsKey( ver0 ) ) vix0 = vpxl[ver0];
+                    if ( ver0 != null && vpxl.ContainsKey( ver0 ) ) vix0 = vpxl[ver0];
                     int vix1 = 0;
-                    if ( vpxl.ContainsKey( ver1 ) ) vix1 = vpxl[ver1];
+                    if ( ver1 != null && vpxl.ContainsKey( ver1 ) ) vix1 = vpxl[ver1];
                     int vix2 = 0;
-                    if ( vpxl.ContainsKey( ver2 ) ) vix2 = vpxl[ver2];
+                    if ( ver2 != null && vpxl.ContainsKey( ver2 ) ) vix2 = vpxl[ver2];
                     pe.Face.Add( vix0 );
                     pe.Face.Add( vix1 );
                     pe.Face.Add( vix2 );
