@@ -135,17 +135,16 @@ namespace PEPlugin.Pmd
                 }
 
                 var pmxk = k as PMDEditor.PmxIK;
-                // This compares against cnt, the source link count, while pxk.Links may hold fewer
-                // entries if some links were dropped; indexing pxk.Links[n] then relies on every
-                // link having resolved.
-                if (pmxk.LinkList.Count == cnt)
+                // This compares against the resolved link count, so pxk.Links[n] is only indexed
+                // within the links that were kept.
+                if (pmxk.LinkList.Count == pxk.Links.Count)
                 {
                     for (int n = 0; n < pmxk.LinkList.Count; n++) pmxk.LinkList[n].Bone = pxk.Links[n];
                 }
                 else
                 {
                     pmxk.LinkList.Clear();
-                    for (int n = 0; n < cnt; n++)
+                    for (int n = 0; n < pxk.Links.Count; n++)
                     {
                         pmxk.LinkList.Add(new PMDEditor.PmxIK.IKLink());
                         pmxk.LinkList[n].Bone = pxk.Links[n];
