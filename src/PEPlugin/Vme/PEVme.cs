@@ -101,7 +101,7 @@ namespace PEPlugin.Vme
         {
             // After Init or InitFromPmx the bone list mirrors the model and must stay
             // index-aligned with Transform, so adding or removing bones is refused.
-            if( EnablePmd ) throw new Exception( "PMD初期化状態により追加できません." );
+            if( EnablePmd || EnablePmx ) throw new Exception( "PMD初期化状態により追加できません." );
             if( string.IsNullOrEmpty( name ) ) throw new Exception( "名前を空文字にはできません." );
             var bone = new PEVmeBone( this ) { Name = name, InitialPosition = pos };
             m_boneList.Add( bone );
@@ -113,7 +113,7 @@ namespace PEPlugin.Vme
         /// <summary>ボーンを削除する</summary>
         public void RemoveBone( IPEVmeBone bone )
         {
-            if( EnablePmd ) throw new Exception( "PMD初期化状態により削除できません." );
+            if( EnablePmd || EnablePmx ) throw new Exception( "PMD初期化状態により削除できません." );
             m_boneList.Remove( bone );
         }
 
@@ -297,8 +297,8 @@ namespace PEPlugin.Vme
             }
             GroupMorph = CreateGroupMorph();
 
-            // Only EnablePmd is checked by the add and remove guards, so a PMX-initialized
-            // instance still lets bones and morphs be added or removed.
+            // Only EnablePmd is checked by the morph add and remove guards, so a PMX-initialized
+            // instance still lets morphs be added or removed.
             EnablePmx = true;
         }
 
@@ -561,8 +561,11 @@ namespace PEPlugin.Vme
                     string name = Bone[i].Name;
                     if( string.IsNullOrEmpty( name ) ) continue;
                     int index = ve.GetBoneIndex( name );
-                    // Bones are matched by name into the VMD's index, and that same index is then
+                    if( index < 0 ) continue;
+                    // Bones are matched by name to the model's bone index, and that index is then
                     // used on mmd.BoneList and trans.BoneKeys.
+                    index = -1;
+                    for( int k = 0; k < Pmd.Bone.Count; k++ ) if( Pmd.Bone[k].Name == name ) { index = k; break; }
                     if( index < 0 || trans.BoneKeys.Length <= index ) continue;
                     var boneKeys = trans.BoneKeys[index];
                     var category = mmd.BoneList[index].Kind;
@@ -592,6 +595,9 @@ namespace PEPlugin.Vme
                     string name = Morph[i].Name;
                     if( string.IsNullOrEmpty( name ) ) continue;
                     int index = ve.GetMorphIndex( name );
+                    if( index < 0 ) continue;
+                    index = -1;
+                    for( int k = 0; k < Pmd.Expression.Count; k++ ) if( Pmd.Expression[k].Name == name ) { index = k; break; }
                     if( index < 0 || trans.SkinKeys.Length <= index ) continue;
                     var skinKeys = trans.SkinKeys[index];
                     for( int frame = 0; frame <= lastKeyframe; frame++ )
