@@ -41,8 +41,8 @@ namespace PEPlugin.Vme
         /// <param name="r"></param>
         public PEVmeDirection(PEVmeDirection r)
         {
-            // The copy shares the same Rot object and TransformProc delegate as r, and
-            // TransformBone is left unset.
+            // The copy shares the same Rot object, TransformProc delegate and TransformBone
+            // as r.
             FromRotation(r);
         }
 
@@ -179,6 +179,7 @@ namespace PEPlugin.Vme
             Rot = r.Rot;
             TransformType = r.TransformType;
             TransformProc = r.TransformProc;
+            TransformBone = r.TransformBone;
         }
 
         #region IPEVmeDirectionOperator メンバ
