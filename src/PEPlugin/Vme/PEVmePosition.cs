@@ -42,7 +42,7 @@ namespace PEPlugin.Vme
         public PEVmePosition(PEVmePosition p)
         {
             // The copy shares the same Trans object and the same TransformProc delegate as p, so
-            // writing P on either writes into the same vector value. TransformBone is not copied.
+            // writing P on either writes into the same vector value. TransformBone is shared too.
             FromPosition(p);
         }
 
@@ -73,6 +73,7 @@ namespace PEPlugin.Vme
             IP = p.IP;
             TransformType = p.TransformType;
             TransformProc = p.TransformProc;
+            TransformBone = p.TransformBone;
         }
 
         /// <summary>
