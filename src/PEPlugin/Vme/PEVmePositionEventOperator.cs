@@ -74,7 +74,8 @@ namespace PEPlugin.Vme
 
         /// <summary>
         /// Schedules one event at frameSt that sets the position and a per-frame translation
-        /// velocity. Motion after that relies on whatever applies Trans.V on later frames.
+        /// velocity, and one at frameEd that clears the velocity and sets the end position.
+        /// Motion in between relies on whatever applies Trans.V on later frames.
         /// </summary>
         public void Move(int frameSt, int frameEd, StateVectorProc procSt, StateVectorProc procEd, int id = 0)
         {
@@ -94,6 +95,13 @@ namespace PEPlugin.Vme
                 // 5 gives 2 per frame.
                 var trans = (posEd - posSt) / (frameEd - frameSt);
                 reference.Trans.V = Matrix.Translation(trans);
+            }), id);
+
+            Event.SetEvent(frameEd, new PEVmeEvent(state =>
+            {
+                var reference = (PEVmePosition)StateToProc(state);
+                reference.Trans.V = Matrix.Identity;
+                reference.P = procEd(state);
             }), id);
         }
 
