@@ -58,8 +58,9 @@ namespace PEPlugin.Vme
         {
             FromVectorValue(s);
             TransformType = s.TransformType;
-            // TransformBone is not copied, so a clone that gets a TransformProc needs its bone set
-            // separately.
+            // TransformBone is copied together with TransformProc so that the copy can read the
+            // bone matrices.
+            TransformBone = s.TransformBone;
             TransformProc = s.TransformProc;
         }
         #endregion
