@@ -17,12 +17,12 @@ namespace PEPlugin.Vme {
             set { msv = value; }
         }
         public PEVmeSingleValue InnerValue {
-            get { return msm; }
-            set { msm = value; }
+            get { return InnerV; }
+            set { InnerV = value; }
         }
         /// <summary>
-        /// V and Value both read InnerV (msv). InnerValue (msm) is never set here, and no accessor
-        /// here leads to it.
+        /// V and Value both read InnerV (msv). InnerValue reads and writes InnerV too; msm is never
+        /// set here, and no accessor here leads to it.
         /// </summary>
         public IPEVmeSingleValue V {
             get { return InnerV; }
