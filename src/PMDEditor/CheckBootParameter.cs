@@ -92,9 +92,10 @@ namespace PMDEditor
 				if (args_list.Count > 0)
 				{
 					DeviceInitializeParameter wk = new DeviceInitializeParameter();
-					wk.AutoFlag = CheckParameterString(args_list.ToArray(), out wk.DeviceType, out wk.CreateFlags, out wk.EffectMode, out retval.EnableExBridge);
+					wk.AutoFlag = CheckParameterString(args_list.ToArray(), out wk.DeviceType, out wk.CreateFlags, out wk.EffectMode, out wk.EnableExBridge);
 					if (!wk.AutoFlag)
 						retval = wk;
+					retval.EnableExBridge = wk.EnableExBridge;
 				}
 			}
 
