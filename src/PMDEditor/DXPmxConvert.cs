@@ -317,7 +317,11 @@ namespace PMDEditor
                 // Sorting by attribute builds the attribute table that material subsets rely on.
                 mesh.OptimizeInPlace(MeshOptimizeFlags.AttributeSort);
             }
-            catch (Exception) { }
+            catch (Exception)
+            {
+                if (mesh != null) mesh.Dispose();
+                throw;
+            }
             return mesh;
         }
 
