@@ -36,6 +36,7 @@ namespace PMDEditor
 		}
 		public IKTransform(TransformBoneData[] arr, int ix)
 		{
+			Enable = false;
 			Initialize(arr, ix);
 		}
 
@@ -95,7 +96,8 @@ namespace PMDEditor
 			for (int i = 0; i < Link.Length; i++)
 			{
 				Angle[i] = Vector3.Zero;
-				Link[i].IKRotation = Quaternion.Identity;
+				if (Link[i] != null)
+					Link[i].IKRotation = Quaternion.Identity;
 			}
 		}
 
@@ -103,7 +105,8 @@ namespace PMDEditor
 		public void CalcBonePosition(int link)
 		{
 			for (int i = link; i >= 0; i--)
-				Link[i].UpdateLocalMatrix();
+				if (Link[i] != null)
+					Link[i].UpdateLocalMatrix();
 
 			// Only links up to the given index are refreshed, so the caller must pass the highest
 			// changed link.
@@ -117,7 +120,8 @@ namespace PMDEditor
 			if (!Enable) return;
 			Target.Reset();
 			for (int i = 0; i < Link.Length; i++)
-				Link[i].IKRotation = Quaternion.Identity;
+				if (Link[i] != null)
+					Link[i].IKRotation = Quaternion.Identity;
 		}
 
 		// 変換処理
@@ -142,7 +146,8 @@ namespace PMDEditor
 			for (int i = 0; i < cc; i++)
 			{
 				for (int j = 0; j < Link.Length; j++)
-					IKProc_Link(j);
+					if (Link[j] != null)
+						IKProc_Link(j);
 
 				// 位置が重なれば終了
 				if ((m_ikPosition - m_targetPosition).LengthSquared() < ZeroValue2)
@@ -153,7 +158,8 @@ namespace PMDEditor
 
 			// ローカル行列を更新
 			for (int i = 0; i < Link.Length; i++)
-				Link[i].UpdateTransformMatrix();
+				if (Link[i] != null)
+					Link[i].UpdateTransformMatrix();
 		}
 
 		// 関節に対する変換処理
