@@ -109,8 +109,10 @@ namespace PMDEditor
                    ConnectIndex(ivnoProblemList);
             sb.AppendLine(s);
 
-            // Runs before NormalizeFaceList, so an untrimmed face list whose length is not a
-            // multiple of 3 can make the index reads past the last whole triangle fail.
+            //面データを面を作る頂点Indexが小さいものを前順に整理する
+            // The face list is trimmed to whole triangles first, so the index reads stay within
+            // the last whole triangle.
+            NormalizeFaceList(pmd);
             int[] isel = GetBadFaceIndices(pmd, null);
             s = "不正面数 : " + (isel.Length / 3).ToString() + " | ... ";
             if (isel.Length <= 0)
@@ -118,9 +120,6 @@ namespace PMDEditor
             else
               s += "× Bad! 不正面の削除を行ってください.";
             sb.AppendLine(s);
-
-            //面データを面を作る頂点Indexが小さいものを前順に整理する
-            NormalizeFaceList(pmd);
 
             // Faces with the same vertices but opposite winding give different keys, so they are
             // not counted as duplicates.
