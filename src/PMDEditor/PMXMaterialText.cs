@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Text;
 using System.Text.RegularExpressions;
 using SlimDX;
@@ -27,11 +28,11 @@ namespace PMDEditor
         {
             // Components are joined as comma-separated floats in R,G,B order, and ToCol3 reads
             // them back in the same order.
-            return string.Join(",", new float[]{ col.Red, col.Green, col.Blue });
+            return string.Join(",", new string[]{ col.Red.ToString(CultureInfo.InvariantCulture), col.Green.ToString(CultureInfo.InvariantCulture), col.Blue.ToString(CultureInfo.InvariantCulture) });
         }
         public static string ToText(Color4 col)
         {
-            return string.Join(",", new float[] { col.Red, col.Green, col.Blue, col.Alpha });
+            return string.Join(",", new string[] { col.Red.ToString(CultureInfo.InvariantCulture), col.Green.ToString(CultureInfo.InvariantCulture), col.Blue.ToString(CultureInfo.InvariantCulture), col.Alpha.ToString(CultureInfo.InvariantCulture) });
         }
         public static Color3 ToCol3(string s)
         {
@@ -41,9 +42,9 @@ namespace PMDEditor
             // read and leaves the rest at 0.
             try
             {
-                float.TryParse(dataLists[0], out col.Red);
-                float.TryParse(dataLists[1], out col.Green);
-                float.TryParse(dataLists[2], out col.Blue);
+                float.TryParse(dataLists[0], NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out col.Red);
+                float.TryParse(dataLists[1], NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out col.Green);
+                float.TryParse(dataLists[2], NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out col.Blue);
             }
             catch { }
             return col;
@@ -55,10 +56,10 @@ namespace PMDEditor
             string[] dataLists = s.Split(',');
             try
             {
-                float.TryParse(dataLists[0], out col.Red);
-                float.TryParse(dataLists[1], out col.Green);
-                float.TryParse(dataLists[2], out col.Blue);
-                float.TryParse(dataLists[3], out col.Alpha);
+                float.TryParse(dataLists[0], NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out col.Red);
+                float.TryParse(dataLists[1], NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out col.Green);
+                float.TryParse(dataLists[2], NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out col.Blue);
+                float.TryParse(dataLists[3], NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out col.Alpha);
             }
             catch { }
             return col;
@@ -121,7 +122,7 @@ namespace PMDEditor
                 case MaterialType.Diffuse: s = Diffuse + " " + ToText(m.Diffuse); break;
                 // The specular text holds four values: R,G,B and then Power. FromText reads Power
                 // back from the alpha slot.
-                case MaterialType.Specular: s = Specular + " " + ToText(m.Specular) + "," + m.Power.ToString(); break;
+                case MaterialType.Specular: s = Specular + " " + ToText(m.Specular) + "," + m.Power.ToString(CultureInfo.InvariantCulture); break;
                 case MaterialType.Ambient: s = Ambient + " " + ToText(m.Ambient); break;
                 case MaterialType.Mode:
                     // The flags are written in the order DrawBoth, Shadow, SelfShadowMap,
@@ -134,7 +135,7 @@ namespace PMDEditor
                     s = Mode + " " + param;
                     break;
                 // The edge text holds six values: flag, size, then R,G,B,A of the edge colour.
-                case MaterialType.Edge: s = Edge + " " + (m.GetFlag(PmxMaterial.MaterialFlags.Edge) ? 1 : 0) + "," + m.EdgeSize.ToString() +","+ ToText(m.EdgeColor); break;
+                case MaterialType.Edge: s = Edge + " " + (m.GetFlag(PmxMaterial.MaterialFlags.Edge) ? 1 : 0) + "," + m.EdgeSize.ToString(CultureInfo.InvariantCulture) +","+ ToText(m.EdgeColor); break;
                 case MaterialType.Texture: s = Texture + " \"" + m.Tex + "\""; break;
                 // The sphere text is the quoted path, then a comma and the numeric mode.
                 case MaterialType.Sphere: s = Sphere + " \"" + m.Sphere + "\"," + ((int)m.SphereMode).ToString(); break;
@@ -232,11 +233,11 @@ namespace PMDEditor
                 if (dataLists.Length == 6)
                 {
 					m.SetFlag(PmxMaterial.MaterialFlags.Edge,dataLists[0].Trim()=="1");
-					float.TryParse(dataLists[1].Trim(),out m.EdgeSize);
-					float.TryParse(dataLists[2].Trim(),out m.EdgeColor.Red);
-					float.TryParse(dataLists[3].Trim(),out m.EdgeColor.Green);
-					float.TryParse(dataLists[4].Trim(),out m.EdgeColor.Blue);
-					float.TryParse(dataLists[5].Trim(),out m.EdgeColor.Alpha);
+					float.TryParse(dataLists[1].Trim(),NumberStyles.Float | NumberStyles.AllowThousands,CultureInfo.InvariantCulture,out m.EdgeSize);
+					float.TryParse(dataLists[2].Trim(),NumberStyles.Float | NumberStyles.AllowThousands,CultureInfo.InvariantCulture,out m.EdgeColor.Red);
+					float.TryParse(dataLists[3].Trim(),NumberStyles.Float | NumberStyles.AllowThousands,CultureInfo.InvariantCulture,out m.EdgeColor.Green);
+					float.TryParse(dataLists[4].Trim(),NumberStyles.Float | NumberStyles.AllowThousands,CultureInfo.InvariantCulture,out m.EdgeColor.Blue);
+					float.TryParse(dataLists[5].Trim(),NumberStyles.Float | NumberStyles.AllowThousands,CultureInfo.InvariantCulture,out m.EdgeColor.Alpha);
                 }
             }
             regex = new Regex(texture, op);

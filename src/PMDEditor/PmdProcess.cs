@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using System.Collections.Generic;
 using System.Text;
+using System.Globalization;
 using System.Windows.Forms;
 
 using PEPlugin;
@@ -382,16 +383,16 @@ namespace PMDEditor
             public const string FaceVertex = "[FaceVertex]";
 
             /// <summary>
-            /// Values use the current culture's number format, and Text_ColorRGB parses with the
-            /// same culture, so the text round-trips only between matching locales.
+            /// Values use the invariant culture's number format, so the decimal mark is always a
+            /// period and the comma only separates the values that Text_ColorRGB reads.
             /// </summary>
             public static string ColorRGB_Text(V3 c)
             {
-                return c.R.ToString() + "," + c.G.ToString() + "," + c.B.ToString();
+                return c.R.ToString(CultureInfo.InvariantCulture) + "," + c.G.ToString(CultureInfo.InvariantCulture) + "," + c.B.ToString(CultureInfo.InvariantCulture);
             }
             public static string ColorARGB_Text(V4 c)
             {
-                return c.A.ToString() + "," + c.R.ToString() + "," + c.G.ToString() + "," + c.B.ToString();
+                return c.A.ToString(CultureInfo.InvariantCulture) + "," + c.R.ToString(CultureInfo.InvariantCulture) + "," + c.G.ToString(CultureInfo.InvariantCulture) + "," + c.B.ToString(CultureInfo.InvariantCulture);
             }
             /// <summary>
             /// Any parse failure or short list leaves the remaining channels at the defaults
@@ -403,9 +404,9 @@ namespace PMDEditor
                 try
                 {
                     string[] vs = s.Split(new char[] { ',' });
-                    c.R = float.Parse(vs[0]);
-                    c.G = float.Parse(vs[1]);
-                    c.B = float.Parse(vs[2]);
+                    c.R = float.Parse(vs[0], CultureInfo.InvariantCulture);
+                    c.G = float.Parse(vs[1], CultureInfo.InvariantCulture);
+                    c.B = float.Parse(vs[2], CultureInfo.InvariantCulture);
                 }
                 catch { }
                 return c;
@@ -416,10 +417,10 @@ namespace PMDEditor
                 try
                 {
                     string[] vs = s.Split(new char[] { ',' });
-                    c.A = float.Parse(vs[0]);
-                    c.R = float.Parse(vs[1]);
-                    c.G = float.Parse(vs[2]);
-                    c.B = float.Parse(vs[3]);
+                    c.A = float.Parse(vs[0], CultureInfo.InvariantCulture);
+                    c.R = float.Parse(vs[1], CultureInfo.InvariantCulture);
+                    c.G = float.Parse(vs[2], CultureInfo.InvariantCulture);
+                    c.B = float.Parse(vs[3], CultureInfo.InvariantCulture);
                 }
                 catch { }
                 return c;
