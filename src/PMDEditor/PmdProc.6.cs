@@ -226,10 +226,10 @@ namespace PMDEditor
                 }
                 catch
                 {
-                    // This fallback indexes JointList again, so an invalid joint index throws out
-                    // of the method instead of returning a blank entry.
+                    // This fallback keeps the joint name when the joint index is valid, and
+                    // returns a blank entry otherwise.
                     return string.Format("{0} : {1} | {2} -> {3}", index,
-                        pmd.JointList[index].Name, "", "");
+                        PmdProc.IsInRange(pmd.JointList, index) ? pmd.JointList[index].Name : "", "", "");
                 }
             }
 
