@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
+using System.Globalization;
 
 namespace PMDEditor
 {
@@ -88,11 +89,11 @@ namespace PMDEditor
 
                         //Etc(mass,damp,restit,frict)
                         sb.AppendLine(
-                            body.Mass.ToString() + "," +
-                            body.PositionDamping.ToString() + "," +
-                            body.RotationDamping.ToString() + "," +
-                            body.Restitution.ToString() + "," +
-                            body.Friction.ToString());
+                            body.Mass.ToString(CultureInfo.InvariantCulture) + "," +
+                            body.PositionDamping.ToString(CultureInfo.InvariantCulture) + "," +
+                            body.RotationDamping.ToString(CultureInfo.InvariantCulture) + "," +
+                            body.Restitution.ToString(CultureInfo.InvariantCulture) + "," +
+                            body.Friction.ToString(CultureInfo.InvariantCulture));
 
 
                         return sb.ToString();
@@ -104,13 +105,12 @@ namespace PMDEditor
                 }
 
                 /// <summary>
-                /// Uses the current culture's number format; in a culture whose decimal mark is a
-                /// comma, "1,5" would split into extra parts and FromVectorString would reject the
-                /// line.
+                /// Uses the invariant culture's number format, so the decimal mark is always a
+                /// period and the comma only separates the parts that FromVectorString reads.
                 /// </summary>
                 public static string ToVectorString(SlimDX.Vector3 v)
                 {
-                    return v.X.ToString() + "," + v.Y.ToString() + "," + v.Z.ToString();
+                    return v.X.ToString(CultureInfo.InvariantCulture) + "," + v.Y.ToString(CultureInfo.InvariantCulture) + "," + v.Z.ToString(CultureInfo.InvariantCulture);
                 }
                 /// <summary>
                 /// Any part that fails to parse stays 0, and anything other than exactly three
@@ -123,11 +123,11 @@ namespace PMDEditor
                     if (vector.Length == 3)
                     {
                         float t;
-                        if (float.TryParse(vector[0], out t))
+                        if (float.TryParse(vector[0], NumberStyles.Float, CultureInfo.InvariantCulture, out t))
                             ret.X = t;
-                        if (float.TryParse(vector[1], out t))
+                        if (float.TryParse(vector[1], NumberStyles.Float, CultureInfo.InvariantCulture, out t))
                             ret.Y = t;
-                        if (float.TryParse(vector[2], out t))
+                        if (float.TryParse(vector[2], NumberStyles.Float, CultureInfo.InvariantCulture, out t))
                             ret.Z = t;
                     }
                     return ret;
@@ -225,11 +225,11 @@ namespace PMDEditor
                         // only that field.
                         if (etc.Length == 5)
                         {
-                            float.TryParse(etc[0], out ret.Mass);
-                            float.TryParse(etc[1], out ret.PositionDamping);
-                            float.TryParse(etc[2], out ret.RotationDamping);
-                            float.TryParse(etc[3], out ret.Restitution);
-                            float.TryParse(etc[4], out ret.Friction);
+                            float.TryParse(etc[0], NumberStyles.Float, CultureInfo.InvariantCulture, out ret.Mass);
+                            float.TryParse(etc[1], NumberStyles.Float, CultureInfo.InvariantCulture, out ret.PositionDamping);
+                            float.TryParse(etc[2], NumberStyles.Float, CultureInfo.InvariantCulture, out ret.RotationDamping);
+                            float.TryParse(etc[3], NumberStyles.Float, CultureInfo.InvariantCulture, out ret.Restitution);
+                            float.TryParse(etc[4], NumberStyles.Float, CultureInfo.InvariantCulture, out ret.Friction);
                         }
 
 
@@ -354,7 +354,7 @@ namespace PMDEditor
 
                 public static string ToVectorString(SlimDX.Vector3 v)
                 {
-                    return v.X.ToString() + "," + v.Y.ToString() + "," + v.Z.ToString();
+                    return v.X.ToString(CultureInfo.InvariantCulture) + "," + v.Y.ToString(CultureInfo.InvariantCulture) + "," + v.Z.ToString(CultureInfo.InvariantCulture);
                 }
                 public static SlimDX.Vector3 FromVectorString(string s)
                 {
@@ -363,11 +363,11 @@ namespace PMDEditor
                     if (vector.Length == 3)
                     {
                         float t;
-                        if (float.TryParse(vector[0], out t))
+                        if (float.TryParse(vector[0], NumberStyles.Float, CultureInfo.InvariantCulture, out t))
                             ret.X = t;
-                        if (float.TryParse(vector[1], out t))
+                        if (float.TryParse(vector[1], NumberStyles.Float, CultureInfo.InvariantCulture, out t))
                             ret.Y = t;
-                        if (float.TryParse(vector[2], out t))
+                        if (float.TryParse(vector[2], NumberStyles.Float, CultureInfo.InvariantCulture, out t))
                             ret.Z = t;
                     }
                     return ret;

@@ -588,11 +588,11 @@ namespace PMDEditor
                         // For twist bones the fifth line holds the axis as x,y,z instead of a
                         // target bone name; FromText_Unit reads the same line both ways.
                         if (t == PMD_Bone.KindType.Twist)
-                            str = bone.Axis.X.ToString() + "," + bone.Axis.Y.ToString() + "," + bone.Axis.Z.ToString();
+                            str = bone.Axis.X.ToString(CultureInfo.InvariantCulture) + "," + bone.Axis.Y.ToString(CultureInfo.InvariantCulture) + "," + bone.Axis.Z.ToString(CultureInfo.InvariantCulture);
                         else if (toboneIndex >= 0) str = pmx.BoneList[toboneIndex].Name;
                         sb.AppendLine(str);
                         sb.AppendLine(tailFlag.ToString());
-                        str = bone.Position.X.ToString() + "," + bone.Position.Y.ToString() + "," + bone.Position.Z.ToString();
+                        str = bone.Position.X.ToString(CultureInfo.InvariantCulture) + "," + bone.Position.Y.ToString(CultureInfo.InvariantCulture) + "," + bone.Position.Z.ToString(CultureInfo.InvariantCulture);
                         sb.AppendLine(str);
                         return sb.ToString();
                     }
@@ -644,11 +644,11 @@ namespace PMDEditor
                             {
                                 str = vs[0];
                                 float f;
-                                if (float.TryParse(str, out f)) bone.Axis.X = f;
+                                if (float.TryParse(str, NumberStyles.Float, CultureInfo.InvariantCulture, out f)) bone.Axis.X = f;
                                 str = vs[1];
-                                if (float.TryParse(str, out f)) bone.Axis.Y = f;
+                                if (float.TryParse(str, NumberStyles.Float, CultureInfo.InvariantCulture, out f)) bone.Axis.Y = f;
                                 str = vs[2];
-                                if (float.TryParse(str, out f)) bone.Axis.Z = f;
+                                if (float.TryParse(str, NumberStyles.Float, CultureInfo.InvariantCulture, out f)) bone.Axis.Z = f;
                             }
                             #endregion
                         }
@@ -657,11 +657,11 @@ namespace PMDEditor
                         {
                             str = vs2[0];
                             float f;
-                            if (float.TryParse(str, out f)) bone.Position.X = f;
+                            if (float.TryParse(str, NumberStyles.Float, CultureInfo.InvariantCulture, out f)) bone.Position.X = f;
                             str = vs2[1];
-                            if (float.TryParse(str, out f)) bone.Position.Y = f;
+                            if (float.TryParse(str, NumberStyles.Float, CultureInfo.InvariantCulture, out f)) bone.Position.Y = f;
                             str = vs2[2];
-                            if (float.TryParse(str, out f)) bone.Position.Z = f;
+                            if (float.TryParse(str, NumberStyles.Float, CultureInfo.InvariantCulture, out f)) bone.Position.Z = f;
                         }
                         return bone;
                     }
@@ -746,7 +746,7 @@ namespace PMDEditor
                         sb.AppendLine(ikBone.Name);
                         PmxIK ik = ikBone.IK;
                         string s1 = ik.LoopCount.ToString();
-                        string s2 = ik.Angle.ToString();
+                        string s2 = ik.Angle.ToString(CultureInfo.InvariantCulture);
                         sb.AppendLine(s1 + "," + s2);
                         // A target outside the bone list is written as the null name, which
                         // FromText_Unit then fails to find, so that chain is skipped on reading.
@@ -788,7 +788,7 @@ namespace PMDEditor
                         bone.IK.Target = dicIndex[lines[2].Trim()];
                         string[] vs0 = lines[1].Split(new char[] { ',' });
                         bone.IK.LoopCount = int.Parse(vs0[0].Trim());
-                        bone.IK.Angle = float.Parse(vs0[1].Trim());
+                        bone.IK.Angle = float.Parse(vs0[1].Trim(), CultureInfo.InvariantCulture);
                         // Links are replaced, not appended, so pasting the same text twice gives
                         // the same chain.
                         bone.IK.LinkList.Clear();
