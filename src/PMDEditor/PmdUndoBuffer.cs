@@ -419,7 +419,7 @@ namespace PMDEditor
 
         public static void ResetIndex(PmdRemapBodyUndoBuffer buf, Pmx pmx)
         {
-            int count = buf.Joints.Length;
+            int count = Math.Min(buf.Joints.Length, pmx.JointList.Count);
             for (int i = 0; i < count; i++) buf.Joints[i].ResetIndex(pmx.JointList[i]);
         }
     }
