@@ -896,7 +896,7 @@ namespace PMDEditor
 					if( element.ElementType == PmxNode.ElementType.Morph )
 					{
 						// Elements pointing at morphs that were not converted are dropped.
-						if( pxTable.ContainsKey( element.RefMorph ) )
+						if( element.RefMorph != null && pxTable.ContainsKey( element.RefMorph ) )
 							morph.Add( pxTable[element.RefMorph] );
 					}
 				}
