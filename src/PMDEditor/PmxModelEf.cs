@@ -873,6 +873,7 @@ namespace PMDEditor
         public void InitializeEffect_FromFile(string fxPath)
         {
             m_efManager = new PmdEffectManager(m_manager.Direct3DDevice, m_effectMode, fxPath);
+            if (m_efManager.Effect == null) m_efManager = null;
             m_fxPath = fxPath;
             m_fxData = null;
         }
@@ -880,6 +881,7 @@ namespace PMDEditor
         public void InitializeEffect_FromBytes(byte[] data)
         {
             m_efManager = new PmdEffectManager(m_manager.Direct3DDevice, m_effectMode, data);
+            if (m_efManager.Effect == null) m_efManager = null;
             m_fxPath = "";
             m_fxData = data;
         }
@@ -1517,18 +1519,22 @@ namespace PMDEditor
             }
 
             Effect ef = null;
+            bool began = false;
+            Cull? savedCull = null;
 
             try
             {
 
                 ef = m_efManager.Effect;
                 ef.Begin(FX.None);
+                began = true;
 
                 Device d = m_manager.Direct3DDevice;
                 Cull save = d.GetRenderState<Cull>(RenderState.CullMode);
                 d.SetRenderState<Cull>(RenderState.CullMode, this.Culling);
 
                 m_oldWorld = d.GetTransform(TransformState.World);
+                savedCull = save;
 
                 d.SetStreamSource(0, m_vb, 0, PmxVertexBuf.StrideSize);
 
@@ -1730,6 +1736,7 @@ namespace PMDEditor
                 }
 
                 ef.End();
+                began = false;
 
 
                 d.SetRenderState<Cull>(RenderState.CullMode, save);
@@ -1742,7 +1749,13 @@ namespace PMDEditor
             }
             catch (System.Exception ex)
             {
-                ef.End();
+                if (began) ef.End();
+                if (savedCull.HasValue)
+                {
+                    Device d = m_manager.Direct3DDevice;
+                    d.SetRenderState<Cull>(RenderState.CullMode, savedCull.Value);
+                    d.SetTransform(TransformState.World, m_oldWorld);
+                }
             }
         }
 
@@ -1827,17 +1840,21 @@ namespace PMDEditor
             if (DrawBegin != null) DrawBegin(this, EventArgs.Empty);
 
             Effect ef = null;
+            bool began = false;
+            Cull? savedCull = null;
 
             try
             {
                 ef = m_efManager.Effect;
                 ef.Begin(FX.None);
+                began = true;
 
                 Device d = m_manager.Direct3DDevice;
                 Cull save = d.GetRenderState<Cull>(RenderState.CullMode);
                 d.SetRenderState<Cull>(RenderState.CullMode, this.Culling);
 
                 m_oldWorld = d.GetTransform(TransformState.World);
+                savedCull = save;
 
                 d.SetStreamSource(0, m_vb, 0, PmxVertexBuf.StrideSize);
 
@@ -1883,6 +1900,7 @@ namespace PMDEditor
                 }
 
                 ef.End();
+                began = false;
 
                 d.SetRenderState<Cull>(RenderState.CullMode, save);
                 d.SetTransform(TransformState.World, m_oldWorld);
@@ -1891,7 +1909,13 @@ namespace PMDEditor
             }
             catch (System.Exception ex)
             {
-                ef.End();
+                if (began) ef.End();
+                if (savedCull.HasValue)
+                {
+                    Device d = m_manager.Direct3DDevice;
+                    d.SetRenderState<Cull>(RenderState.CullMode, savedCull.Value);
+                    d.SetTransform(TransformState.World, m_oldWorld);
+                }
             }
         }
 
