@@ -269,6 +269,7 @@ namespace PMDEditor
 		/// </summary>
 		public void DrawToTexture(Effect ef, EffectHandle texHandle, Texture tex)
 		{
+			bool passBegun = false;
 			try
 			{
 				Device d = m_manager.Direct3DDevice;
@@ -287,6 +288,7 @@ namespace PMDEditor
 				ef.SetTexture(texHandle, tex);
 
 				ef.BeginPass(0);
+				passBegun = true;
 
 				d.DrawIndexedPrimitives(PrimitiveType.TriangleList, 0, 0, 4, 0, 2);
 
@@ -294,7 +296,7 @@ namespace PMDEditor
 			}
 			catch (Exception)
 			{
-
+				if (passBegun) { try { ef.EndPass(); } catch (Exception) { } }
 			}
 		}
 
