@@ -212,8 +212,8 @@ namespace PMDEditor
 						pname = pm.Name;
 					}
 
+					Modules[cmbPlugins.Items.Count] = pm;
 					cmbPlugins.Items.Add(pname);
-					Modules[i] = pm;
 				}
 			}
 			if (cmbPlugins.Items.Count > 0)
