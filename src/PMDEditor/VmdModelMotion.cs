@@ -230,9 +230,10 @@ namespace PMDEditor
 		{
 			int boneNum = BoneKeys.Length;
 
-			// Matrices come from the table built by the last SetVmd made while PreLoad was on.
+			// Matrices come from the table built by the last SetVmd made while PreLoad was on, or built here when none exists yet.
 			if (PreLoad)
 			{
+				if (m_preLoadManager.FrameCount == 0) m_preLoadManager.LoadMotionFrames(BoneKeys, SkinKeys, m_lastFrame);
 				// 事前ロードでの変換
 				Matrix[] ms = m_preLoadManager.GetPoseMatrix(frameIndex);
 				for (int i = 0; i < boneNum; i++)
