@@ -114,8 +114,8 @@ namespace SDXLib
                 int am2 = 0;
                 // Finds the smallest i where (i+1)*d >= PlaneSize; that gives i lines on each side
                 // of each centre line. Example: size 10 and grid 2 gives i = 4, so 16 grid lines
-                // plus 6 make 22. The loop is capped at 256 steps.
-                for (int i = 0; i < 256; i++)
+                // plus 6 make 22. The loop stops once the plane size is reached.
+                for (int i = 0; am0 < PlaneSize; i++)
                 {
                     am0 += d;
                     if (am0 >= PlaneSize)
@@ -140,12 +140,12 @@ namespace SDXLib
             var vbuf = m_vb.Lock(0, 0, LockFlags.None);
             float gst = -PlaneSize;
             float ged = PlaneSize;
+            int colAxis = AxisColor.ToArgb();
             if (EnableGrid)
             {
                 float d = GridSize;
                 float fd = d;
                 int col = GridColor.ToArgb();
-                int colAxis = AxisColor.ToArgb();
                 // Grid lines start one step from the centre so they do not overlap the centre line
                 // drawn in the axis colour.
                 for (; fd < PlaneSize; fd += d)
@@ -174,8 +174,9 @@ namespace SDXLib
                     vbuf.Write(new CustomVertex.PositionColored(gst, 0, fd, col));
                     vbuf.Write(new CustomVertex.PositionColored(ged, 0, fd, col));
                 }
+            }
 
-                {
+            {
                     // Centre lines along X and Z, followed by the four border edges as separate
                     // line pairs, so corner points repeat.
                     vbuf.Write(new CustomVertex.PositionColored(gst, 0, 0, colAxis));
@@ -190,7 +191,6 @@ namespace SDXLib
                     vbuf.Write(new CustomVertex.PositionColored(gst, 0, ged, colAxis));
                     vbuf.Write(new CustomVertex.PositionColored(gst, 0, ged, colAxis));
                     vbuf.Write(new CustomVertex.PositionColored(gst, 0, gst, colAxis));
-                }
             }
 
             m_vb.Unlock();
