@@ -534,67 +534,72 @@ namespace SDXLib
 					isChange = true;
 				}
 
-				if (AutoCameraUpdate)
-				{
-					this.Camera.UpdateProjection();
-					this.Camera.UpdateView();
-				}
-
-				ClearFlags type = ClearFlags.None;
-				if (EnableBackColor) { type |= ClearFlags.Target ; }
-				if (ZBufferEnable) { type |= ClearFlags.ZBuffer ; }
-				// The depth buffer is cleared to 1.0, the far end, so any drawn pixel passes the
-				// depth test on the first write.
-				if (type > 0) { Direct3DDevice.Clear(type, BackColor, 1.0f, 0); }
-				d.BeginScene(); 
-				if (Draw != null) { Draw(this, EventArgs.Empty); } 
-				d.EndScene();
-				Result res = ResultCode.Success;
 				try
+				{
+					if (AutoCameraUpdate)
+					{
+						this.Camera.UpdateProjection();
+						this.Camera.UpdateView();
+					}
+
+					ClearFlags type = ClearFlags.None;
+					if (EnableBackColor) { type |= ClearFlags.Target ; }
+					if (ZBufferEnable) { type |= ClearFlags.ZBuffer ; }
+					// The depth buffer is cleared to 1.0, the far end, so any drawn pixel passes the
+					// depth test on the first write.
+					if (type > 0) { Direct3DDevice.Clear(type, BackColor, 1.0f, 0); }
+					d.BeginScene(); 
+					if (Draw != null) { Draw(this, EventArgs.Empty); } 
+					d.EndScene();
+					Result res = ResultCode.Success;
+					try
+					{
+						if (isChange)
+						{
+							// The source rectangle is the viewport size and the destination is the
+							// view's client area, so Present stretches if the two differ.
+							Rectangle fromRect = new Rectangle(0, 0, d.Viewport.Width, d.Viewport.Height);
+							Rectangle toRect = renderTarget.ClientRectangle;
+							res = SwapChains[target].SwapChain.Present(Present.None, fromRect, toRect, renderTarget.Handle) ;
+						}
+						else
+						{
+							res = d.Present();
+						}
+					}
+					catch
+					{
+						res = ResultCode.Failure;
+					}
+
+					// Any failed or throwing Present leads to ResetDevice, which either reports a lost
+					// device or resets one that is ready to be reset.
+					if (res != ResultCode.Success) { ResetDevice(); }
+				}
+				finally
 				{
 					if (isChange)
 					{
-						// The source rectangle is the viewport size and the destination is the
-						// view's client area, so Present stretches if the two differ.
-						Rectangle fromRect = new Rectangle(0, 0, d.Viewport.Width, d.Viewport.Height);
-						Rectangle toRect = renderTarget.ClientRectangle;
-						res = SwapChains[target].SwapChain.Present(Present.None, fromRect, toRect, renderTarget.Handle) ;
-					}
-					else
-					{
-						res = d.Present();
-					}
-				}
-				catch
-				{
-					res = ResultCode.Failure;
-				}
+						// The main render target and depth buffer are restored before EndRender so
+						// later drawing to the main view is not sent to the swap chain.
+						d.SetRenderTarget(0, saveTarget);
+						d.DepthStencilSurface = saveStencil;
 
-				// Any failed or throwing Present leads to ResetDevice, which either reports a lost
-				// device or resets one that is ready to be reset.
-				if (res != ResultCode.Success) { ResetDevice(); }
-
-				if (isChange)
-				{
-					// The main render target and depth buffer are restored before EndRender so
-					// later drawing to the main view is not sent to the swap chain.
-					d.SetRenderTarget(0, saveTarget);
-					d.DepthStencilSurface = saveStencil;
-
-					if (renderTargetBuf != null)
-					{
-						renderTargetBuf.Dispose();
-						renderTargetBuf = null;
-					}
-					if (saveTarget != null)
-					{
-						saveTarget.Dispose();
-						saveTarget = null;
-					}
-					if (saveStencil != null)
-					{
-						saveStencil.Dispose();
-						saveStencil = null;
+						if (renderTargetBuf != null)
+						{
+							renderTargetBuf.Dispose();
+							renderTargetBuf = null;
+						}
+						if (saveTarget != null)
+						{
+							saveTarget.Dispose();
+							saveTarget = null;
+						}
+						if (saveStencil != null)
+						{
+							saveStencil.Dispose();
+							saveStencil = null;
+						}
 					}
 				}
 
