@@ -46,9 +46,10 @@ namespace SDXLib
 			bool ret = false;
 			AnimationController animCtrl = null;
 			ExtAllocateHierarchy eah = new ExtAllocateHierarchy();
-			// Loading the hierarchy runs before the mode check; FrameList is not cleared here, so
-			// a second load on the same object adds to it.
+			// Loading the hierarchy runs before the mode check; FrameList is cleared first, so
+			// a second load on the same object starts from the new frames only.
 			m_frame = Frame.LoadHierarchyFromX(m_d3d, path, MeshFlags.Managed, eah, null, out animCtrl);
+			FrameList.Clear();
 
 			//Frame一覧を作る
 			this.EnumFrame(m_frame, FrameList);
