@@ -63,9 +63,8 @@ namespace SDXLib
 
             Font = new SlimDX.Direct3D9.Font(d3d, f);
             m_d3d = d3d;
-            // m_size takes f.Height, the line spacing in pixels, not the point size given to the
-            // string overload, so Size can differ from the value passed in.
-            m_size = f.Height;
+            // m_size takes the point size of f, matching the size given to the string overload.
+            m_size = (int)Math.Round(f.SizeInPoints);
             m_fontName = f.FontFamily.Name;
         }
         public void CreateFont(Device d3d, string fontName, int fontSize)
