@@ -134,13 +134,18 @@ namespace SDXLib
                     m_mesh = mesh_n;
                 }
 
-                // With zero materials the arrays are not reallocated, so any earlier arrays would
-                // stay in place and LoadTextures would read them.
+                // With zero materials the arrays are reallocated empty, so no earlier arrays stay
+                // in place for LoadTextures to read.
                 int numMaterial = extendedMaterial.Length;
                 if (numMaterial > 0)
                 {
                     m_materials = new Material[numMaterial];
                     m_texturesFileName = new string[numMaterial];
+                }
+                else
+                {
+                    m_materials = new Material[0];
+                    m_texturesFileName = new string[0];
                 }
                 string dirPath = Path.GetDirectoryName(filePath);
                 for (int i = 0; i < numMaterial; i++)
@@ -301,19 +306,20 @@ namespace SDXLib
 			this.m_d3d.SetTransform(TransformState.World, worldTransform);
 
             var attributeTable = this.Mesh.GetAttributeTable();
-            // The loop count comes from the mesh's attribute table, not the material array, so the
-            // two must stay the same length or indexing goes out of range.
+            // The loop count comes from the mesh's attribute table, not the material array; subsets
+            // past the material array keep the last material set and draw untextured.
             numMaterials = attributeTable.Length;
 
 			for (int i = 0; i < numMaterials; i++)
 			{
 				if (this.DrawSubset != null)
 					this.DrawSubset(this, new XModelDrawEventArgs(i));
-				if (this.m_textures[i] != null)
+				if (i < this.m_textures.Length && this.m_textures[i] != null)
 					this.m_d3d.SetTexture(0, this.m_textures[i]);
 				else
 					this.m_d3d.SetTexture(0, null);
-				this.m_d3d.Material = this.m_materials[i];
+				if (i < this.m_materials.Length)
+					this.m_d3d.Material = this.m_materials[i];
 				this.m_mesh.DrawSubset(i);
 			}
 		}
