@@ -84,12 +84,14 @@ namespace PMDEditor.Tests
 		public void ClonedPluginPmxRefersToItsOwnObjects()
 		{
 			IPXPmx pmx = new PXPmx(MakePmx(4));
+			((IPXMaterialMorphOffset)pmx.Morph[3].Offsets[0]).Material = pmx.Material[2];
 			var copy = (IPXPmx)((ICloneable)pmx).Clone();
 
 			Assert.Same(copy.Bone[1], copy.Vertex[1].Bone2);
 			Assert.Null(copy.Vertex[0].Bone2);
 			Assert.Same(copy.Bone[3], copy.Bone[4].IK.Target);
 			Assert.Same(copy.Vertex[1], ((IPXVertexMorphOffset)copy.Morph[0].Offsets[0]).Vertex);
+			Assert.Same(copy.Material[2], ((IPXMaterialMorphOffset)copy.Morph[3].Offsets[0]).Material);
 			Assert.Same(copy.Bone[3], copy.Body[1].Bone);
 			Assert.Same(copy.Body[1], copy.Joint[0].BodyB);
 			copy.Bone[0].Name = "改名";

@@ -76,6 +76,37 @@ namespace PMDEditor.Tests
 			Assert.Equal("あ", vmd.SkinList.Single().Name);
 		}
 
+		[Fact]
+		public void VmeTakesTheKeysOfAMotionByBoneAndMorphName()
+		{
+			IPEPmd pmd = MakeModel("センター", "腕");
+			foreach (string name in new[] { "あ", "い" })
+			{
+				IPEExpression e = new PEExpression();
+				e.Name = name;
+				pmd.Expression.Add(e);
+			}
+			var vme = (PEVme)new PEBuilder().CreateVme(pmd);
+			// The motion names the model's second bone and morph first.
+			var vmd = new Vmd();
+			Quaternion turn = Quaternion.RotationAxis(Vector3.UnitZ, 0.5f);
+			vmd.MotionList.Add(new VmdMotion { Name = "腕", Rotate = turn });
+			vmd.SkinList.Add(new VmdSkin { Name = "い", Value = 1 });
+			string path = Path.GetTempFileName();
+			File.WriteAllBytes(path, vmd.ToBytes());
+			var motion = new PEVmdClass();
+			motion.FromFile(path);
+			File.Delete(path);
+
+			vme.SetVmd(motion);
+			vme.InitializeRun(0, 0, true);
+			while (!vme.IsRunFinish) vme.RunStep();
+
+			Assert.Equal(turn.Z, vme.Result.GetBoneResult(0, 1).R.Z, 5);
+			Assert.Equal(0f, vme.Result.GetBoneResult(0, 0).R.Z);
+			Assert.Equal(new[] { 0f, 1 }, new[] { vme.Result.GetMorphResult(0, 0).V, vme.Result.GetMorphResult(0, 1).V });
+		}
+
 		[Theory]
 		[InlineData(false)]
 		[InlineData(true)]
@@ -91,6 +122,8 @@ namespace PMDEditor.Tests
 			arm.T.Set(4, Vector3.Zero);
 			Quaternion turn = Quaternion.RotationAxis(Vector3.UnitZ, 0.5f);
 			arm.R.Set(2, turn);
+			// The centre moves from 0 to 4 along Z over frames 0 to 4 and stays there.
+			((PEVmePositionEventOperator)((PEVmeBone)vme.Bone[0]).P).Move(0, 4, Vector3.Zero, new Vector3(0, 0, 4));
 
 			vme.InitializeRun(0, 6, true);
 			while (!vme.IsRunFinish) vme.RunStep();
@@ -99,6 +132,7 @@ namespace PMDEditor.Tests
 
 			Assert.Equal(7, result.FrameCount);
 			Assert.Equal(new[] { 0f, 1, 2, 3, 0, 1, 2 }, Enumerable.Range(0, 7).Select(f => result.GetBoneResult(f, 1).T.X));
+			Assert.Equal(new[] { 0f, 1, 2, 3, 4, 4, 4 }, Enumerable.Range(0, 7).Select(f => result.GetBoneResult(f, 0).T.Z));
 			var keys = baked.Bone.Where(k => k.BoneIndex == 1).ToArray();
 			Assert.Equal(Enumerable.Range(0, 7), keys.Select(k => k.FrameIndex));
 			Assert.Equal(3f, keys[3].Translation.X);

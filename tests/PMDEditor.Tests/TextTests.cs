@@ -1,6 +1,9 @@
+using System;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Text;
+using System.Threading;
 using SlimDX;
 using Xunit;
 
@@ -58,6 +61,37 @@ namespace PMDEditor.Tests
 			Assert.Equal(4, pmx.VertexList.Count);
 			Assert.Equal(V(0, 0.5f, -1), pmx.VertexList[1].Position);
 			Assert.Equal(V(0, 0.5f, 0), pmx.VertexList[0].Position);
+		}
+
+		[Fact]
+		public void MaterialAndBlockTextKeepTheirFractionsWhereTheDecimalMarkIsAComma()
+		{
+			CultureInfo culture = Thread.CurrentThread.CurrentCulture;
+			Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+			try
+			{
+				var pmx = MakePmx(4);
+				Func<string, string[]> lines = s => s.Split(new[] { "\r\n", "\n" }, StringSplitOptions.None);
+				var m = pmx.MaterialList[0];
+				var p = PmxMaterialText.FromText(new PmxMaterial(), PmxMaterialText.ToText(m));
+				var d = PmdProc.MaterialText.FromText(new PmxMaterial(), PmdProc.MaterialText.ToText(m));
+				pmx.BoneList[1].Position = V(0.5f, 1, 0);
+				var bone = PmdProc.PMDText.Bone.FromText(new Pmx(), lines(PmdProc.PMDText.Bone.ToText(pmx, 1)))[0];
+				var body = PmdProc.PMDText.Body.FromText(pmx, lines(PmdProc.PMDText.Body.ToText(pmx, 0)))[0];
+				string ik = PmdProc.PMDText.IK.ToText(pmx, pmx.BoneList[4]);
+				pmx.BoneList[4].IK.Angle = 0;
+				PmdProc.PMDText.IK.FromText(pmx, lines(ik));
+
+				Assert.Equal(new object[] { m.Diffuse, m.Specular, m.Power, m.EdgeSize }, new object[] { p.Diffuse, p.Specular, p.Power, p.EdgeSize });
+				Assert.Equal(new object[] { m.Diffuse, m.Specular, m.Ambient }, new object[] { d.Diffuse, d.Specular, d.Ambient });
+				Assert.Equal(V(0.5f, 1, 0), bone.Position);
+				Assert.Equal(new object[] { V(0, 10, 0.5f), 0.25f }, new object[] { body.Position, body.Restitution });
+				Assert.Equal(0.5f, pmx.BoneList[4].IK.Angle);
+			}
+			finally
+			{
+				Thread.CurrentThread.CurrentCulture = culture;
+			}
 		}
 
 		[Fact]

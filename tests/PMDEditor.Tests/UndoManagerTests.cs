@@ -34,6 +34,18 @@ namespace PMDEditor.Tests
 		}
 
 		[Fact]
+		public void AGroupedStepOfTwoBuffersGivesARedoOfBoth()
+		{
+			var m = new UndoManager<Buf>();
+			m.SetUndo(new Buf { Item = "a" });
+			m.SetUndo(new Buf { Item = "b" }, true);
+			var redone = new System.Collections.Generic.List<string>();
+			m.AfterUndo += (s, e) => { for (var r = e.Redo; r != null; r = r.Next) redone.Add((string)((Buf)r).Item); };
+			m.Undo();
+			Assert.Equal(new[] { "redo of a", "redo of b" }, redone);
+		}
+
+		[Fact]
 		public void StepsPastTheLimitAreCutDownToTheNewest()
 		{
 			var m = new UndoManager<Buf> { MaxUndoSize = 4, CutDownSize = 2 };
