@@ -8,7 +8,7 @@ using SlimDX;
 namespace PMDEditor
 {
 	/// <summary>
-	/// The Edit menu (jobs J7 to J14): undo and redo, and one item a PmxEdit or PmdProc operation
+	/// The Edit menu: undo and redo, and one item a PmxEdit or PmdProc operation
 	/// that changes the model, each item named after its operation and asking what the call needs
 	/// through EditInputDialog.
 	/// </summary>

@@ -10,7 +10,7 @@ namespace PMDEditor
 {
 	/// <summary>
 	/// The main window's text exchange (CSV, and the material and block text of the Edit menu),
-	/// model check, bone names from .bon and Send to MikuMikuDance (jobs J15 to J18).
+	/// model check, bone names from .bon and Send to MikuMikuDance.
 	/// </summary>
 	public partial class MainForm
 	{

@@ -5,7 +5,7 @@ using Xunit;
 namespace PMDEditor.Tests
 {
 	/// <summary>
-	/// The report of a model's problems (job J16).
+	/// The report of a model's problems.
 	/// </summary>
 	[Collection("Lib")]
 	public class AnalyzeTests

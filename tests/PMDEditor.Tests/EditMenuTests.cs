@@ -9,8 +9,7 @@ using Xunit;
 namespace PMDEditor.Tests
 {
 	/// <summary>
-	/// The Edit menu of the main window, its items clicked with the dialog's answers given here
-	/// (jobs J7 to J14).
+	/// The Edit menu of the main window, its items clicked with the dialog's answers given here.
 	/// </summary>
 	[Collection("Lib")]
 	public partial class EditMenuTests : IDisposable

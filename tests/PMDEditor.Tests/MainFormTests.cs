@@ -10,7 +10,7 @@ using Xunit;
 namespace PMDEditor.Tests
 {
 	/// <summary>
-	/// The main window as the start makes it (jobs J1, J2, J3, J5, J6).
+	/// The main window as the start makes it.
 	/// </summary>
 	[Collection("Lib")]
 	public class MainFormTests

@@ -9,7 +9,7 @@ using Xunit;
 namespace PMDEditor.Tests
 {
 	/// <summary>
-	/// PMX and PMD files (jobs J2, J3): save, load, convert.
+	/// PMX and PMD files: save, load, convert.
 	/// </summary>
 	[Collection("Lib")]
 	public partial class ModelFileTests

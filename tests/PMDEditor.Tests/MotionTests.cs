@@ -8,7 +8,7 @@ using Xunit;
 namespace PMDEditor.Tests
 {
 	/// <summary>
-	/// Motions (job J6): VMD files, keyframe interpolation, posing a model.
+	/// Motions: VMD files, keyframe interpolation, posing a model.
 	/// </summary>
 	[Collection("Lib")]
 	public class MotionTests

@@ -13,8 +13,8 @@ using Xunit;
 namespace PMDEditor.Tests
 {
 	/// <summary>
-	/// Plugin hosting (jobs J19, J20): plugins found under the plugin folder, the Plugin menu,
-	/// start-up plugins, one external plugin DLL; the window's connectors (J21).
+	/// Plugin hosting: plugins found under the plugin folder, the Plugin menu,
+	/// start-up plugins, one external plugin DLL; the window's connectors.
 	/// </summary>
 	[Collection("Lib")]
 	public class PluginHostTests

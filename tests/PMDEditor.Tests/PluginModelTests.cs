@@ -10,7 +10,7 @@ using Xunit;
 namespace PMDEditor.Tests
 {
 	/// <summary>
-	/// The plugin API for models (job J21): PMX and PMD objects, builders, primitive shapes.
+	/// The plugin API for models: PMX and PMD objects, builders, primitive shapes.
 	/// </summary>
 	public partial class ModelFileTests
 	{

@@ -12,7 +12,7 @@ using Xunit;
 namespace PMDEditor.Tests
 {
 	/// <summary>
-	/// The plugin API for motions (jobs J22, J23): VMD objects, bone poses, motion events.
+	/// The plugin API for motions: VMD objects, bone poses, motion events.
 	/// </summary>
 	[Collection("Lib")]
 	public class PluginMotionTests

@@ -5,7 +5,7 @@ using Xunit;
 namespace PMDEditor.Tests
 {
 	/// <summary>
-	/// Edits of the model through PmdProc and PmxEdit, with undo (jobs J7, J10, J11, J13).
+	/// Edits of the model through PmdProc and PmxEdit, with undo.
 	/// </summary>
 	[Collection("Lib")]
 	public class PmxEditTests

@@ -10,7 +10,7 @@ using Xunit;
 namespace PMDEditor.Tests
 {
 	/// <summary>
-	/// Text exchange (job J15): CSV, material text, block text; bone names from a .bon file (J17).
+	/// Text exchange: CSV, material text, block text; bone names from a .bon file.
 	/// </summary>
 	public partial class ModelFileTests
 	{
