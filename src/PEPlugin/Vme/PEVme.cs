@@ -561,12 +561,9 @@ namespace PEPlugin.Vme
                     string name = Bone[i].Name;
                     if( string.IsNullOrEmpty( name ) ) continue;
                     int index = ve.GetBoneIndex( name );
-                    if( index < 0 ) continue;
-                    // Bones are matched by name to the model's bone index, and that index is then
-                    // used on mmd.BoneList and trans.BoneKeys.
-                    index = -1;
-                    for( int k = 0; k < Pmd.Bone.Count; k++ ) if( Pmd.Bone[k].Name == name ) { index = k; break; }
-                    if( index < 0 || trans.BoneKeys.Length <= index ) continue;
+                    // Bones are matched by name to the model's bone index (the motion's own name
+                    // table), and that index is then used on mmd.BoneList and trans.BoneKeys.
+                    if( index < 0 || !trans.m_boneNameTable.TryGetValue( name, out index ) || trans.BoneKeys.Length <= index ) continue;
                     var boneKeys = trans.BoneKeys[index];
                     var category = mmd.BoneList[index].Kind;
                     // Only IK and rotate-move bones get a translation. All other bones get
@@ -595,10 +592,7 @@ namespace PEPlugin.Vme
                     string name = Morph[i].Name;
                     if( string.IsNullOrEmpty( name ) ) continue;
                     int index = ve.GetMorphIndex( name );
-                    if( index < 0 ) continue;
-                    index = -1;
-                    for( int k = 0; k < Pmd.Expression.Count; k++ ) if( Pmd.Expression[k].Name == name ) { index = k; break; }
-                    if( index < 0 || trans.SkinKeys.Length <= index ) continue;
+                    if( index < 0 || !trans.m_skinNameTable.TryGetValue( name, out index ) || trans.SkinKeys.Length <= index ) continue;
                     var skinKeys = trans.SkinKeys[index];
                     for( int frame = 0; frame <= lastKeyframe; frame++ )
                     {
