@@ -1749,13 +1749,22 @@ namespace PMDEditor
             }
             catch (System.Exception ex)
             {
-                if (began) ef.End();
-                if (savedCull.HasValue)
-                {
-                    Device d = m_manager.Direct3DDevice;
-                    d.SetRenderState<Cull>(RenderState.CullMode, savedCull.Value);
-                    d.SetTransform(TransformState.World, m_oldWorld);
-                }
+                RecoverDraw(ef, began, savedCull);
+            }
+        }
+
+        /// <summary>
+        /// After a draw that failed: ends the effect if it was begun, and puts back the cull mode
+        /// and world transform once they had been saved.
+        /// </summary>
+        void RecoverDraw(Effect ef, bool began, Cull? savedCull)
+        {
+            if (began) ef.End();
+            if (savedCull.HasValue)
+            {
+                Device d = m_manager.Direct3DDevice;
+                d.SetRenderState<Cull>(RenderState.CullMode, savedCull.Value);
+                d.SetTransform(TransformState.World, m_oldWorld);
             }
         }
 
@@ -1909,13 +1918,7 @@ namespace PMDEditor
             }
             catch (System.Exception ex)
             {
-                if (began) ef.End();
-                if (savedCull.HasValue)
-                {
-                    Device d = m_manager.Direct3DDevice;
-                    d.SetRenderState<Cull>(RenderState.CullMode, savedCull.Value);
-                    d.SetTransform(TransformState.World, m_oldWorld);
-                }
+                RecoverDraw(ef, began, savedCull);
             }
         }
 
