@@ -940,12 +940,11 @@ namespace PMDEditor
 				GetRangeIndex(new FindPositionData(-1, pyl), new FindPositionData(-1, pyh), m_sortY, new FindPositionData.CompareY(), out iyl, out iyh);
 				GetRangeIndex(new FindPositionData(-1, pzl), new FindPositionData(-1, pzh), m_sortZ, new FindPositionData.CompareZ(), out izl, out izh);
 				
-				int itm;
-				// Swaps the bounds if they arrive reversed, so the window loops below can always
-				// run upward.
-				if (ixl > ixh) { itm = ixl; ixl = ixh; ixh = itm; }
-				if (iyl > iyh) { itm = iyl; iyl = iyh; iyh = itm; }
-				if (izl > izh) { itm = izl; izl = izh; izh = itm; }
+				// Bounds that arrive reversed mean no item lies in that axis's range, so no point
+				// lies inside the cube.
+				if (ixl > ixh) return ret;
+				if (iyl > iyh) return ret;
+				if (izl > izh) return ret;
 				
 				// A window that starts past the end or is empty on any axis means no point lies
 				// inside the cube, so the placeholder is returned.

@@ -152,17 +152,17 @@ namespace PMDEditor
 		public static Vector3 MatrixToEuler_ZXY(ref Matrix m)
 		{
 			Vector3 rot = Vector3.Zero;
-			// At M32 = ±1 the X rotation is ±90° (gimbal lock). Y is left at 0 and the whole
-			// remaining rotation goes into Z.
+			// At M32 = ∓1 the X rotation is ±90° (gimbal lock), -asin(M32) as below. Y is left at
+			// 0 and the whole remaining rotation goes into Z.
 			if (m.M32 == 1.0f)
 			{
-				rot.X = (float)Math.PI / 2.0f;
-				rot.Z = (float)Math.Atan2(m.M21, m.M11);
+				rot.X = (float)-Math.PI / 2.0f;
+				rot.Z = (float)Math.Atan2(-m.M21, m.M11);
 			}
 			else if (m.M32 == -1.0f)
 			{
-				rot.X = (float)-Math.PI / 2.0f;
-				rot.Z = (float)Math.Atan2(m.M21, m.M11);
+				rot.X = (float)Math.PI / 2.0f;
+				rot.Z = (float)Math.Atan2(-m.M21, m.M11);
 			}
 			else
 			{

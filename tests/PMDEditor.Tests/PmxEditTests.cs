@@ -1,3 +1,4 @@
+using System;
 using System.Linq;
 using SlimDX;
 using Xunit;
@@ -79,6 +80,25 @@ namespace PMDEditor.Tests
 			Assert.Equal(1, middle.To_Bone);
 			Assert.Equal(12f, middle.Position.Y);
 			Assert.Equal(2, pmx.BoneList[1].Parent);
+		}
+
+		[Fact]
+		public void EulerAnglesOfATurnOfNinetyDegreesAboutXGiveTheSameMatrix()
+		{
+			foreach (float x in new[] { (float)Math.PI / 2, -(float)Math.PI / 2 })
+			{
+				Matrix m = Matrix.RotationYawPitchRoll(0, x, 0.5f);
+				Vector3 r = PmdProc.MatrixToEuler_ZXY(ref m);
+				Assert.Equal(x, r.X, 5);
+				Assert.Equal(0.5f, r.Z, 5);
+			}
+		}
+
+		[Fact]
+		public void AVertexWithNoVertexAtItsMirroredPositionHasNoMirror()
+		{
+			var list = new[] { -2f, 0f, 1f }.Select(x => new PmxVertex { Position = new Vector3(x, 0, 0) }).ToList();
+			Assert.Equal(new[] { -1, 1, -1 }, PmdProc.GetMirrorVertexIndex(list, 0.1f));
 		}
 	}
 }
