@@ -1082,7 +1082,9 @@ m_toObjectTable.Add( Joint, PmxObject.Joint );
 					if( item.IsUpdate ) pmx.BoneList[item.UpdateIndex] = bone;
 					else pmx.BoneList.Add( bone );
 				}
-				catch { continue; }
+				// A new line that cannot be read still fills the index reserved for its name, so
+				// the names after it keep their own indices.
+				catch { if( !item.IsUpdate ) pmx.BoneList.Add( new PmxBone { Name = GetName( item.Elements ) } ); continue; }
 			}
 			if( link ) UpdateIKLink( pmx, list, bxTable );
 		}
@@ -1134,7 +1136,7 @@ m_toObjectTable.Add( Joint, PmxObject.Joint );
 						//同名を確保するときのためにItemの確保、テーブルの確保の順
 						//指定したIKLinkの名称がリストに入っていて
 						//なおかつhash化で同じ名称が入っていない時
-						if( bxTable.ContainsKey( name ) ){
+						if( name != null && bxTable.ContainsKey( name ) ){
 							int ix = bxTable[name];
 							if( ixTable.ContainsKey( ix ) )
 							{
@@ -1211,7 +1213,7 @@ m_toObjectTable.Add( Joint, PmxObject.Joint );
 					if( item.IsUpdate ) pmx.MorphList[item.UpdateIndex] = morph;
 					else pmx.MorphList.Add( morph );
 				}
-				catch { continue; }
+				catch { if( !item.IsUpdate ) pmx.MorphList.Add( new PmxMorph { Name = GetName( item.Elements ) } ); continue; }
 			}
 			// Offsets are read after all the morph lines, so the name table already includes
 			// morphs added by this text. Group morphs can therefore refer to them.

@@ -64,6 +64,31 @@ namespace PMDEditor.Tests
 		}
 
 		[Fact]
+		public void CsvBoneOrMorphLineCutShortKeepsTheIndicesOfTheNamesAfterItAndAShortIKLinkLineIsSkipped()
+		{
+			var src = new Pmx();
+			foreach (string name in new[] { "a", "b", "c" })
+				src.BoneList.Add(new PmxBone { Name = name, Parent = src.BoneList.Count - 1 });
+			src.MorphList.Add(new PmxMorph { Name = "m1", Kind = PmxMorph.OffsetKind.Vertex });
+			src.MorphList.Add(new PmxMorph { Name = "m2", Kind = PmxMorph.OffsetKind.Vertex });
+			var group = new PmxMorph { Name = "g", Kind = PmxMorph.OffsetKind.Group };
+			group.OffsetList.Add(new PmxGroupMorph { Index = 1 });
+			src.MorphList.Add(group);
+			var lines = PmxTextConvert.ToLineList(PmxObject.Pmx, src)
+				.Select(l => l.StartsWith("Bone,\"a\"") || l.StartsWith("Morph,\"m1\"") ? string.Join(",", l.Split(',').Take(2)) : l).ToList();
+			lines.Add("IKLink,\"c\"");
+
+			var pmx = new Pmx();
+			PmxTextConvert.UpdateToPmx(pmx, lines.ToArray(), PmxObject.Pmx);
+
+			Assert.Equal(new[] { "a", "b", "c" }, pmx.BoneList.Select(b => b.Name));
+			Assert.Equal(1, pmx.BoneList[2].Parent);
+			Assert.Empty(pmx.BoneList[2].IK.LinkList);
+			Assert.Equal(new[] { "m1", "m2", "g" }, pmx.MorphList.Select(m => m.Name));
+			Assert.Equal(1, pmx.MorphList[2].OffsetList.Single().Index);
+		}
+
+		[Fact]
 		public void MaterialAndBlockTextKeepTheirFractionsWhereTheDecimalMarkIsAComma()
 		{
 			CultureInfo culture = Thread.CurrentThread.CurrentCulture;
