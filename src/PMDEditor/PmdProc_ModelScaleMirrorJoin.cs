@@ -431,6 +431,9 @@ namespace PMDEditor
                     {
                         PmxBoneMorph bm = mo.OffsetList[j] as PmxBoneMorph;
                         bm.Translation.X = -bm.Translation.X;
+                        // As for the bodies, rotation about Y and Z changes sign.
+                        bm.Rotaion.Y = -bm.Rotaion.Y;
+                        bm.Rotaion.Z = -bm.Rotaion.Z;
                     }
                 }
             }
@@ -557,7 +560,7 @@ namespace PMDEditor
             int cnt = boneList.Count;
             for (int i = 0; i < cnt; i++)
             {
-                if (boneList[i].Name == wk)
+                if (i != index && boneList[i].Name == wk)
                 {
                     ix = i;
                     break;

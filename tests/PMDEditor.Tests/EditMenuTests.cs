@@ -299,6 +299,22 @@ namespace PMDEditor.Tests
 		}
 
 		[Fact]
+		public void MirroringTheModelTurnsItsBoneMorphsTheOtherWayAndABoneWithNoSideHasNoMirror()
+		{
+			var p = form.Pmx;
+			var arm = new PmxMorph { Name = "腕", Kind = PmxMorph.OffsetKind.Bone };
+			arm.OffsetList.Add(new PmxBoneMorph { Index = 1, Rotaion = new Quaternion(0.1f, 0.2f, 0.3f, 0.927f) });
+			p.MorphList.Add(arm);
+			Click("CreateMirrorModel");
+			Quaternion q = ((PmxBoneMorph)p.MorphList[2].OffsetList[0]).Rotaion;
+			Assert.Equal(new[] { 0.1f, -0.2f, -0.3f, 0.927f }, new[] { q.X, q.Y, q.Z, q.W });
+
+			p.BoneList[0].Position = new Vector3(1, 10, 0);
+			Click("SetBoneValue_MirrorPosition", Pick(Ix(0)));
+			Assert.Equal(new Vector3(1, 10, 0), p.BoneList[0].Position);
+		}
+
+		[Fact]
 		public void ScalingByTwoDoublesVertexAndBonePositionsAndIsUndoneAsAWhole()
 		{
 			var p = form.Pmx;
