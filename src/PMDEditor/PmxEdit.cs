@@ -378,10 +378,10 @@ namespace PMDEditor
                         // inherits its weights.
                         if (bone.RefParent != null && mapTable.ContainsKey(bone.RefParent))
                             bone.RefParent = mapTable[bone.RefParent];
-                        // When the append parent itself has an append parent that is not being
-                        // removed, the link moves one level up to that bone. Links at any other
-                        // depth are left as they are.
-                        if (bone.RefAppendParent != null && bone.RefAppendParent.RefAppendParent != null && !mapTable.ContainsKey(bone.RefAppendParent.RefAppendParent))
+                        // When the append parent is being removed and itself has an append parent
+                        // that is not, the link moves one level up to that bone. Other links are
+                        // left as they are.
+                        if (bone.RefAppendParent != null && mapTable.ContainsKey(bone.RefAppendParent) && bone.RefAppendParent.RefAppendParent != null && !mapTable.ContainsKey(bone.RefAppendParent.RefAppendParent))
                             bone.RefAppendParent = bone.RefAppendParent.RefAppendParent;
                     }
                 }

@@ -197,9 +197,14 @@ namespace PMDEditor.Tests
 			p.VertexList[1].Weight[0].Bone = 1;
 			p.VertexList[2].Weight[0].Bone = 2;
 			p.NodeList[2].ElementList.Add(new PmxNode.NodeElement { ElementType = PmxNode.ElementType.Bone, Index = 2 });
+			// d takes c's turn, c takes a's: neither link goes through b.
+			p.BoneList.Add(new PmxBone { Name = "d", Parent = 2, AppendParent = 2 });
+			p.BoneList[2].AppendParent = 0;
+			foreach (int i in new[] { 2, 3 }) p.BoneList[i].SetFlag(PmxBone.BoneFlags.AppendRotation, true);
 
 			Click("RemoveBones", Pick(Ix(1), "1"));
-			Assert.Equal(new[] { "a", "c" }, p.BoneList.Select(b => b.Name));
+			Assert.Equal(new[] { "a", "c", "d" }, p.BoneList.Select(b => b.Name));
+			Assert.Equal(new[] { -1, 0, 1 }, p.BoneList.Select(b => b.AppendParent));
 			Assert.Equal(0, p.BoneList[1].Parent);
 			Assert.Equal(0, p.VertexList[1].Weight[0].Bone);
 			Assert.Equal(1, p.VertexList[2].Weight[0].Bone);
