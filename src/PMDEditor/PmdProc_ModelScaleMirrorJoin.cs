@@ -932,9 +932,8 @@ namespace PMDEditor
             }
             for (int i = 0; i < join.NodeList.Count; i++)
             {
-                // Frame elements are changed and added in place without a copy, so join's frames
-                // are altered and shared with the result.
-                PmxNode n = join.NodeList[i];
+                // Each frame is copied with its elements, so join's frames are left as they are.
+                PmxNode n = new PmxNode(join.NodeList[i], false);
                 for (int j = 0; j < n.ElementList.Count; j++)
                 {
                     PmxNode.NodeElement e = n.ElementList[j];

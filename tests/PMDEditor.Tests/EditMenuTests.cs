@@ -347,6 +347,8 @@ namespace PMDEditor.Tests
 			join.MaterialList.Add(new PmxMaterial { Name = "服", FaceCount = 3 });
 			join.BoneList.Add(new PmxBone { Name = "x" });
 			join.BoneList.Add(new PmxBone { Name = "y", Parent = 0 });
+			join.NodeList.Add(new PmxNode { Name = "服枠" });
+			join.NodeList[2].ElementList.Add(new PmxNode.NodeElement { ElementType = PmxNode.ElementType.Bone, Index = 1 });
 			string path = Path.Combine(Path.GetTempPath(), "pmdeditor_edit_join.pmx");
 			join.ToFile(path);
 			try
@@ -364,6 +366,12 @@ namespace PMDEditor.Tests
 				Assert.Equal(new[] { "材質0", "材質1", "服" }, p.MaterialList.Select(x => x.Name));
 				Assert.Equal(new[] { "a", "b", "c", "x", "y" }, p.BoneList.Select(x => x.Name));
 				Assert.Equal(3, p.BoneList[4].Parent);
+				Assert.Equal(4, p.NodeList.Last().ElementList.Single().Index);
+
+				// The model joined keeps its own frames.
+				var joined = PmdProc.JoinPmxModel(p, join);
+				Assert.Equal(1, join.NodeList[2].ElementList.Single().Index);
+				Assert.NotSame(join.NodeList[2], joined.NodeList.Last());
 			}
 			finally
 			{
