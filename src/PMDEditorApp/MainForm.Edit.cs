@@ -254,7 +254,7 @@ namespace PMDEditor
 				foreach (int b in bx)
 				{
 					int r = PmdProc.GetMirrorBoneFromName(this.Pmx.BoneList, b);
-					if (r >= 0 && r != b) cpTable.Add(b, r);
+					if (r >= 0) cpTable.Add(b, r);
 				}
 				EditModel(() => this.Pmx.EditWithRefIndex(p => PmdProc.Create_LRSymBoneList(p, bx, new Dictionary<int, int>(), cpTable), PmxObjectIndexManager.ObjectType.Bone));
 			});
